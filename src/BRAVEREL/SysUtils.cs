@@ -48,6 +48,13 @@ namespace Braverel
 			Join
 		}
 
+		public enum EscapeSequenceInterpretationType
+		{
+			None,
+			Cs,
+			Ascii
+		}
+
 		public enum WriteMode
 		{
 			Memory,
@@ -288,7 +295,6 @@ namespace GarlaTix.BRAVEREL
 		public String UserString3;
         public String UserString4;
     }
-	public delegate void ResilientIDMessageEventHandler(object sender, ResilientIDMessageEventArgs e);
 
 	public struct CsiDeviceStatus
 	{

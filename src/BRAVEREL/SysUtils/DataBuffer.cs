@@ -749,7 +749,7 @@ namespace Braverel.SysUtils
 
         /// <summary>
         /// Returns null when the byte is absent, which lets callers tell "no change" from an empty
-        /// result. The presence test follows CaseSensitive, but removal compares bytes exactly.
+        /// result. Both the presence test and the removal follow CaseSensitive.
         /// </summary>
         public byte[] RemoveAll(byte byte_)
         {
@@ -759,7 +759,7 @@ namespace Braverel.SysUtils
                 List<byte> localByteList_ = new List<byte>();
                 foreach (byte localByte_ in this._buffer)
                 {
-                    if (localByte_ != byte_)
+                    if (!new DataBuffer(localByte_) { CaseSensitive = this._caseSensitive }.Contains(new byte[] { byte_ }))
                     {
                         localByteList_.Add(localByte_);
                     }
@@ -801,7 +801,8 @@ namespace Braverel.SysUtils
         }
 
         /// <summary>
-        /// Returns null when oldBytes_ does not occur, and matching follows CaseSensitive. For n
+        /// Returns null when oldBytes_ does not occur, and matching follows CaseSensitive. Each
+        /// match is looked for after the end of the previous one, so matches never overlap. For n
         /// matches the new length is Length - old.Length * n + new.Length * n. For example, "a-b-c"
         /// with "-" replaced by "::" gives 5 - 2 + 4 = 7 bytes.
         /// </summary>
@@ -814,7 +815,7 @@ namespace Braverel.SysUtils
             while (-1 < index)
             {
                 index = this.IndexOf(oldBytes_, ++instance_);
-                if (-1 < index)
+                if (-1 < index && (0 == indexOfBytesToBeReplaced.Count || index >= indexOfBytesToBeReplaced[indexOfBytesToBeReplaced.Count - 1] + oldBytes_.Length))
                 {
                     indexOfBytesToBeReplaced.Add(index);
                 }
@@ -1099,8 +1100,8 @@ namespace Braverel.SysUtils
 
         /// <summary>
         /// Defaults to true. It affects the Match-based searches: IndexOf, LastIndexOf, Contains,
-        /// StartsWith, EndsWith, InstancesOf, Replace of byte arrays and the RemoveAll presence
-        /// test. IsEqual, Equals and Split always compare exactly.
+        /// StartsWith, EndsWith, InstancesOf, Replace of byte arrays and RemoveAll (its presence
+        /// test and its removal). IsEqual, Equals and Split always compare exactly.
         /// </summary>
         public bool CaseSensitive
         {
