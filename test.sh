@@ -14,20 +14,18 @@ fi
 
 dotnet build tests/Tests.csproj -c Release -nologo -v q || exit 1
 out=tests/bin/Release/net48
-if [ -d stubs/native ]; then
-  for c in stubs/native/*.c; do
-    gcc -shared -fPIC -O2 -o "$out/lib$(basename "$c" .c).so" "$c" || exit 1
-  done
-fi
+for c in stubs/native/*.c; do
+  [ -e "$c" ] || continue
+  gcc -shared -fPIC -O2 -o "$out/lib$(basename "$c" .c).so" "$c" || exit 1
+done
 
 if [ -z "${DISPLAY:-}" ]; then
-  n=90
-  while [ -e "/tmp/.X$n-lock" ] || [ -e "/tmp/.X11-unix/X$n" ]; do n=$((n + 1)); done
-  Xvfb ":$n" -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 &
+  displayfile=$(mktemp)
+  Xvfb -displayfd 5 -screen 0 1280x1024x24 -nolisten tcp 5>"$displayfile" >/dev/null 2>&1 &
   xvfb=$!
-  trap 'kill $xvfb 2>/dev/null' EXIT
-  export DISPLAY=":$n"
-  sleep 1
+  trap 'kill $xvfb 2>/dev/null; rm -f "$displayfile"' EXIT
+  for _ in $(seq 100); do [ -s "$displayfile" ] && break; sleep 0.1; done
+  export DISPLAY=":$(head -n 1 "$displayfile")"
 fi
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
