@@ -97,6 +97,9 @@ namespace Braverel.SysUtils
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool GetWindowRect(IntPtr hWnd_, out RECT rect_);
 
+        [DllImport("user32.dll")]
+        public static extern uint GetWindowThreadProcessId(IntPtr hWnd_, out uint processId_);
+
         public static void Sleep(uint milliseconds_)
         {
             Thread.Sleep((int)milliseconds_);
