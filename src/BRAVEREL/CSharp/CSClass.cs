@@ -123,6 +123,7 @@ namespace Braverel.CSharp
                             // The state is reset after every body. Otherwise the next method would
                             // inherit the lines and arguments of this one.
                             methodLines.Clear();
+                            finishedCode = false;
                         }
                     }
                 }
@@ -149,10 +150,8 @@ namespace Braverel.CSharp
                         if (methodSignature.Length > 0)
                         {
                             methodArguments = GetMethodArguments(codeLine);
-
-                            // lineStart still holds the value from the previous multi-line method,
-                            // so a one-line method gets that earlier start line.
                             methodLines.Add(codeLine);
+                            lineStart = lineNo - 1;
                             if (methodSignature.Equals(_name))  // Constructor.
                             {
                                 _constructors.Add(new CSConstructor(_name + "." + methodSignature, methodLines, _unitLine + lineStart, this, methodArguments));
@@ -293,9 +292,9 @@ namespace Braverel.CSharp
 
             int index = code.IndexOf('(');
 
-            // "(" must be past index 9, so a short call line like "Foo(x)" is rejected. The line
-            // must also end with ")" after comments are stripped.
-            if (index > 9 && code.EndsWith(")"))
+            // The line must end with ")" after comments are stripped. A call line like "Foo(x)"
+            // has no access word, so it is rejected below.
+            if (index > 0 && code.EndsWith(")"))
             {
                 code = code.Substring(0, index);
 
@@ -333,31 +332,25 @@ namespace Braverel.CSharp
                                 case "override":
                                 case "abstract":
                                 case "virtual":
-                                    // With a modifier word in position two, the name is the fourth
-                                    // word. For example, "public override string ToString()" gives
-                                    // "ToString".
+                                    // With a modifier word in position two, a return type must follow
+                                    // before the name, as in "public override string ToString()".
                                     ok = split.Length > 3;
                                     if (ok)
                                     {
-                                        methodSignature = split[3];
+                                        methodSignature = split[split.Length - 1];
                                     }
                                     break;
                                 default:
-                                    methodSignature = split[2];
+                                    methodSignature = split[split.Length - 1];
                                     break;
                             }
 
                             if (methodSignature.Length > 0)
                             {
-                                // The name was found in lower-case text, so it is located again in
-                                // the original line to recover its real casing.
-                                index = sourceCode_.ToLower().IndexOf(methodSignature);
-                                if (index > -1)
-                                {
-                                    methodSignature = sourceCode_.Substring(index);
-                                    methodSignature = methodSignature.Substring(0, methodSignature.IndexOf('('));
-                                }
-                                return methodSignature;
+                                // The name is the word before "(", taken again from the line in
+                                // its original casing.
+                                split = new SourceCodeLine(sourceCode_).ActiveLine.Substring(0, index).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                return split[split.Length - 1];
                             }
                         }
                     }

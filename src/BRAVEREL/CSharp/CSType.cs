@@ -23,9 +23,9 @@ namespace Braverel.CSharp
         }
 
         /// <summary>
-        /// Builds two candidate reflection names for a generic type. genericNS keeps the source
-        /// argument text, for example "List`1[&lt;int&gt;]". genericQ uses the resolved full names
-        /// of the subtypes, for example "List`1[&lt;System.Int32&gt;]".
+        /// Builds two candidate reflection names for a generic type in the runtime's form. genericNS
+        /// takes the argument text of the name, for example "List`1[[System.Int32]]" for
+        /// "List&lt;int&gt;". genericQ uses the resolved full names of the subtypes.
         /// </summary>
         private void Initialise(List<string> _assemblies, List<CSType> subTypes_)
         {
@@ -33,13 +33,13 @@ namespace Braverel.CSharp
 
             if (genericQ != null) 
             {
-              genericQ = "<"; 
+              genericQ = string.Empty;
               foreach (CSType type in subTypes_) 
               {
-                genericQ += type.FullName + ",";
+                genericQ += TypeArgument(type.FullName) + ",";
               }
 
-              genericQ = genericQ.Substring(0, genericQ.Length - 1) + ">";
+              genericQ = genericQ.Substring(0, genericQ.Length - 1);
             }
             else
               genericQ = string.Empty;
@@ -56,10 +56,9 @@ namespace Braverel.CSharp
                 if (index > -1)
                 {
                     type = _name.Substring(0, index);
-                    // subTypes_ is dereferenced here. This means a name containing "<" must be
-                    // built with the subtype constructor.
-                    genericNS = type + "`" + subTypes_.Count + "[" + genericNS + "]";
-                    genericQ = type + "`" + subTypes_.Count + "[" + genericQ + "]";
+                    string[] arguments = genericNS.Substring(1, genericNS.Length - 2).Split(',');
+                    genericNS = type + "`" + arguments.Length + "[" + string.Join(",", arguments.Select(TypeArgument)) + "]";
+                    genericQ = (genericQ.Length > 0) ? type + "`" + subTypes_.Count + "[" + genericQ + "]" : string.Empty;
                 }
                 else
                 {
@@ -172,6 +171,26 @@ namespace Braverel.CSharp
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A type argument in the runtime's form: "int" and "Int32" give "[System.Int32]", other
+        /// names stay as written.
+        /// </summary>
+        private static string TypeArgument(string name_)
+        {
+            string name = name_.Trim();
+            int index = CSFuncs.Types.IndexOf(name);
+
+            if (index > -1)
+            {
+                name = CSFuncs.DNetTypes[index];
+            }
+            if (CSFuncs.DNetTypes.Contains(name))
+            {
+                name = "System." + name;
+            }
+            return "[" + name + "]";
         }
 
         public override string ToString()

@@ -76,9 +76,8 @@ namespace Braverel.CSharp
 
                 if (val.Trim().StartsWith("namespace "))
                 {
-                    // Strips "namespace " (10 characters). The rest of the line is kept as
-                    // written, including any brace on it.
-                    _namespaces.Add(val.Trim().Substring(10));
+                    // Strips "namespace " (10 characters) and any brace after the name.
+                    _namespaces.Add(val.Trim().Substring(10).Split('{')[0].Trim());
                 }
 
                 lineNo++;
@@ -120,6 +119,7 @@ namespace Braverel.CSharp
                             _classes.Add(new CSClass(interfaceName, interfaceLines, breakpoints, new FileInfo(_filename).Name, this));
                             interfaceName = string.Empty;
                             interfaceLines.Clear();
+                            finishedInterface = false;
                         }
                     }
                 }
@@ -169,9 +169,9 @@ namespace Braverel.CSharp
                         }
                         // The case of modifiers is checked inconsistently. Some words are
                         // lower-cased before comparison and others must match exactly.
-                        if (args[0].Equals("class") || args[0].Equals("struct"))
+                        if (args[1].Equals("class") || args[1].Equals("struct"))
                         {
-                            if (args[1].ToLower().Equals("partial") || args[1].ToLower().Equals("static") || args[1].ToLower().Equals("abstract") || args[1].ToLower().Equals("sealed"))
+                            if (args[0].ToLower().Equals("partial") || args[0].ToLower().Equals("static") || args[0].ToLower().Equals("abstract") || args[0].ToLower().Equals("sealed"))
                             {
                                 return args[2];
                             }
