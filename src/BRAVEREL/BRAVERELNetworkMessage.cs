@@ -21,7 +21,7 @@ namespace BRAVEREL
         /// These display names match the cases in GetNWMType.
         /// </summary>
         public static string[] IDCommands = { "Info Write", "Info Poll", "Info Query", "Info Lock" };
-        public static string[] GRDCommands = { "Router Modify", "Router Crosspoint", "Router Poll", "Router Query" };
+        public static string[] GRDCommands = { "Router Modify", "Router Crosspoint", "Router Poll", "Router Query", "Router Lock" };
         public static string[] GPICommands = { "GPI Set", "GPI Poll", "GPI Query", "GPI Lock" };
 
         public abstract string AssembleCommand();
@@ -231,6 +231,7 @@ namespace BRAVEREL
                 case "Router Crosspoint": return NetworkMessageType.RouterCrosspoint;
                 case "Router Poll":     return NetworkMessageType.RouterPoll;
                 case "Router Query":    return NetworkMessageType.RouterQuery;
+                case "Router Lock":     return NetworkMessageType.RouterLock;
 
                 case "GPI Set":         return NetworkMessageType.GPISet;
                 case "GPI Poll":        return NetworkMessageType.GPIPoll;
@@ -264,7 +265,7 @@ namespace BRAVEREL
                     innerString_ = innerString_.Substring(0, innerString_.LastIndexOf('\'') + 1);
 
                     command_ = command_.Replace(innerString_, "8fa4d6a8-3c82-403c-9ea9-a65877c8b8ca");
-                    // The quotes are stripped, so the quoted text is compared without them below.
+                    // The quotes are stripped; the element at the marker's place is the string.
                     innerString_ = innerString_.Trim('\'');
                 }
             }
@@ -272,12 +273,14 @@ namespace BRAVEREL
             string[] commandElems_ = command_.Split(' ');
 
             int index_ = 0;
+            int stringIndex_ = -1;
 
             for (index_ = 0; index_ < commandElems_.Length; index_++)
             {
                 if (commandElems_[index_].Equals("8fa4d6a8-3c82-403c-9ea9-a65877c8b8ca"))
                 {
                     commandElems_[index_] = innerString_;
+                    stringIndex_ = index_;
                     break;
                 }
             }
@@ -287,20 +290,12 @@ namespace BRAVEREL
                 string shortType_ = string.Empty;
                 NetworkMessageType nwmType_ = NetworkMessageType.Unknown;
 
-                // Each type's short name is taken from the first two capitals of its enum name.
-                // RouterCrosspoint gives RC and GPISet gives GP. This depends on the enum order
+                // Each type's short name is the first letter and the last capital of its enum name.
+                // RouterCrosspoint gives RC and GPISet gives GS. This depends on the enum order
                 // from InfoWrite to GPILock.
                 for (NetworkMessageType nwmType = NetworkMessageType.InfoWrite; nwmType <= NetworkMessageType.GPILock; nwmType = nwmType + 1)
                 {
-                    shortType_ = string.Empty;
-                    foreach (char c in nwmType.ToString())
-                    {
-                        if (char.IsUpper(c))
-                        {
-                            shortType_ += c;
-                            if (2 == shortType_.Length) break;
-                        }
-                    }
+                    shortType_ = nwmType.ToString().Substring(0, 1) + nwmType.ToString().Last(char.IsUpper);
 
                     if (shortType_.Equals(commandElems_[0]))
                     {
@@ -320,7 +315,7 @@ namespace BRAVEREL
                         uint value_ = 0;
 
                         // Check for string
-                        if (elem.Equals(innerString_))
+                        if (index_ + 1 == stringIndex_)
                         {
                             parameters_[++index_] = elem;
                             continue;

@@ -22,8 +22,8 @@ namespace BRAVEREL
             _source = source_;
             _destination = destination_;
 
-            // Example: a mask of "abc" becomes "',abc'". A null mask throws here.
-            if (!mask_.StartsWith("',")) _mask = "',";
+            // Example: a mask of "abc" or ",abc" becomes "',abc'". A null mask throws here.
+            if (!mask_.StartsWith("',")) _mask = mask_.StartsWith(",") ? "'" : "',";
             _mask+= mask_;
             if (!mask_.EndsWith("'")) _mask+= "'";
 

@@ -28,7 +28,7 @@ namespace GarlaTix.BRAVEREL{
 			if (loc.Version == DriverVersion.V4) {
 				ws = System.Environment.GetEnvironmentVariable("CC_WORKSTATION");
 			} else {
-				using (INIFileWrangler ini = new GarlaTix.INIFile.INIFileWrangler(loc.Path + "\\csi.ini", true)) {
+				using (INIFileWrangler ini = new GarlaTix.INIFile.INIFileWrangler(Path.Combine(loc.Path, "csi.ini"), true)) {
 					ws = ini.ReadSetting("Network", "Workstation", false);
 				}
 			}
@@ -78,10 +78,10 @@ namespace GarlaTix.BRAVEREL{
             //Check for v4
             if ((System.Environment.GetEnvironmentVariable("CC_ROOT") != null) && (System.Environment.GetEnvironmentVariable("CC_SYSTEM") != null)) {
                 //If CC_ROOT and CC_SYSTEM are set, then we must be on v4
-                v4Location.V4Root = System.Environment.GetEnvironmentVariable("CC_ROOT") + "\\" + System.Environment.GetEnvironmentVariable("CC_SYSTEM");
-                v4Location.Path = v4Location.V4Root + "\\config\\system";
+                v4Location.V4Root = Path.Combine(System.Environment.GetEnvironmentVariable("CC_ROOT"), System.Environment.GetEnvironmentVariable("CC_SYSTEM"));
+                v4Location.Path = Path.Combine(v4Location.V4Root, "config", "system");
                 v4Location.Version = DriverVersion.V4;
-                v4Location.FullName = v4Location.Path + "\\" + v4Location.Name;
+                v4Location.FullName = Path.Combine(v4Location.Path, v4Location.Name);
                 v4IsAvalible = true;
             }
 
@@ -94,28 +94,28 @@ namespace GarlaTix.BRAVEREL{
                 // enough.
                 if (v3Location.Path != null) { //Its a v3 system!
                     v3Location.Version = DriverVersion.V3;
-                    v3Location.FullName = v3Location.Path + "\\" + v3Location.Name;
+                    v3Location.FullName = Path.Combine(v3Location.Path, v3Location.Name);
                     v3IsAvalible = true;
                 }
             }
 
             //Check for v2
-            if (File.Exists(winDir + "\\" + v4Location.Name)) {
+            if (File.Exists(winDir + Path.DirectorySeparatorChar + v4Location.Name)) {
                 //Refers to BRAVEREL v2!
                 v2Location.Path = winDir;
                 v2Location.Version = DriverVersion.V2;
-                v2Location.FullName = v2Location.Path + "\\" + v2Location.Name;
+                v2Location.FullName = Path.Combine(v2Location.Path, v2Location.Name);
                 v2IsAvalible = true;
             }
 
             localLocation.Path = System.Environment.CurrentDirectory;
             localLocation.Version = DriverVersion.Local;
-            // This drops a trailing backslash, such as a drive root, so that joining with "\\"
+            // This drops a trailing backslash, such as a drive root, so that joining the name
             // gives no doubled separator.
             if (localLocation.Path.EndsWith("\\", StringComparison.CurrentCultureIgnoreCase)) {
                 localLocation.Path = localLocation.Path.TrimEnd('\\');
             }
-            localLocation.FullName = localLocation.Path + "\\" + localLocation.Name;
+            localLocation.FullName = Path.Combine(localLocation.Path, localLocation.Name);
             // The local folder is always available, so it is the last fallback and a Local
             // preference is always met.
             localIsAvalible = true;
