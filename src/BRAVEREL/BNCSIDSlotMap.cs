@@ -289,9 +289,8 @@ namespace BRAVEREL
         /// <returns></returns>
         private bool DiminishRange(int index_)
         {
-            // Unlike IsOverlapped this compares stored slots without offsets, so ranges with
-            // different offsets may be shrunk too little or too much.
-            while (_ranges[index_].Highest >= _ranges[index_ + 1].Lowest)
+            // Compares literal slots, as IsOverlapped does.
+            while (_ranges[index_].LiteralHighest >= _ranges[index_ + 1].LiteralLowest)
             {
                 // Shrink fails only when the range is empty, which ends the loop instead of
                 // spinning forever.
@@ -350,9 +349,8 @@ namespace BRAVEREL
                     // the new range keeps all its slots.
                     if (DiminishRange(indexOfAdded - 1))
                     {
-                        // The message names the newly added range, though the range that was
-                        // reduced is the one before it.
-                        _errorMessages.Add("Slot overlap warning: Unit #" + _ranges[indexOfAdded].DeviceNumber.ToString() + " reduced slot range to " + _ranges[indexOfAdded].Lowest.ToString() + "-" + _ranges[indexOfAdded].Highest.ToString());
+                        // The message names the range before the new one, which was reduced.
+                        _errorMessages.Add("Slot overlap warning: Unit #" + _ranges[indexOfAdded - 1].DeviceNumber.ToString() + " reduced slot range to " + _ranges[indexOfAdded - 1].Lowest.ToString() + "-" + _ranges[indexOfAdded - 1].Highest.ToString());
                     }
                     else
                     {

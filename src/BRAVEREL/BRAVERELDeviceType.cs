@@ -79,7 +79,7 @@ namespace BRAVEREL
             {
                 _name = node_.Name;
 
-                if (node_.Attributes.Count > 0)
+                if (node_.Attributes != null && node_.Attributes.Count > 0)
                 {
                     foreach (XmlAttribute attribute in node_.Attributes)
                     {
@@ -460,7 +460,7 @@ namespace BRAVEREL
                     string directory = Environment.GetEnvironmentVariable("CC_ROOT");
                     string system = Environment.GetEnvironmentVariable("CC_SYSTEM");
 
-                    filepath_ = string.Format("{0}\\{1}\\config\\devicetypes\\{2}.xml", directory, system, typeName_);
+                    filepath_ = string.Format("{0}{3}{1}{3}config{3}devicetypes{3}{2}.xml", directory, system, typeName_, Path.DirectorySeparatorChar);
                 }
 
                 doc.Save(filepath_);

@@ -21,9 +21,9 @@ namespace BRAVEREL
         {
             // A trailing backslash is added so that the type name can be appended directly to
             // build the file name.
-            if (!(filePath_.EndsWith("\\")))
+            if (!(filePath_.EndsWith(Path.DirectorySeparatorChar.ToString())))
             {
-                filePath_ += "\\";            
+                filePath_ += Path.DirectorySeparatorChar;            
             }
 
             _filePath = filePath_;
@@ -43,18 +43,14 @@ namespace BRAVEREL
                 foreach (BRAVERELDeviceInstance instance in instances_)
                 {
                     string errorMessage = string.Empty;
-                    string filename = _filePath + instance.DeviceTypeName + ".xml";
-                    // The whole path is lowercased so that instances whose type names differ only
+                    // The type name is lowercased so that instances whose type names differ only
                     // in case share one file and one entry.
-                    filename = filename.ToLower();
-                    BRAVERELDeviceType type = null;
-                    try
+                    string filename = _filePath + instance.DeviceTypeName.ToLower() + ".xml";
+                    BRAVERELDeviceType type = new BRAVERELDeviceType(filename);
+                    if (!type.Loaded)
                     {
-                        type = new BRAVERELDeviceType(filename);
-                    }
-                    catch (System.Xml.XmlException x)
-                    {
-                        errorMessage = filename + ": " + Xception.Traverse(x);
+                        errorMessage = filename + ": " + (type.ErrorMessage.Length > 0 ? type.ErrorMessage : "not found");
+                        type = null;
                     }
 
                     // Only the first instance for a file adds the type to the list. Later
@@ -71,7 +67,7 @@ namespace BRAVEREL
                         _errors.Add(errorMessage);
                     }
 
-                    // On an exception the type is null, so the instance ends up with no device
+                    // A type that did not load is null, so the instance ends up with no device
                     // type.
                     instance.DeviceType = type;
                 }

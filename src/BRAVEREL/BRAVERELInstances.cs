@@ -7,6 +7,16 @@ using Braverel.SysUtils;
 
 namespace BRAVEREL
 {
+    /// <summary>
+    /// NotRead (0) stays when instances.xml is missing.
+    /// </summary>
+    public enum InstancesState
+    {
+        NotRead,
+        NoInstances,
+        InstancesRead
+    }
+
     public class BRAVERELInstances : System.Collections.IEnumerable
     {
         // Enumerate the instances list rather than iterating it to hide the instances list from client applications.
@@ -52,10 +62,9 @@ namespace BRAVEREL
 
         public BRAVERELInstances(string braverelInstancesPath_)
         {
-            // Paths use Windows backslashes; the file name is always instances.xml inside the
-            // given folder.
-            if (!braverelInstancesPath_.EndsWith(@"\"))
-                braverelInstancesPath_ += @"\";
+            // The file name is always instances.xml inside the given folder.
+            if (!braverelInstancesPath_.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+                braverelInstancesPath_ += System.IO.Path.DirectorySeparatorChar;
 
             _filename = braverelInstancesPath_ + "instances.xml";
 
@@ -66,8 +75,8 @@ namespace BRAVEREL
 
         public BRAVERELInstances(string braverelInstancePath_, string braverelDeviceTypesPath_)
         {
-            if (!braverelInstancePath_.EndsWith(@"\"))
-                braverelInstancePath_ += @"\";
+            if (!braverelInstancePath_.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+                braverelInstancePath_ += System.IO.Path.DirectorySeparatorChar;
 
             _filename = braverelInstancePath_ + "instances.xml";
 
@@ -313,14 +322,29 @@ namespace BRAVEREL
                     attribute = xmlDoc.CreateAttribute("location");
                     attribute.Value = instance.Location;
                     node.Attributes.Append(attribute);
-                    attribute = xmlDoc.CreateAttribute("ref");
-                    // Throws if an instance has no reference. Group items and extra attributes are
-                    // not written, so they are lost on save.
-                    attribute.Value = instance.Reference.ToString();
-                    node.Attributes.Append(attribute);
+                    // A composite instance has no reference, so no ref is written for it.
+                    if (instance.Reference != null)
+                    {
+                        attribute = xmlDoc.CreateAttribute("ref");
+                        attribute.Value = instance.Reference.ToString();
+                        node.Attributes.Append(attribute);
+                    }
                     attribute = xmlDoc.CreateAttribute("alt_id");
                     attribute.Value = instance.AltID;
                     node.Attributes.Append(attribute);
+                    foreach (KeyValuePair<string, string> extra in instance.ExtraAttributes)
+                    {
+                        attribute = xmlDoc.CreateAttribute(extra.Key);
+                        attribute.Value = extra.Value;
+                        node.Attributes.Append(attribute);
+                    }
+                    foreach (BRAVERELCompositeInstanceGroupItem groupItem in instance.GroupItems)
+                    {
+                        XmlElement group = xmlDoc.CreateElement("group");
+                        group.SetAttribute("id", groupItem.Id);
+                        group.SetAttribute("instance", groupItem.Instance);
+                        node.AppendChild(group);
+                    }
 
                     rootNode.AppendChild(node);
                 }
