@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BRAVEREL;
 using Xunit;
 
@@ -166,6 +167,50 @@ namespace Braverel.Tests
             Assert.Null(reread.GetInstance("grp").Reference);
             Assert.Equal("red", reread.GetInstance("mix1").SeekExtraAttribute("colour"));
             Assert.Equal("m1 Studio", reread.GetInstance("mix1").AltID + " " + reread.GetInstance("mix1").Location);
+        }
+
+        private static string ReadShared(string path_)
+        {
+            using (StreamReader reader = new StreamReader(new FileStream(path_, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void WritesAndRollsOverLogFiles()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(_dir, "cwd")).FullName;
+            try
+            {
+                BRAVERELLogFile local = new BRAVERELLogFile("local");
+                Assert.Equal(Environment.CurrentDirectory, Path.GetDirectoryName(local.Filename));
+                local.Close();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+
+            BRAVERELLogFile log = new BRAVERELLogFile("drv", 7, 1u, _dir);
+            string first = log.Filename, archived = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            log.OnArchive += (sender_, e_) => { archived = e_.NewFilename; done.Set(); };
+            Assert.EndsWith("_drv_7.log", first);
+            Assert.Equal(_dir, Path.GetDirectoryName(first));
+            Assert.True(log.Write("hello"));
+            log.Flush();
+            Assert.EndsWith("   hello", ReadShared(first).TrimEnd());
+
+            Assert.True(done.WaitOne(5000));
+            Thread.Sleep(100);
+            Assert.True(log.Write(new[] { "after", "roll" }));
+            log.Close();
+            Assert.False(log.Write("closed"));
+            Assert.Equal(archived, log.Filename);
+            Assert.EndsWith("Automatic closing of log, log will continue in \"" + archived + "\"", File.ReadAllText(first).TrimEnd());
+            Assert.EndsWith("   after  roll", File.ReadAllText(archived).TrimEnd());
         }
 
         [Fact]

@@ -123,8 +123,8 @@ namespace BRAVEREL
             if (System.IO.Directory.Exists(_directory) && driverName_.Length > 0)
             {
                 // The file name is built by plain concatenation, so the directory must end in a
-                // backslash.
-                if (!_directory.EndsWith(@"\")) _directory+= @"\";
+                // separator.
+                if (!_directory.EndsWith(Path.DirectorySeparatorChar.ToString())) _directory+= Path.DirectorySeparatorChar;
                 _filename = driverName_ + _infoDriverNumber + ".log";
 
                 // Stamp the current date/time at the front of the filename
