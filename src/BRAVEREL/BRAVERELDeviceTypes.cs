@@ -19,7 +19,7 @@ namespace BRAVEREL
 
         public BRAVERELDeviceTypes(string filePath_, System.Collections.Generic.List<BRAVERELDeviceInstance> instances_)
         {
-            // A trailing backslash is added so that the type name can be appended directly to
+            // A trailing separator is added so that the type name can be appended directly to
             // build the file name.
             if (!(filePath_.EndsWith(Path.DirectorySeparatorChar.ToString())))
             {
