@@ -21,10 +21,10 @@ namespace GarlaTix.INIFile
 		private bool _writeDefaultNonExistentSetting = false;
 		private bool _readOnly = false;
 		/// <summary>
-		/// Not anchored, so a bracketed name anywhere on a line is listed. Names with other
+		/// Anchored to the start of the line, so only a header line is listed. Names with other
 		/// characters, such as spaces, are not.
 		/// </summary>
-		private Regex _sectionCheck = new Regex(@"\[([A-Za-z0-9-_]+)\]");
+		private Regex _sectionCheck = new Regex(@"^\[([A-Za-z0-9-_]+)\]");
 
 		public INIFileWrangler(string filename_, bool share_)
 		{
@@ -232,7 +232,7 @@ namespace GarlaTix.INIFile
 					// Lines are not trimmed, so "Key = v" does not match "Key".
 					if (currentLine.StartsWith(setting_ + "=", strCompare) )
 					{
-						retVal = currentLine.Split(new char[] {'='});
+						retVal = currentLine.Split(new char[] {'='}, 2);
 						return retVal[1];
 					}
 				}
@@ -533,7 +533,7 @@ namespace GarlaTix.INIFile
 				foreach (string iniLine in linesInSection)
 				{
 					// The setting name is the text before the first '='. The first match wins.
-					splitIniLine = iniLine.Split(new char[] { '=' });
+					splitIniLine = iniLine.Split(new char[] { '=' }, 2);
 					if (caseSensitive_)
 						strCompare = StringComparison.CurrentCulture;
 					else

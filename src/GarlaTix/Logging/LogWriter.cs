@@ -213,23 +213,23 @@ namespace GarlaTix.Logging
 			switch (Mode)
 			{
 				case LogFileNameFormat.Daily_NoRotation:
-					currentFile = filePath + "\\" + fileName + now.ToString(".yyyyMMdd");
+					currentFile = Path.Combine(filePath, fileName + now.ToString(".yyyyMMdd"));
 					MTO = Timer.MidnightTimerInterval.Midnightly;
 					break;
 				case LogFileNameFormat.Daily_MonthlyRotation:
 					// The name repeats each month, for example "DEV_007.05" on the fifth. openFile
 					// deletes the stale copy from the previous month.
-					currentFile = filePath + "\\" + fileName + now.ToString(".dd");
+					currentFile = Path.Combine(filePath, fileName + now.ToString(".dd"));
 					MTO = Timer.MidnightTimerInterval.Midnightly;
 					break;
 				case LogFileNameFormat.Hourly_DailyRotation:
 					// The name repeats each day, for example "DEV_007.14" for the 14:00 hour.
 					// openFile deletes yesterday's copy.
-					currentFile = filePath + "\\" + fileName + now.ToString(".HH");
+					currentFile = Path.Combine(filePath, fileName + now.ToString(".HH"));
 					MTO = Timer.MidnightTimerInterval.Hourly;
 					break;
 				case LogFileNameFormat.Hourly_NoRotation:
-					currentFile = filePath + "\\" + fileName + now.ToString("_yyyyMMdd.HH");
+					currentFile = Path.Combine(filePath, fileName + now.ToString("_yyyyMMdd.HH"));
 					MTO = Timer.MidnightTimerInterval.Hourly;
 					break;
 				default:

@@ -321,6 +321,7 @@ namespace GarlaTix.Logging
                 {
                     Stop();
                 }
+                base.Dispose(disposing);
             }
             disposed = true;
         }
