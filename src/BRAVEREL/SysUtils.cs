@@ -48,6 +48,21 @@ namespace Braverel
 			Join
 		}
 
+		public enum INILineType
+		{
+			Unknown,
+			Section,
+			Comment,
+			Setting,
+			Blank
+		}
+
+		public enum EpochTimeEndType
+		{
+			UnixEpochEnd,
+			VideoIPathInfinite
+		}
+
 		public enum EscapeSequenceInterpretationType
 		{
 			None,

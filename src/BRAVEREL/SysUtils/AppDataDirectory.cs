@@ -33,13 +33,13 @@ namespace Braverel.SysUtils
 
       if ( _author.Length > 0 ) {
 
-        _path = _path + _author + "\\";
+        _path = _path + _author + System.IO.Path.DirectorySeparatorChar;
 
       }
 
       if ( _applicationTitle.Length > 0 ) {
 
-        _path = _path + _applicationTitle + "\\";
+        _path = _path + _applicationTitle + System.IO.Path.DirectorySeparatorChar;
 
       }
 

@@ -62,11 +62,11 @@ namespace Braverel.SysUtils
     /// </summary>
     private void Initialise( DateTime startTime_, DateTime? endTime_ = null, EpochTimeEndType? endType_ = null ) {
 
-      _start = (long)( startTime_.ToUniversalTime() - new DateTime( 1970, 1, 1, 0, 0, 0 ).ToUniversalTime() ).TotalSeconds;
+      _start = (long)( startTime_.ToUniversalTime() - new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).ToUniversalTime() ).TotalSeconds;
 
       if ( endTime_ != null ) {
 
-        _end = (long)( ( (DateTime)endTime_ ).ToUniversalTime() - new DateTime( 1970, 1, 1, 0, 0, 0 ).ToUniversalTime() ).TotalSeconds;
+        _end = (long)( ( (DateTime)endTime_ ).ToUniversalTime() - new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).ToUniversalTime() ).TotalSeconds;
 
       }
       else if ( endType_ != null ) {

@@ -487,13 +487,11 @@ namespace Braverel.SysUtils
             {
                 bool ret = section.Settings.Remove(key_);
 
-                // In disk mode the result of Save is returned; _edited is still false at that
-                // point, so nothing is written and false is returned even though the key was
-                // removed.
+                _edited = true;
+
+                // In disk mode the result of Save is returned.
                 if (ret && _writeMode == WriteMode.Disk)
                     return Save();
-
-                _edited = true;
                     
                 return ret;
             }
@@ -507,10 +505,10 @@ namespace Braverel.SysUtils
             {
                 _sections.Remove(section);
 
+                _edited = true;
+
                 if (_writeMode == WriteMode.Disk)
                     return Save();
-
-                _edited = true;
 
                 return true;
             }
@@ -597,7 +595,7 @@ namespace Braverel.SysUtils
                 {   
                     if (section.IsValid)
                     {
-                        if (lines.Count > 0)
+                        if (lines.Count > 0 && lines[lines.Count - 1].Length > 0)
                             lines.Add(string.Empty);	// add space between each section
                         foreach (string line in section.ToText)
                             lines.Add(line);

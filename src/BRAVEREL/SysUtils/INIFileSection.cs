@@ -70,7 +70,7 @@ namespace Braverel.SysUtils
             INILineType type = line_.Trim().Length == 0 ? INILineType.Blank : INILineType.Comment;
 
             // The position is the number of lines already stored in this section, e.g. two
-            // settings and one comment give 3, the index the line is later re-inserted at.
+            // settings and one comment give 3: the line is later re-inserted after that many lines.
             int index = _settings.Count + _comments.Count;
             // Blank lines are keyed by the bare index; comments are keyed as "{index}" plus their
             // text, so two identical comments at different positions still get distinct keys.
@@ -146,7 +146,7 @@ namespace Braverel.SysUtils
                         {
                             case INILineType.Blank:
                                 if (int.TryParse(kvp.Key, out lineToInsertAt))
-                                    text.Insert(lineToInsertAt, string.Empty);
+                                    text.Insert(Math.Min(lineToInsertAt + 1, text.Count), string.Empty);
                                 break;
                             case INILineType.Comment:
                                 // comment keys are formatted like "{x}" followed by the comment text
@@ -155,7 +155,7 @@ namespace Braverel.SysUtils
                                 {
                                     string temp = kvp.Key.Substring(1, rightBracket - 1);
                                     if (int.TryParse(temp, out lineToInsertAt))
-                                        text.Insert(rightBracket, kvp.Key.Substring(rightBracket + 1));
+                                        text.Insert(Math.Min(lineToInsertAt + 1, text.Count), kvp.Key.Substring(rightBracket + 1));
                                 }
                                 break;
                         }

@@ -9,20 +9,8 @@ namespace Braverel.SysUtils
   /// </summary>
   public static class SpecialDirectory {
 
-    private static string IncludeTrailingBackslash(string path_) {
-
-      if ((path_.Length > 0) && (!path_.EndsWith("\\"))) {
-
-        path_ += "\\";
-
-      }
-
-      return path_;
-
-    }
-
     /// <summary>
-    /// Maps an extended value to the plain enum. Values below 8 keep their number, values 9 to 24
+    /// Maps an extended value to the plain enum. Values below 8 keep their number, values 9 to 25
     /// shift down by one to close the gap left by Install at 8. Example: 9 (Internet Cache) becomes
     /// 8.
     /// </summary>
@@ -30,14 +18,14 @@ namespace Braverel.SysUtils
 
                 int i = (int)special_;
 
-                // 8 (Install) and anything from 25 up (Windows, Custom and beyond) fall through to
-                // the exception.
+                // 8 (Install) and anything from 26 up (Custom and beyond) fall through to the
+                // exception.
                 if( i < 8 ) {
 
                         return (SpecialDir)i;
 
                 }
-                else if( ( i > 8 ) && ( i < 25 ) ) {
+                else if( ( i > 8 ) && ( i < 26 ) ) {
 
                             return (SpecialDir)( i - 1 );
 
@@ -160,24 +148,24 @@ namespace Braverel.SysUtils
 
     public static string GetWithTrailingBackslash( SpecialDir specialDirectory_ ) {
 
-      return ( IncludeTrailingBackslash(
+      return ( DirFuncs.IncludeTrailingBackslash(
         Get( specialDirectory_ ) ) );
 
     }
 
     /// <summary>
-    /// Folder holding the running process's main executable, with no trailing backslash.
+    /// Folder holding the program's entry assembly, with no trailing backslash.
     /// </summary>
     public static string Get() {
 
       return ( System.IO.Path.GetDirectoryName(
-        System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName ) );
+        System.Reflection.Assembly.GetEntryAssembly().Location ) );
 
     }
 
     public static string GetWithTrailingBackslash() {
 
-      return ( IncludeTrailingBackslash( Get() ) );
+      return ( DirFuncs.IncludeTrailingBackslash( Get() ) );
 
     }
 
@@ -344,8 +332,7 @@ namespace Braverel.SysUtils
 
       List<string> names = new List<string>();
 
-      // Templates is treated as the last SpecialDir, so Windows is left out of this list.
-      for ( SpecialDir specialDir = SpecialDir.ApplicationData; specialDir <= SpecialDir.Templates; specialDir++ ) {
+      for ( SpecialDir specialDir = SpecialDir.ApplicationData; specialDir <= SpecialDir.Windows; specialDir++ ) {
 
         names.Add( GetName( specialDir ) );
 

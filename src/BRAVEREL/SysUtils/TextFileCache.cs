@@ -20,6 +20,7 @@ namespace Braverel.SysUtils
         private string[] _filesList;
 
         private long _size = 0;
+        private Dictionary<string, long> _sizes = new Dictionary<string, long>();
 
         public TextFileCache()
         {
@@ -65,10 +66,22 @@ namespace Braverel.SysUtils
 
             foreach (string key_ in removeKeys)
             {
-                this._files.Remove(key_);
+                this.RemoveFile(key_);
             }
 
             this.UpdateFilesList();
+        }
+
+        private void RemoveFile(string filename_)
+        {
+            long size_;
+            if (this._sizes.TryGetValue(filename_, out size_))
+            {
+                this._size -= size_;
+                this._sizes.Remove(filename_);
+            }
+
+            this._files.Remove(filename_);
         }
 
         private void UpdateFilesList()
@@ -124,20 +137,18 @@ namespace Braverel.SysUtils
         {
             if (File.Exists(filename_))
             {
-                if (0 < this._maxSize)
-                {
-                    // When the cache is full, one entry is evicted before the new file is loaded.
-                    if (this._files.Count == this._maxSize)
-                    {
-                        this.Remove(1);
-                    }
-                }
-
                 KeyValuePair<string, string[]>? file_ = this.Find(filename_);
                 if (!file_.HasValue)
                 {
+                    // When the cache is full, one entry is evicted before the new file is loaded.
+                    if (0 < this._maxSize && this._files.Count == this._maxSize)
+                    {
+                        this.Remove(1);
+                    }
+
                     CachedTextFile localCachedFile = new CachedTextFile(filename_);
                     this._size += localCachedFile.Size;
+                    this._sizes[filename_] = localCachedFile.Size;
                     this._files.Add(filename_, localCachedFile.Content);
                     this.UpdateFilesList();
 
@@ -196,6 +207,8 @@ namespace Braverel.SysUtils
         public void ClearData()
         {
             this._files.Clear();
+            this._sizes.Clear();
+            this._size = 0;
             this._content = null;
             this._filesList = null;
         }
@@ -208,7 +221,7 @@ namespace Braverel.SysUtils
                 return false;
             }
 
-            this._files.Remove(file_.Value.Key);
+            this.RemoveFile(file_.Value.Key);
             this.UpdateFilesList();
 
             return true;
@@ -248,15 +261,13 @@ namespace Braverel.SysUtils
             {
                 if (this._maxSize != value)
                 {
-                    uint tempMaxSize_ = this._maxSize;
-
                     this._maxSize = value;
 
-                    if (tempMaxSize_ > this._maxSize)
+                    if (0 < this._maxSize && this._files.Count > this._maxSize)
                     {
-                        // Lowering the limit removes the difference, not the excess. Going from 10
-                        // to 6 removes four entries from the front of FilesList.
-                        this.Remove(tempMaxSize_ - _maxSize);
+                        // Lowering the limit removes the entries past it from the front of
+                        // FilesList.
+                        this.Remove((uint)this._files.Count - _maxSize);
                     }
                 }
             }
