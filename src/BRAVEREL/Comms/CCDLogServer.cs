@@ -308,7 +308,8 @@ namespace Braverel.Comms
                     }
                 }
             }
-            // append any leftover data to the last message
+            // append any unread data after the last LF to the last message
+            message_ = tmpBuffer_.SubBuffer(srcIndex_);
             if((null != message_) && 
                 (0 < message_.Length) &&
                 (0 < _items.Count))
@@ -384,6 +385,7 @@ namespace Braverel.Comms
         #region Event Management and Public Control
         private void Execute()
         {
+            String missing_ = null;
             if (FilesExist())
             {
                 String error_;
@@ -399,24 +401,29 @@ namespace Braverel.Comms
                     _onInitialised(this, args_);
                     return;
                 }
+                // The connection logs are read before parsing, so they are there whether
+                // initialisation is signalled at the first hour boundary in ReadData or below.
+                if (0 < _braverelLogFilenames.Count)
+                { ReadBRAVERELLogFiles(); }
                 // Parsing runs only while the status is still Initialising, so a Stop issued
                 // before this point skips it.
                 if (ReplayStatus.Initialising == _status)
                 { ReadData(); }
             }
+            else
+            { missing_ = _braverelLogFilenames.Concat(_sourceFilenames).FirstOrDefault(f => !File.Exists(f)); }
             _status = ReplayStatus.Stopped;
             // Initialisation may already have been signalled at the first hour boundary in
-            // ReadData. In that case the connection log files are not read here and no second
-            // OnInitialised is raised.
+            // ReadData. In that case no second OnInitialised is raised.
             if ((!_initialised) && 
                 (null != _onInitialised))
             {
                 _initialised = true;
-                if (0 < _braverelLogFilenames.Count)
-                { ReadBRAVERELLogFiles(); }
                 InitialisedEventArgs args_ = new InitialisedEventArgs();
                 args_.Count = _items.Count;
                 args_.ConnectionDataItems = _connectionItems;
+                if (null != missing_)
+                { args_.ErrorMessage = "\"" + missing_ + "\" not found."; }
                 _onInitialised(this, args_);
             }
         }
@@ -520,6 +527,7 @@ namespace Braverel.Comms
                 if (ReplayStatus.Ready >= _status)
                 {
                     _queue = new Queue<CCDLogServerItem>();
+                    _nextQueuedItem = null;
                     foreach (CCDLogServerItem item_ in _items)
                     { _queue.Enqueue(item_); }
                     _status = ReplayStatus.Playing;
@@ -537,6 +545,7 @@ namespace Braverel.Comms
                             return ReplayResult.Failure;
                         }
                         _replayTimer = new System.Timers.Timer();
+                        _replayTimer.AutoReset = false;
                         // With no previous item the first message goes out after 1 ms.
                         if (null == lastTime_)
                         { _replayTimer.Interval = 1; }
@@ -599,7 +608,10 @@ namespace Braverel.Comms
                         }
                     }
                     else
-                    { return ReplayResult.SuccessEof; }
+                    {
+                        _status = ReplayStatus.Stopped;
+                        return ReplayResult.SuccessEof;
+                    }
                 }
             }
             return ReplayResult.CallbackNotDefined;
@@ -611,9 +623,9 @@ namespace Braverel.Comms
         /// </summary>
         public void OpenLogServer()
         {
+            _status = ReplayStatus.Initialising;
             Thread thread_ = new Thread(new ThreadStart(Execute));
             thread_.Start();
-            _status = ReplayStatus.Initialising;
         }
 
         public void CloseLogServer()
@@ -845,7 +857,7 @@ namespace Braverel.Comms
                     {
                         DateTime dt_ = _items[_items.Count - 1].TimeStamp;
                         TimeSpan ts_ = dt_.Subtract(_items[0].TimeStamp);
-                        DateTime rt_ = DateTime.Now;
+                        DateTime rt_ = _startTime.Value;
                         DateTime et_ = rt_.Add(ts_);
                         return et_.ToString();
                     }
@@ -967,7 +979,7 @@ namespace Braverel.Comms
         public List<ConnectionDataItem> ConnectionDataItems;
         public Boolean MoreToFollow;
         /// <summary>
-        /// Stays empty unless reading the source files failed.
+        /// Stays empty unless a log file was missing or reading the source files failed.
         /// </summary>
         public string ErrorMessage = string.Empty;
     }

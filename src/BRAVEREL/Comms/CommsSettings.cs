@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.Linq;
 
 using Braverel.XML;
-using Braverel.Timing;
 
 namespace Braverel.Comms {
     /// <summary>
@@ -115,7 +114,7 @@ namespace Braverel.Comms {
                 }
                 // An exact match on the given text is checked before the COM-prefixed form for
                 // each listed port.
-                foreach (string sPort in SystemSerialPorts.GetSystemSerialPorts()) {
+                foreach (string sPort in CommsSerialSettings.SystemSerialPorts) {
                     isFound = sPort.Equals(_host);
                     if (!isFound && composite.Length > 0) {
                         isFound = sPort.Equals(composite);

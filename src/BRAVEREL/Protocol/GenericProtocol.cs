@@ -20,15 +20,15 @@ namespace Braverel.Protocol
                 {
                     case TransmissionMode.Rx:
                         // The stored mode depends on the runtime type: a GenericRXProtocol stores
-                        // TxRx for Rx and Rx otherwise, while every other class always ends up as
+                        // TxRx for TxRx and Rx otherwise, while every other class always ends up as
                         // Tx.
-                        _mode = (this is GenericRXProtocol) ? TransmissionMode.TxRx : TransmissionMode.Tx;
+                        _mode = (this is GenericRXProtocol) ? TransmissionMode.Rx : TransmissionMode.Tx;
                         break;
                     case TransmissionMode.Tx:
                         _mode = (this is GenericRXProtocol) ? TransmissionMode.Rx : TransmissionMode.Tx;
                         break;
                     case TransmissionMode.TxRx:
-                        _mode = (this is GenericRXProtocol) ? TransmissionMode.Rx : TransmissionMode.Tx;
+                        _mode = (this is GenericRXProtocol) ? TransmissionMode.TxRx : TransmissionMode.Tx;
                         break;
                     default:
                         break;
