@@ -298,7 +298,7 @@ namespace Stubs
             {
                 object parent = Get(hwnd, "Parent");
                 IntPtr handle_ = (IntPtr)Get(hwnd, "Handle");
-                if ((parent_ == IntPtr.Zero ? parent == null : parent != null && (IntPtr)Get(parent, "Handle") == parent_) && Control.FromHandle(handle_) != parking_)
+                if ((parent_ == IntPtr.Zero ? parent == null : parent != null && (IntPtr)Get(parent, "Handle") == parent_) && Hwnd(handle_) != null && Control.FromHandle(handle_) != parking_)
                 {
                     found_.Add(handle_);
                     if (deep_)
@@ -336,9 +336,11 @@ namespace Stubs
             return count_;
         }
 
+        // A window being destroyed stays in Mono's table until X confirms; it is gone already.
         private static object Hwnd(IntPtr hwnd_)
         {
-            return hwnd_ == IntPtr.Zero ? null : _hwndType.GetMethod("ObjectFromHandle", ANY).Invoke(null, new object[] { hwnd_ });
+            object hwnd = hwnd_ == IntPtr.Zero ? null : _hwndType.GetMethod("ObjectFromHandle", ANY).Invoke(null, new object[] { hwnd_ });
+            return hwnd == null || (bool)_hwndType.GetField("zombie", ANY).GetValue(hwnd) ? null : hwnd;
         }
 
         private static object Get(object target_, string property_)

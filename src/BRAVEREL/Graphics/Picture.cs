@@ -227,15 +227,17 @@ namespace Braverel.Graphics
         static public Picture WindowShot(IntPtr handle_)
         {
             SysUtils.RECT rc;
-            // The window's on-screen rectangle is copied, so overlapping windows show up and a
-            // minimised window gives a zero or negative size, which ends in null.
-            SysUtils.WinAPI.GetWindowRect(handle_, out rc);
-
-            int width = rc.Right - rc.Left;
-            int height = rc.Bottom - rc.Top;
 
             try
             {
+                // The window's on-screen rectangle is copied, so overlapping windows show up and a
+                // minimised window gives a zero or negative size, which ends in null.
+                if (!SysUtils.WinAPI.GetWindowRect(handle_, out rc))
+                    return null;
+
+                int width = rc.Right - rc.Left;
+                int height = rc.Bottom - rc.Top;
+
                 Bitmap bmp = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                 System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp);
 
