@@ -117,6 +117,11 @@ namespace Stubs
             WaitHandle done_ = (WaitHandle)Get(pending_.Result, "AsyncWaitHandle");
             while (!done_.WaitOne(0))
             {
+                if (!owner_.IsAlive)
+                {
+                    // As on Windows, a thread that ends without answering gives 0.
+                    return IntPtr.Zero;
+                }
                 // While waiting, run what other threads send to this thread's windows (as Windows does).
                 PendingCall mine_;
                 lock (_pending)
@@ -124,7 +129,7 @@ namespace Stubs
                     mine_ = _pending.FirstOrDefault(p_ => p_.Owner == Thread.CurrentThread);
                     if (mine_ == null && !done_.WaitOne(0))
                     {
-                        Monitor.Wait(_pending);
+                        Monitor.Wait(_pending, 100);
                     }
                 }
                 if (mine_ != null)
@@ -140,7 +145,7 @@ namespace Stubs
             public readonly Thread Owner;
             public readonly object Result;
             private readonly Func<object> _call;
-            private int _taken;
+            private bool _taken;
 
             public PendingCall(Thread owner_, Func<object> call_, object result_)
             {
@@ -154,10 +159,11 @@ namespace Stubs
             {
                 lock (_pending)
                 {
-                    if (Interlocked.Exchange(ref _taken, 1) != 0)
+                    if (_taken)
                     {
                         return;
                     }
+                    _taken = true;
                     _pending.Remove(this);
                 }
                 try
