@@ -56,6 +56,7 @@ namespace Braverel.Tests
             using (Form form = new Form { BackColor = Color.Lime, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(40, 50, 120, 90) })
             {
                 form.Show();
+                form.Refresh();
                 Application.DoEvents();
                 Bitmap shot = Picture.WindowShot(form.Handle).ToBitmap;
                 Assert.Equal(form.Size, shot.Size);
