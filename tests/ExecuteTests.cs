@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Braverel.Comms;
+using Braverel.Debug;
 using Braverel.Execute;
 using Xunit;
 
@@ -115,6 +117,18 @@ namespace Braverel.Tests
             Assert.False(second);
             SingleApplicationInstance.Close();
             Assert.Null(SingleApplicationInstance.Mutex);
+        }
+
+        [Fact]
+        public void QueuesTxRxMessagesWhileNoDisplayRuns()
+        {
+            BRAVERELTxRxLogDisplayApplication display = new BRAVERELTxRxLogDisplayApplication();
+            Assert.False(display.IsRunning);
+            Assert.False(display.Write(new OnTxRxDebugEventArgs { IsTx = true, Message = "tx" }, "app"));
+            Assert.False(display.Write(new OnTxRxDebugEventArgs { IsTx = false, Message = "rx" }, "app"));
+            Assert.False(display.ProcessQueue());
+            display.ClearQueue();
+            Assert.True(display.ProcessQueue());
         }
     }
 }

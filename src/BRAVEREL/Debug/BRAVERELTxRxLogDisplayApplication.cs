@@ -17,7 +17,7 @@ namespace Braverel.Debug
         /// The display is found by this process name. The window handle is then taken from that
         /// process.
         /// </summary>
-        private const string NAME = @"BRAVERELTxRxLogDisplay.vshost";
+        private const string NAME = @"BRAVERELTxRxLogDisplay";
         private Queue<TxRxDebugData> _queue = new Queue<TxRxDebugData>();
         private BRAVERELTxRxLogDisplayWindowsMessages _braverelTxRxMessages = new BRAVERELTxRxLogDisplayWindowsMessages();
         private HwndInfo _info;
@@ -74,12 +74,12 @@ namespace Braverel.Debug
                     Marshal.Copy(ptr, bytes, 0, size);
 
                     // wParam carries 0 when the direction is unknown, 1 for transmit and 2 for
-                    // receive. Only the unknown value selects the Tx message id; both 1 and 2 use
+                    // receive. Only 1 selects the Tx message id; 0 and 2 use
                     // the Rx message id.
                     int isTx = !message_.IsTx.HasValue ? 0 : (message_.IsTx.Value) ? 1 : 2;
 
                     IntPtr result = WinAPI.SendMessage(_info.Hwnd, 
-                        isTx == 0 ? _braverelTxRxMessages.BraverelTxMessage : _braverelTxRxMessages.BraverelRxMessage, 
+                        isTx == 1 ? _braverelTxRxMessages.BraverelTxMessage : _braverelTxRxMessages.BraverelRxMessage, 
                         (IntPtr)isTx, ptr);
 
                     // Only a reply of exactly 1 from the display counts as delivered.

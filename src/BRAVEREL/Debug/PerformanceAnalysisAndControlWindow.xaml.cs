@@ -195,7 +195,7 @@ namespace Braverel.Debug
                 {
                     tbPkCpuPct.FontWeight = FontWeights.Normal;
                     tbPkCpuPct.Foreground = Brushes.Orange;
-                    pbPkCpu.Foreground = Brushes.Red;
+                    pbPkCpu.Foreground = Brushes.Orange;
                 }
                 else
                 {
