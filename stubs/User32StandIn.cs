@@ -31,6 +31,7 @@ namespace Stubs
         private delegate int TextHandler(IntPtr hwnd_, IntPtr buffer_, int maxCount_);
         private delegate uint NameHandler(IntPtr name_);
         private delegate uint ProcessHandler(IntPtr hwnd_, IntPtr processId_);
+        private delegate int IconHandler(IntPtr icon_);
 
         [DllImport("user32.dll")] private static extern void SendMessageSetHandler(SendHandler handler_);
         [DllImport("user32.dll")] private static extern void GetWindowPlacementSetHandler(WindowHandler handler_);
@@ -41,6 +42,7 @@ namespace Stubs
         [DllImport("user32.dll")] private static extern void RegisterWindowMessageSetHandler(NameHandler handler_);
         [DllImport("user32.dll")] private static extern void GetWindowRectSetHandler(WindowHandler handler_);
         [DllImport("user32.dll")] private static extern void GetWindowThreadProcessIdSetHandler(ProcessHandler handler_);
+        [DllImport("user32.dll")] private static extern void DestroyIconSetHandler(IconHandler handler_);
         [DllImport("user32.dll")] private static extern int CallEnumProc(IntPtr callback_, IntPtr hwnd_, IntPtr lParam_);
 
         private static readonly Assembly _forms = typeof(Control).Assembly;
@@ -75,7 +77,8 @@ namespace Stubs
                 TextHandler text_ = (hwnd_, buffer_, max_) => CopyText(Text(hwnd_), buffer_, max_);
                 NameHandler register_ = OnRegisterWindowMessage;
                 ProcessHandler process_ = OnGetWindowThreadProcessId;
-                _handlers.AddRange(new Delegate[] { send_, placement_, rect_, enum_, enumChild_, className_, text_, register_, process_ });
+                IconHandler destroyIcon_ = icon_ => Shell32StandIn.DestroyIcon(icon_) ? 1 : 0;
+                _handlers.AddRange(new Delegate[] { send_, placement_, rect_, enum_, enumChild_, className_, text_, register_, process_, destroyIcon_ });
                 SendMessageSetHandler(send_);
                 GetWindowPlacementSetHandler(placement_);
                 GetWindowRectSetHandler(rect_);
@@ -85,6 +88,7 @@ namespace Stubs
                 GetWindowTextSetHandler(text_);
                 RegisterWindowMessageSetHandler(register_);
                 GetWindowThreadProcessIdSetHandler(process_);
+                DestroyIconSetHandler(destroyIcon_);
             }
         }
 

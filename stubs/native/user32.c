@@ -15,6 +15,7 @@ FORWARD(int, GetWindowText, (intptr_t hwnd, char *text, int maxCount), (hwnd, te
 FORWARD(unsigned int, RegisterWindowMessage, (const char *name), (name))
 FORWARD(int, GetWindowRect, (intptr_t hwnd, void *rect), (hwnd, rect))
 FORWARD(unsigned int, GetWindowThreadProcessId, (intptr_t hwnd, unsigned int *processId), (hwnd, processId))
+FORWARD(int, DestroyIcon, (intptr_t icon), (icon))
 
 /* Lets the managed side call the callback EnumWindows / EnumChildWindows were given. */
 int CallEnumProc(int (*callback)(intptr_t, intptr_t), intptr_t hwnd, intptr_t lParam) { return callback(hwnd, lParam); }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using Braverel.SysUtils;
 
 namespace Braverel.Graphics
 {
@@ -66,14 +67,6 @@ namespace Braverel.Graphics
 
 
 		#region helper functions
-
-		private static string IncludeTrailingBackslash(string path_)
-		{
-		    if (path_.Length > 0 && !path_.EndsWith("\\"))
-		        path_ += "\\";
-
-			return path_;
-		}
 
 		private void DeleteTempFile()
 		{
@@ -250,7 +243,7 @@ namespace Braverel.Graphics
 		private bool _isValidUrl;
 		private bool _tryRoot;
 
-		private string _filename = IncludeTrailingBackslash(System.IO.Path.GetTempPath()) + "5fc58084-29e4-48fe-b38c-c90ed2c8247e.tmp";
+		private string _filename = DirFuncs.IncludeTrailingBackslash(System.IO.Path.GetTempPath()) + "5fc58084-29e4-48fe-b38c-c90ed2c8247e.tmp";
 		private string _url = String.Empty;
 		private string _urlRoot = String.Empty;
 

@@ -167,8 +167,8 @@ namespace Braverel.SysUtils
             if (string.IsNullOrEmpty(_target))
                 return base.ToString();
             string name = _target;
-            // Shows only the last backslash-separated part of the target path.
-            int fs = name.LastIndexOf('\\');
+            // Shows only the last part of the target path.
+            int fs = name.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             if (fs > -1)
                 name = name.Substring(fs+1);
             return name; 
