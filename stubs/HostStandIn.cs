@@ -308,26 +308,30 @@ namespace Stubs
         }
 
         /// <summary>
-        /// Sends to the client's window (wrapped in 2074 when UseCopyData) and returns its answer.
+        /// Sends a notification to the client's window (wrapped in 2074 when UseCopyData). Clients answer every
+        /// notification with 1; a window that is gone answers 0 and is dropped with all its connections.
         /// </summary>
-        private int Deliver(Connection c_, int msg_, int wParam_, int lParam_, string text_)
+        private bool Deliver(Connection c_, int msg_, int wParam_, int lParam_, string text_)
         {
-            if (!UseCopyData)
+            int ticket = 0;
+            if (UseCopyData)
             {
-                return Send(c_.Window, msg_, wParam_, lParam_, text_);
+                lock (_lock)
+                {
+                    ticket = _nextTicket++;
+                    _tickets[ticket] = (msg_, wParam_, lParam_, text_);
+                }
             }
-            int ticket;
-            lock (_lock)
-            {
-                ticket = _nextTicket++;
-                _tickets[ticket] = (msg_, wParam_, lParam_, text_);
-            }
-            int result = Send(c_.Window, 2074, msg_, ticket, null);
+            int result = UseCopyData ? Send(c_.Window, 2074, msg_, ticket, null) : Send(c_.Window, msg_, wParam_, lParam_, text_);
             lock (_lock)
             {
                 _tickets.Remove(ticket);
             }
-            return result;
+            if (result == 0)
+            {
+                Drop(x_ => x_.Window == c_.Window);
+            }
+            return result != 0;
         }
 
         /// <summary>
@@ -388,37 +392,25 @@ namespace Stubs
 
         // ---- Playing the network ----
 
-        /// <summary>The network asks the device's info drivers to set a slot (2728). Returns how many drivers got it.</summary>
+        /// <summary>The network asks the device's info drivers to set a slot (2728). Returns how many drivers got it (live windows).</summary>
         public int RequestSlot(int device_, int slot_, string text_)
         {
             Connection[] drivers = Drivers(Kind.Id, device_);
-            foreach (Connection c in drivers)
-            {
-                Deliver(c, 2728, slot_, 0, text_);
-            }
-            return drivers.Length;
+            return drivers.Count(c_ => Deliver(c_, 2728, slot_, 0, text_));
         }
 
-        /// <summary>The network asks the device's router drivers for a route (2738). Returns how many drivers got it.</summary>
+        /// <summary>The network asks the device's router drivers for a route (2738). Returns how many drivers got it (live windows).</summary>
         public int RequestRoute(int device_, int dest_, int source_)
         {
             Connection[] drivers = Drivers(Kind.Grd, device_);
-            foreach (Connection c in drivers)
-            {
-                Deliver(c, 2738, dest_, source_, null);
-            }
-            return drivers.Length;
+            return drivers.Count(c_ => Deliver(c_, 2738, dest_, source_, null));
         }
 
         /// <summary>A user string to the device's drivers: 2730 to info drivers, 2740 to router drivers. Returns how many got it.</summary>
         public int SendUserString(int device_, string text_)
         {
             Connection[] drivers = Connections(x_ => x_.Kind != Kind.Csi && x_.Device == device_);
-            foreach (Connection c in drivers)
-            {
-                Deliver(c, c.Kind == Kind.Id ? 2730 : 2740, 0, 0, text_);
-            }
-            return drivers.Length;
+            return drivers.Count(c_ => Deliver(c_, c_.Kind == Kind.Id ? 2730 : 2740, 0, 0, text_));
         }
 
         /// <summary>The host closes: 2175 to every client (CSI and drivers), whose connections are then gone.</summary>
