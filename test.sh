@@ -30,7 +30,7 @@ fi
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
 log=$(mktemp)
-mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" "$out/Tests.dll" \
+timeout 1800 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" "$out/Tests.dll" \
   -noappdomain -parallel none "$@" 2>&1 | tee "$log"
 summary=$(grep -E 'Total: [0-9]+' "$log" | tail -n 1)
 rm -f "$log"
