@@ -22,6 +22,7 @@ namespace Stubs
 
         private const int WM_GETTEXT = 0x0D;
         private const int WM_GETTEXTLENGTH = 0x0E;
+        private const int WM_QUIT = 0x12, ClientMessage = 33;
         private const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
         private delegate IntPtr SendHandler(IntPtr hwnd_, IntPtr msg_, IntPtr wParam_, IntPtr lParam_);
@@ -48,6 +49,7 @@ namespace Stubs
         private static readonly Assembly _forms = typeof(Control).Assembly;
         private static readonly Type _hwndType = _forms.GetType("System.Windows.Forms.Hwnd");
         private static readonly Type _xplatUI = _forms.GetType("System.Windows.Forms.XplatUI");
+        private static readonly Type _x11Type = _forms.GetType("System.Windows.Forms.XplatUIX11");
         private static readonly Type _msgType = _forms.GetType("System.Windows.Forms.Msg");
         private static readonly Type _dataType = _forms.GetType("System.Windows.Forms.AsyncMethodData");
         private static readonly Type _resultType = _forms.GetType("System.Windows.Forms.AsyncMethodResult");
@@ -103,7 +105,12 @@ namespace Stubs
             {
                 return IntPtr.Zero;
             }
-            Func<object> call_ = () => _wndProc.Invoke(null, new object[] { hwnd_, Enum.ToObject(_msgType, msg_), wParam_, lParam_ });
+            Func<object> call_ = () =>
+            {
+                object result_ = _wndProc.Invoke(null, new object[] { hwnd_, Enum.ToObject(_msgType, msg_), wParam_, lParam_ });
+                MoveQuitTo(Get(hwnd, "Queue"));
+                return result_;
+            };
             if (owner_ == Thread.CurrentThread)
             {
                 return (IntPtr)call_();
@@ -142,6 +149,45 @@ namespace Stubs
                 }
             }
             return (IntPtr)_resultType.GetMethod("EndInvoke", ANY).Invoke(pending_.Result, null);
+        }
+
+        /// <summary>
+        /// Windows posts the WM_QUIT of PostQuitMessage (Application.ExitThread) to the calling thread's queue;
+        /// Mono's X11 driver posts it to the queue of the thread that opened the display (its FosterParent's).
+        /// After a window procedure has run on its thread, that thread's quit is moved to its own queue.
+        /// </summary>
+        private static void MoveQuitTo(object queue_)
+        {
+            IntPtr foster_ = (IntPtr)_x11Type.GetField("FosterParent", ANY).GetValue(null);
+            object fosterQueue_ = Get(_hwndType.GetMethod("ObjectFromHandle", ANY).Invoke(null, new object[] { foster_ }), "Queue");
+            if (fosterQueue_ == queue_)
+            {
+                return;
+            }
+            object posted_ = Field(fosterQueue_, "lqueue");
+            List<object> quits_ = new List<object>();
+            lock (posted_)
+            {
+                // Take every event out and put back all but the quits, in their order.
+                for (int i_ = (int)Get(posted_, "Count"); i_ > 0; i_--)
+                {
+                    object event_ = posted_.GetType().GetMethod("Dequeue", ANY).Invoke(posted_, null);
+                    object message_ = Field(event_, "ClientMessageEvent");
+                    bool quit_ = (int)Field(event_, "type") == ClientMessage && (IntPtr)Field(message_, "ptr1") == foster_ && (IntPtr)Field(message_, "ptr2") == (IntPtr)WM_QUIT;
+                    if (quit_)
+                    {
+                        quits_.Add(event_);
+                    }
+                    else
+                    {
+                        posted_.GetType().GetMethod("Enqueue", ANY).Invoke(posted_, new object[] { event_ });
+                    }
+                }
+            }
+            foreach (object quit_ in quits_)
+            {
+                queue_.GetType().GetMethod("EnqueueLocked", ANY).Invoke(queue_, new object[] { quit_ });
+            }
         }
 
         private sealed class PendingCall
@@ -346,16 +392,23 @@ namespace Stubs
             return count_;
         }
 
-        // A window being destroyed stays in Mono's table until X confirms; it is gone already.
+        // A window being destroyed stays in Mono's table until X confirms; it is gone already. So is a window
+        // whose thread has ended: Windows destroys a thread's windows when it ends.
         private static object Hwnd(IntPtr hwnd_)
         {
             object hwnd = hwnd_ == IntPtr.Zero ? null : _hwndType.GetMethod("ObjectFromHandle", ANY).Invoke(null, new object[] { hwnd_ });
-            return hwnd == null || (bool)_hwndType.GetField("zombie", ANY).GetValue(hwnd) ? null : hwnd;
+            object queue_ = hwnd == null ? null : Get(hwnd, "Queue");
+            return hwnd == null || (bool)_hwndType.GetField("zombie", ANY).GetValue(hwnd) || (queue_ != null && !((Thread)Get(queue_, "Thread")).IsAlive) ? null : hwnd;
         }
 
         private static object Get(object target_, string property_)
         {
             return target_.GetType().GetProperty(property_, ANY).GetValue(target_);
+        }
+
+        private static object Field(object target_, string field_)
+        {
+            return target_.GetType().GetField(field_, ANY).GetValue(target_);
         }
     }
 }

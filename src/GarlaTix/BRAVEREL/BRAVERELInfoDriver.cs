@@ -589,6 +589,19 @@ namespace GarlaTix.BRAVEREL
             CreateHandle(parameters);
         }
 
+        public override void DestroyHandle()
+        {
+            try
+            {
+                base.DestroyHandle();
+            }
+            catch (InvalidCastException)
+            {
+                // Mono's X11 driver casts every window to a control's window before destroying it.
+                ReleaseHandle();
+            }
+        }
+
         protected override void WndProc(ref Message message_)
         {
             switch (message_.Msg)

@@ -343,6 +343,21 @@ namespace GarlaTix.BRAVEREL {
         }
 
         /// <summary>
+        /// The message numbers the drivers switch on, valued from the constants above.
+        /// </summary>
+        public enum NativeMessage {
+            BBC_COPYDATA = NativeMethods.BBC_COPYDATA,
+            BBC_CLOSING = BBC_CSICLOSING,
+            BBC_REQDEVGORXONLY = NativeMethods.BBC_REQDEVGORXONLY,
+            BBC_REQDEVGOTXRX = NativeMethods.BBC_REQDEVGOTXRX,
+            BBC_INQDEVGOTXRX = NativeMethods.BBC_INQDEVGOTXRX,
+            BBC_DEVICEIDINUSE = NativeMethods.BBC_DEVICEIDINUSE,
+            BBC_IDLASTSLOTMSG = BBC_IDSLOTMSG,
+            BBC_CONNECTED = BBC_IDHANDLE,
+            BBC_IDUSERSTR = NativeMethods.BBC_IDUSERSTR
+        }
+
+        /// <summary>
         /// Forwards to WinAPI.SendMessage with 32-bit ints for the handle and parameters.
         /// SendMessage blocks until the target window has handled the message, and the target's
         /// LRESULT comes back as the return value.
