@@ -308,9 +308,8 @@ namespace GarlaTix.BRAVEREL {
         public void StopTimer() {
             if (this._connectTimer != null) {
                 this._connectTimer.Dispose();
+                this._connectTimer = null;
                 this.LogMessage("Stopping connect timer for '" + this.Name + "'",5);
-                // The field is not cleared after disposal, so each later call logs again and,
-                // while not connected, raises Disconnected again.
                 if (this.HostConnectState != HostDriverConnectState.Connected) {
                     this.OnConnectStatusChange(new BraverelConnectStatusChangedEventArgs(HostDriverConnectState.Disconnected));
                 }
