@@ -12,7 +12,7 @@ namespace GarlaTix.BRAVEREL
 {
 #if !DG_COMDRIVER
 
-    public class BRAVERELResilentInfoDriver : BRAVERELDevice
+    public class BRAVERELResilentInfoDriver : BRAVERELDevice, IDisposable
     {
         #region Internal notification handlers..
 
