@@ -1,4 +1,4 @@
-// The library's example: an info driver, made by the factory, answers the host stand-in's network.
+// The library's example: an info driver, made by the factory, answers the host stand-in's network and a CSI client.
 using System;
 using GarlaTix.BRAVEREL;
 using GarlaTix.External;
@@ -25,6 +25,14 @@ namespace Example
                 host.RequestSlot(1, 42, "Hello from the network");
                 driver.Poll(42);
                 Console.WriteLine("Slot 42 polled back: '" + driver.GetSlot(42) + "'");
+                using (BRAVERELCsi csi = pBRAVERELFactory.CSIFactory("EXAMPLE_CSI"))
+                {
+                    csi.InfoDriverClientRevertiveReceived += (s_, e_) => Console.WriteLine("CSI client got the revertive \"" + e_.RevertiveString + "\": device " + e_.DriverNumber + " slot " + e_.SlotNumber + " is '" + e_.Message + "'");
+                    csi.Connect(false);
+                    csi.RegisterAsClient();
+                    Console.WriteLine("CSI client connected as workstation " + csi.WorkstationID + "; it writes slot 7 of info driver 1");
+                    csi.InfoWrite(1, 7, "Hello from a CSI client");
+                }
             }
         }
     }

@@ -403,16 +403,10 @@ namespace GarlaTix.BRAVEREL
         /// </summary>
         private void CheckRouterModifyMaximumIndex()
         {
-            // The path is built as ConfigPath plus `system\braverel_system.INI`, with a backslash
-            // added only when ConfigPath lacks one. For example, `C:\cfg` becomes
-            // `C:\cfg\system\braverel_system.INI`.
+            // The path is ConfigPath plus `system/braverel_system.INI`. For example, `C:\cfg`
+            // becomes `C:\cfg\system\braverel_system.INI`.
             global::BRAVEREL.BRAVERELFilePaths filePaths = global::BRAVEREL.BRAVERELUtilities.GetBRAVERELFilePaths();
-            string iniFilePath = filePaths.ConfigPath;
-            if (!iniFilePath.EndsWith(@"\"))
-            {
-                iniFilePath += @"\"; 
-            }
-            iniFilePath += @"system\braverel_system.INI";
+            string iniFilePath = Path.Combine(filePaths.ConfigPath, "system", "braverel_system.INI");
 
             // With no INI file, the RouterModify index limit stays at 4096.
             if (File.Exists(iniFilePath))
@@ -1806,15 +1800,15 @@ namespace GarlaTix.BRAVEREL
         /// <returns>true if message was sent without error, false if message_ was null</returns>
         public bool SendClientNetworkMessage(global::BRAVEREL.BraverelNetworkMessage message_)
         {
-            // A null message, or one with no NetworkMessage text, is not sent and returns false.
-            if (message_ != null && message_.NetworkMessage != null)
+            // A null message is not sent and returns false; the text is assembled before sending.
+            if (message_ != null && message_.AssembleCommand() != null)
             {
                 this.SendClientMessage(message_.HostDriverType, message_.DeviceNumber, message_.NetworkMessage, true);
-                // A RouterModifyMessage is sent twice to the same driver type and device, the
-                // second time identical to the first.
+                // As in RouterModify, a RouterModifyMessage goes a second time as a CSI message
+                // with device 0.
                 if(message_ is global::BRAVEREL.RouterModifyMessage)
                 {
-                    this.SendClientMessage(message_.HostDriverType, message_.DeviceNumber, message_.NetworkMessage, true);  // Send it all over again
+                    this.SendClientMessage(HostDriverType.Csi, 0, message_.NetworkMessage, true);  // Send it all over again
                 }
                 return true;
             }

@@ -185,6 +185,8 @@ namespace GarlaTix.BRAVEREL {
                 int maxDatabases = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49243, 0, 0);
                 if (maxDatabases == 0)
                     this._maxDatabases = 65536;
+                else if (maxDatabases > 0)
+                    this._maxDatabases = (uint)maxDatabases;
                 
             }
             if (e.ConnectStatus == HostDriverConnectState.Connected && this._maxSourceDestinationInfoEstablished == false) {
