@@ -373,10 +373,7 @@ namespace Stubs
 
         private void PublishRoute(int device_, int dest_, int source_)
         {
-            lock (_lock)
-            {
-                _routes[(device_, dest_)] = source_;
-            }
+            SetRoute(device_, dest_, source_);
             Revertive(2224, device_, dest_, RouteRevertive(device_, dest_));
             foreach (Connection c in Drivers(Kind.Grd, device_))
             {
@@ -471,6 +468,15 @@ namespace Stubs
             lock (_lock)
             {
                 return _routes.TryGetValue((device_, dest_), out int source) ? source : 0;
+            }
+        }
+
+        /// <summary>Stores a route without telling anyone.</summary>
+        public void SetRoute(int device_, int dest_, int source_)
+        {
+            lock (_lock)
+            {
+                _routes[(device_, dest_)] = source_;
             }
         }
 

@@ -203,9 +203,16 @@ namespace GarlaTix.BRAVEREL {
                 if (maxDestinationNames > 0)
                     this._maxDestinationNames = maxDestinationNames;
             }
+            this.OnConnectStatusChanging(e);
             if (this.HostConnectStatusChanged != null) {
                 this.HostConnectStatusChanged(this, e);
             }
+        }
+
+        /// <summary>
+        /// Runs after the state and the host's limits are set and before HostConnectStatusChanged goes out.
+        /// </summary>
+        protected virtual void OnConnectStatusChanging(BraverelConnectStatusChangedEventArgs e) {
         }
 
         protected virtual void Dispose(bool disposing_) {

@@ -315,12 +315,10 @@ namespace GarlaTix.BRAVEREL
             base.ChangeIfMode(newIfMode_);
         }
 
-        protected override void OnConnectStatusChange(BraverelConnectStatusChangedEventArgs e)
+        protected override void OnConnectStatusChanging(BraverelConnectStatusChangedEventArgs e)
         {
-            base.OnConnectStatusChange(e);
-
-            // The table is built only once, on the first transition to Connected, because
-            // _maxDestinations is compared against here.
+            // The table is built only once, on the first transition to Connected, after the host's
+            // _maxDestinations is known and before HostConnectStatusChanged goes out.
             if ((_destInfo == null) && (e.ConnectStatus == HostDriverConnectState.Connected))
             {
                 // Create our buffer for GRD data
