@@ -19,7 +19,6 @@ namespace Braverel.SysUtils
         private TextFileLine[] _content;
         private string[] _filesList;
 
-        private long _size = 0;
         private Dictionary<string, long> _sizes = new Dictionary<string, long>();
 
         public TextFileCache()
@@ -74,13 +73,7 @@ namespace Braverel.SysUtils
 
         private void RemoveFile(string filename_)
         {
-            long size_;
-            if (this._sizes.TryGetValue(filename_, out size_))
-            {
-                this._size -= size_;
-                this._sizes.Remove(filename_);
-            }
-
+            this._sizes.Remove(filename_);
             this._files.Remove(filename_);
         }
 
@@ -147,7 +140,6 @@ namespace Braverel.SysUtils
                     }
 
                     CachedTextFile localCachedFile = new CachedTextFile(filename_);
-                    this._size += localCachedFile.Size;
                     this._sizes[filename_] = localCachedFile.Size;
                     this._files.Add(filename_, localCachedFile.Content);
                     this.UpdateFilesList();
@@ -208,7 +200,6 @@ namespace Braverel.SysUtils
         {
             this._files.Clear();
             this._sizes.Clear();
-            this._size = 0;
             this._content = null;
             this._filesList = null;
         }
@@ -327,7 +318,7 @@ namespace Braverel.SysUtils
 
         public long Size
         {
-            get { return this._size; }
+            get { return this._sizes.Values.Sum(); }
         }
     }
 }
