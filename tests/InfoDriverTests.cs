@@ -231,15 +231,21 @@ namespace Braverel.Tests
         {
             using (HostStandIn host = HostStandIn.Start())
             {
-                BRAVERELInfoDriver driver = pBRAVERELFactory.IDFactory("INFO_DRIVER_010", 10);
-                int disconnects = 0;
-                driver.HostConnectStatusChanged += (s_, e_) => disconnects += e_.ConnectStatus == HostDriverConnectState.Disconnected ? 1 : 0;
-                driver.Connect(true);
-                driver.Disconnect();
-                int afterDisconnect = disconnects;
-                driver.StopTimer();
-                driver.Dispose();
-                Assert.Equal(afterDisconnect, disconnects);
+                foreach (int wait in new[] { 0, 2100 })
+                {
+                    using (BRAVERELInfoDriver driver = pBRAVERELFactory.IDFactory("INFO_DRIVER_010", 10))
+                    {
+                        int disconnects = 0;
+                        driver.HostConnectStatusChanged += (s_, e_) => disconnects += e_.ConnectStatus == HostDriverConnectState.Disconnected ? 1 : 0;
+                        driver.Connect(true);
+                        Thread.Sleep(wait);
+                        driver.Disconnect();
+                        Assert.Equal(1, disconnects);
+                        driver.StopTimer();
+                        driver.Dispose();
+                        Assert.Equal(1, disconnects);
+                    }
+                }
             }
         }
     }

@@ -269,9 +269,10 @@ namespace GarlaTix.BRAVEREL {
                 this._stats.Errors += 1;
                 throw new BraverelNotConnectedException();
             }
+            // The connect timer stops while still Connected, so it raises no second Disconnected.
             // State becomes Disconnected and IfMode None before the host is told, so an
-            // unsupported driver type still throws with the state already changed and the timer
-            // still running.
+            // unsupported driver type still throws with the state already changed.
+            this.StopTimer();
             this.OnConnectStatusChange(new BraverelConnectStatusChangedEventArgs(HostDriverConnectState.Disconnected));
             this.IfMode = HostDriverIFMode.None;
             this.LogMessage("Disconnected from host BRAVEREL driver '" + this.Name + "', #" + this.DevNum.ToString("000", System.Globalization.CultureInfo.InvariantCulture), 1,1);
@@ -288,7 +289,6 @@ namespace GarlaTix.BRAVEREL {
                 throw new BraverelWrongDriverTypeException("Disconnect not supported for driver type " + this.DriverType);
             }
             this._stats.MessagesTx += 1;
-            this.StopTimer();
         }
 
         public void Connect(bool retry_) {
