@@ -48,6 +48,12 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void EqualBuffersHashAlike()
+        {
+            Assert.Single(new System.Collections.Generic.HashSet<DataBuffer> { new DataBuffer("ab"), new DataBuffer("ab") });
+        }
+
+        [Fact]
         public void RemovalFollowsCaseSensitive()
         {
             DataBuffer buffer = new DataBuffer("Ab") { CaseSensitive = false };

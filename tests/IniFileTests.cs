@@ -66,5 +66,14 @@ namespace Braverel.Tests
             Assert.True(ini.EraseSection("B"));
             Assert.Equal(new[] { "[A]", "m=2" }, File.ReadAllLines(path));
         }
+
+        [Fact]
+        public void SaveAsWritesAnUnchangedFileUnderTheNewName()
+        {
+            INIFile ini = new INIFile(Make("u.ini", "[A]", "k=1"));
+            string copy = Path.Combine(_folder, "u2.ini");
+            Assert.True(ini.SaveAs(copy));
+            Assert.Equal(new[] { "[A]", "k=1" }, File.ReadAllLines(copy));
+        }
     }
 }

@@ -139,6 +139,24 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void CaseBlindStringsHashAlikeAndUnnamedEnumValuesAreDescribed()
+        {
+            Assert.Single(new System.Collections.Generic.HashSet<CIString> { new CIString("AbC"), new CIString("aBc") });
+            Assert.Equal("5", ((Described)5).GetEnumDescription());
+        }
+
+        [Fact]
+        public void EmptyCachesAndMissingFilesHaveNoContent()
+        {
+            TextFileCache cache = new TextFileCache();
+            Assert.Empty(cache.Content);
+            cache.Add(Make("a.txt", "a1"));
+            cache.ClearData();
+            Assert.Empty(cache.Content);
+            Assert.Empty(new CachedTextFile(Path.Combine(_folder, "missing.txt")).Content);
+        }
+
+        [Fact]
         public void SpecialFoldersResolveFoldersTokensProgramAndAppData()
         {
             Assert.Equal(Path.GetTempPath(), SpecialDirectory.Get(SpecialDir.Temp));

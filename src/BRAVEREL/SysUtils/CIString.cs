@@ -44,11 +44,11 @@ namespace Braverel.SysUtils
     }
 
     /// <summary>
-    /// This hash is per instance and ignores the value, so equal values hash differently.
+    /// Hashes the lower-case value, as Equals compares it, so equal values hash alike.
     /// </summary>
     public override int GetHashCode() {
 
-      return base.GetHashCode();
+      return _value.ToLower().GetHashCode();
 
     }
 

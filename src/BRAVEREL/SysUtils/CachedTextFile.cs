@@ -31,7 +31,7 @@ namespace Braverel.SysUtils
         {
             // load the contents into this._content
             // as extreme as it may seem we should only be look at cached content
-            this._content = null;
+            this._content = new string[0];
             if (File.Exists(_filename))
             {
                 // Size is the file's byte length on disk at load time, not a character count.

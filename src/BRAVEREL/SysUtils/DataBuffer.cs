@@ -342,9 +342,6 @@ namespace Braverel.SysUtils
             return localBuffer_;
         }
 
-        //N.B. In fairness you need to override GetHashCode() aswell, but this is EXTREME
-        //so I haven't worked out what to do with it yet, it SHOULD work without it, but
-        //it MAY cause problems in the future.
         public override bool Equals(Object obj)
         {
             // Compares bytes exactly; CaseSensitive is not applied.
@@ -353,7 +350,13 @@ namespace Braverel.SysUtils
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Follows the bytes, as Equals does.
+            int hash_ = 17;
+            foreach (byte localByte_ in this._buffer)
+            {
+                hash_ = hash_ * 31 + localByte_;
+            }
+            return hash_;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Braverel.SysUtils
     {
       FieldInfo fi = value_.GetType().GetField( value_.ToString() );
 
-      DescriptionAttribute[] attributes = (DescriptionAttribute[])fi.GetCustomAttributes( typeof( DescriptionAttribute ), false );
+      DescriptionAttribute[] attributes = fi == null ? null : (DescriptionAttribute[])fi.GetCustomAttributes( typeof( DescriptionAttribute ), false );
 
       if ( attributes != null && attributes.Length > 0 )
         return attributes[0].Description;

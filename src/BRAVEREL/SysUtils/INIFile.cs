@@ -577,10 +577,12 @@ namespace Braverel.SysUtils
             get { return _filename; }
             set
             {
-                // Validity is recomputed only when the name changes.
+                // Validity is recomputed, and the content counts as unsaved, only when the name
+                // changes.
                 if (!_filename.Equals(value))
                 {
                     _filename = value;
+                    _edited = true;
                     _isValidFilename = FileFuncs.IsValidFilePath(_filename);
                 }
             }

@@ -300,7 +300,7 @@ namespace Braverel.SysUtils
                     this._content = new TextFileLine[localSize];
                     int index = -1;
                     uint fileIndex = 0;
-                    foreach (string filename_ in this._filesList)
+                    foreach (string filename_ in this._filesList ?? new string[0])
                     {
                         string[] localContent = this._files[filename_];
 
