@@ -172,6 +172,13 @@ namespace Sample.Code {
         }
 
         [Fact]
+        public void CountsNoBraceOfAFieldInitialiser()
+        {
+            CSUnit unit = Scan("class F\n{\n    private Random _r = new Random(1) { };\n    public void A()\n    {\n    }\n    public void B()\n    {\n    }\n}\n");
+            Assert.Equal(new[] { "F.A@4()", "F.B@7()" }, Described(Class(unit, "F").Methods));
+        }
+
+        [Fact]
         public void StoresNamespaceWithoutBrace()
         {
             Assert.Equal(new[] { "Sample.Code" }, Scan(Sample).Namespaces);

@@ -232,10 +232,6 @@ namespace Braverel.CSharp
                     if (index2 > index)
                     {
                         index = code.IndexOf('{');
-                        if (index > index2)
-                        {
-                            openCount_++;
-                        }
 
                         // Cuts the line after ")", dropping the brace and anything following, so
                         // that IsMethodDeclaration sees a line ending in ")".
@@ -244,6 +240,12 @@ namespace Braverel.CSharp
 
                         if (code.Length > 0)
                         {
+                            // The brace is counted only when a method starts here, not for a
+                            // field initialiser such as "new Foo() {".
+                            if (index > index2)
+                            {
+                                openCount_++;
+                            }
                             return code;
                         }
                     }
