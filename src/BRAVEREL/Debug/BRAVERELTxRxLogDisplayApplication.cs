@@ -96,8 +96,9 @@ namespace Braverel.Debug
                 }
                 finally
                 {
-                    // The unmanaged block is freed only on failure. On success it is kept.
-                    if (!ok)
+                    // SendMessage is synchronous, so the display has read the block by now and
+                    // it is freed whether or not the message was delivered.
+                    if (IntPtr.Zero != ptr)
                     {
                         Marshal.FreeHGlobal(ptr);
                     }
