@@ -61,7 +61,8 @@ namespace Braverel.CSharp
 
             foreach (string val in _sourceCode)
             {
-                if (val.Trim().StartsWith("using "))
+                // A using line inside a class is a statement, not a directive.
+                if (!inCodeSection && val.Trim().StartsWith("using "))
                 {
                     // Strips "using " (6 characters) and any trailing ";". An alias directive is
                     // kept whole, for example "X = Y".

@@ -30,7 +30,11 @@ namespace Braverel.CSharp
                         case '"':
                             if (!commentOpen)
                             {
-                                quote = !quote;
+                                // A character literal '"' opens no string.
+                                if (!(i > 0 && working[i - 1] == '\'' && MatchNext(working, i, '\'')))
+                                {
+                                    quote = !quote;
+                                }
                                 _activeLine += working[i];
                             }
                             break;
