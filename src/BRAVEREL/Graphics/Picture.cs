@@ -88,7 +88,7 @@ namespace Braverel.Graphics
                             for (int copy = 0; copy < control; ++copy)
                                 temp2[copy] = _image[copy];
                             _image = temp2;
-                            break;
+                            return;
                         }
                     default:
                         {

@@ -107,6 +107,7 @@ namespace Braverel.Graphics
 			// set up the initial streams/http requests/responses.  We'll try and get the icon and save to file.
 			// If something goes wrong, we'll tidy things up and return false
 			Stream iconStream = null;
+			WebResponse webResponseObject = null;
 
 			WebRequest webRequestObject;
 
@@ -124,7 +125,7 @@ namespace Braverel.Graphics
 
 			try 
 			{
-				WebResponse webResponseObject = webRequestObject.GetResponse();
+				webResponseObject = webRequestObject.GetResponse();
 
 				// A response with no declared length, reported as zero or -1, is treated as
 				// failure even if it has a body.
@@ -141,7 +142,10 @@ namespace Braverel.Graphics
 					{
 						// Save with no format writes the image in its decoded format, which is not
 						// necessarily .ico.
-						Image.FromStream(iconStream).Save(_filename);
+						using (Image image = Image.FromStream(iconStream))
+						{
+							image.Save(_filename);
+						}
 					} 
 					catch (ArgumentException)
 					{
@@ -158,8 +162,20 @@ namespace Braverel.Graphics
 					return ret;
 				} 
 			} 
-			catch (WebException)
+			catch (WebException ex)
 			{
+				// An error status still comes with a response that holds the connection.
+				if (null != ex.Response)
+				{
+					ex.Response.Close();
+				}
+			}
+			finally
+			{
+				if (null != webResponseObject)
+				{
+					webResponseObject.Close();
+				}
 			}
 
 			return false;
