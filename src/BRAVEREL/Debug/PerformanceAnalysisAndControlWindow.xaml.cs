@@ -286,23 +286,29 @@ namespace Braverel.Debug
                 // A new counter is opened and disposed on every tick, so a process that restarts
                 // under the same name is picked up again.
                 pc = new PerformanceCounter("Process", "% Processor Time", _processName);
-                // The first NextValue call on a new counter only primes it and returns 0, so a
-                // second sample taken after this pause is the real reading over that roughly 101
-                // ms window.
-                pc.NextValue();
-                System.Threading.Thread.Sleep(101);
-                // The counter adds up time across all cores, so it can exceed 100; dividing by the
-                // core count brings it back to 0-100. For example, on 4 cores a reading of 199.6
-                // rounds to 200, and 200 / 4 gives 50. Convert.ToInt32 rounds first, then the
-                // integer division truncates.
-                currentCpu = Convert.ToInt32(pc.NextValue()) / Environment.ProcessorCount;
-                // Passes and the total only grow while the process is running, so the average
-                // leaves out the time it was down.
-                ++_passes;
-                _total += (uint)currentCpu; //Must be cast back :( as can't add uint to int.
-
-                pc.Close();
-                pc.Dispose();
+                try
+                {
+                    // The first NextValue call on a new counter only primes it and returns 0, so a
+                    // second sample taken after this pause is the real reading over that roughly 101
+                    // ms window.
+                    pc.NextValue();
+                    System.Threading.Thread.Sleep(101);
+                    // The counter adds up time across all cores, so it can exceed 100; dividing by the
+                    // core count brings it back to 0-100. For example, on 4 cores a reading of 199.6
+                    // rounds to 200, and 200 / 4 gives 50. Convert.ToInt32 rounds first, then the
+                    // integer division truncates.
+                    currentCpu = Convert.ToInt32(pc.NextValue()) / Environment.ProcessorCount;
+                    // Passes and the total only grow while the process is running, so the average
+                    // leaves out the time it was down.
+                    ++_passes;
+                    _total += (uint)currentCpu; //Must be cast back :( as can't add uint to int.
+                }
+                finally
+                {
+                    // The counter is closed even when the process exits before a read throws.
+                    pc.Close();
+                    pc.Dispose();
+                }
                 return currentCpu;
             }
             else
@@ -310,6 +316,8 @@ namespace Braverel.Debug
                 if (null == _status || true == _status)
                 {
                     _status = false;
+                    // ErrorStatus clears the display to 0, so the next reading is compared with 0.
+                    _currentCpuPercentage = 0;
                     // This runs on the timer thread, so the display change is queued to the UI
                     // thread rather than done here.
                     Dispatcher.BeginInvoke(new Action(() => { this.ErrorStatus(); }));
@@ -385,16 +393,28 @@ namespace Braverel.Debug
 		/// <param name="e">Not used, inherited parameter.</param>
 		private void CPUTimer(object age, ElapsedEventArgs e)
         {
-            int per = GetCpu();
-            // -1 means the process is not running. A reading equal to the last one queues no
-            // redraw, so the peak and average bars are only refreshed when the current value
-            // changes.
-            if (per != _currentCpuPercentage && -1 < per)
+            // A frequency below the time GetCpu takes lets ticks overlap on pool threads. A tick
+            // that comes while the last one still samples is skipped, so the totals and the
+            // status are changed by one tick at a time.
+            if (!System.Threading.Monitor.TryEnter(_cpuTimer))
+                return;
+            try
             {
-                _currentCpuPercentage = per;
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, so every control
-                // update has to go through the Dispatcher.
-                Dispatcher.BeginInvoke(new Action(() => { this.SetCpu(); }));
+                int per = GetCpu();
+                // -1 means the process is not running. A reading equal to the last one queues no
+                // redraw, so the peak and average bars are only refreshed when the current value
+                // changes.
+                if (per != _currentCpuPercentage && -1 < per)
+                {
+                    _currentCpuPercentage = per;
+                    // System.Timers.Timer raises Elapsed on a thread-pool thread, so every control
+                    // update has to go through the Dispatcher.
+                    Dispatcher.BeginInvoke(new Action(() => { this.SetCpu(); }));
+                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_cpuTimer);
             }
         }
 
