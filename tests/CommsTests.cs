@@ -120,6 +120,29 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void ReadsHeadersOfCrLfLines()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", "TX - 11 April 2013 10:00:01.250\r\nhello\r\n"
+                + "RX - 11 April 2013 10:00:02\r\nworld\r\n"));
+            Load(server_);
+            Assert.Equal(2, server_.Count);
+            Assert.Equal(new DateTime(2013, 4, 11, 10, 0, 1, 250), server_.Items[0].TimeStamp);
+            Assert.Equal(new DateTime(2013, 4, 11, 10, 0, 2), server_.Items[1].TimeStamp);
+            Assert.Equal("world\r\n", Text(server_.Items[1].Message));
+        }
+
+        [Fact]
+        public void CaptureOverADaySendsEveryHourlyBatchAndAFinalOne()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", "TX - 11 April 2013 10:00:00.000\na\n"
+                + "TX - 11 April 2013 11:00:01.000\nb\nTX - 12 April 2013 10:30:00.000\nc\nTX - 12 April 2013 10:40:00.000\nd\n"));
+            List<string> batches_ = new List<string>();
+            server_.OnHourlyUpdate += (s, e) => batches_.Add(string.Join(",", e.Items.Items.Select(i => i.TimeStamp.ToString("HH:mm"))) + e.MoreToFollow);
+            Assert.Equal(2, Load(server_).Count);
+            Assert.Equal(new[] { "10:30True", "10:40False" }, batches_);
+        }
+
+        [Fact]
         public void LongCaptureLogStillReadsConnectionLogs()
         {
             string first_ = Write("first.log", "TX - 11 April 2013 10:00:00.000\na\n");

@@ -261,12 +261,11 @@ namespace Braverel.Comms
                                 {
                                     DateTime dt_ = _items[_items.Count - 1].TimeStamp;
                                     TimeSpan ts_ = dt_.Subtract(_items[0].TimeStamp);
-                                    // Hours is the hours component of the span (0 to 23), not the
-                                    // total hours. A 1h30m span gives 1 and a 25h span also gives
-                                    // 1, so a crossing is seen only while the component grows.
-                                    if (ts_.Hours > lastHourDiff_)
+                                    // Whole hours of the span: a 1h30m span gives 1 and a 25h
+                                    // span gives 25, so boundaries are still seen after a day.
+                                    if ((int)ts_.TotalHours > lastHourDiff_)
                                     {
-                                        lastHourDiff_ = ts_.Hours; 
+                                        lastHourDiff_ = (int)ts_.TotalHours; 
                                         // The first hour boundary ends initialisation and hands
                                         // over what is loaded so far. Later boundaries are sent as
                                         // hourly batches while reading continues.
@@ -334,6 +333,15 @@ namespace Braverel.Comms
                 InitialisingEventArgs args_ = new InitialisingEventArgs();
                 args_.Percentage = 100;
                 _onInitialising(this, args_);
+            }
+            // Once hourly batches have started, the items read since the last one go out in a
+            // final batch with MoreToFollow false.
+            if (_initialised && (null != _onHourlyUpdate))
+            {
+                HourlyUpdateEventArgs args_ = new HourlyUpdateEventArgs();
+                args_.Items = _hourlyConnectionItems;
+                _onHourlyUpdate(this, args_);
+                _hourlyConnectionItems.Items.Clear();
             }
         }
 

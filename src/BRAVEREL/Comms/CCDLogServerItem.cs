@@ -50,16 +50,16 @@ namespace Braverel.Comms
             // Remove the TX/RX part (mf)
             header_ = header_.Substring(5);
 
-            // Interpret - dd mmm yyyy hh:mm:ss.mmm
-            string[] test = header_.Split(' ');
+            // Interpret - dd mmm yyyy hh:mm:ss.mmm, without the line's LF or CR LF
+            string[] test = header_.TrimEnd('\r', '\n').Split(' ');
             // Expects exactly "dd Month yyyy time". Extra or doubled spaces change the token count
             // and leave the item invalid.
             if (4 == test.Length)
             {
-                // The time token must be 13 or 9 characters long. The switch below accepts only
-                // seconds of length 3 or 7, so the accepted shapes depend on the hour and minute
+                // The time token must be 12 or 8 characters long. The switch below accepts only
+                // seconds of length 2 or 6, so the accepted shapes depend on the hour and minute
                 // widths.
-                if (13 == test[3].Length || 9 == test[3].Length) // 24hr or 12hr time hh:mm:ss.mmm
+                if (12 == test[3].Length || 8 == test[3].Length) // hh:mm:ss.mmm or hh:mm:ss
                 {
                     int intDay = 0;
                     int intYear = 0;
@@ -93,9 +93,9 @@ namespace Braverel.Comms
                                 int mmm = -1; // Not set
                                 switch (test[2].Length)
                                 {
-                                    // A three-character seconds field such as " 24" or "024" is
+                                    // A two-character seconds field such as "24" or "04" is
                                     // parsed as whole seconds with zero milliseconds.
-                                    case 3:
+                                    case 2:
                                         if (!int.TryParse(test[2], out ss))
                                         {
                                             break;
@@ -110,7 +110,7 @@ namespace Braverel.Comms
                                     // Example: "24.500" gives the dot at index 2, ss = 24 and mmm
                                     // = 500. Any other field length leaves the item invalid with
                                     // no timestamp.
-                                    case 7: // Can be interpreted as a hours/minute/ss.mmm value
+                                    case 6: // Can be interpreted as a hours/minute/ss.mmm value
                                         int dotIndex = test[2].IndexOf('.');
                                         if (2 == dotIndex)
                                         { // Properly formatted ss.mmm
