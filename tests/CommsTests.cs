@@ -132,6 +132,17 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void ReadsConnectionLinesWithShortMonthsAndYearsAndYearFirstDates()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", Capture), Write("braverel.log",
+                "11 Apr 13 10:00:03 event disconnect: lost\n2013/04/11 10:00:04.500 event connect: back\n"
+                + "11 Apr 2013 10:00:06 event disconnect: lost\n"));
+            Load(server_);
+            Assert.Equal(new[] { new DateTime(2013, 4, 11, 10, 0, 3), new DateTime(2013, 4, 11, 10, 0, 4, 500),
+                new DateTime(2013, 4, 11, 10, 0, 6) }, server_.ConnectionItems.Select(c => c.TimeStamp));
+        }
+
+        [Fact]
         public void CaptureOverADaySendsEveryHourlyBatchAndAFinalOne()
         {
             CCDLogServer server_ = new CCDLogServer(Write("capture.log", "TX - 11 April 2013 10:00:00.000\na\n"
@@ -289,6 +300,15 @@ namespace Braverel.Tests
             foreach (string port_ in CommsSerialSettings.SystemSerialPorts.Take(1))
             { Assert.True(new CommsSerialSettings(port_).IsValid); }
             Assert.Throws<Exception>(() => new CommsSerialSettings("nosuchport"));
+        }
+
+        [Fact]
+        public void UnresolvedHostLeavesTheSettingsInvalid()
+        {
+            Assert.Throws<Exception>(() => new CommsTCPSettings("nosuchhost.invalid"));
+            CommsUDPSettings udp_ = new CommsUDPSettings("localhost", 6000);
+            udp_.Host = "nosuchhost.invalid";
+            Assert.False(udp_.IsValid);
         }
 
         private class Protocol : GenericRXProtocol

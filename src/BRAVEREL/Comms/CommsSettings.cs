@@ -94,9 +94,9 @@ namespace Braverel.Comms {
                         }
                     }
                 } catch (SocketException e) {
-                    // Only an unknown-host failure, matched by its message text, clears the host
+                    // Only an unknown-host failure, matched by its error code, clears the host
                     // to empty. Every other socket error propagates to the caller.
-                    if (e.Message.Equals("No such host is known")) {
+                    if (e.SocketErrorCode == SocketError.HostNotFound) {
                         _host = String.Empty;
                     } else
                         throw e;
@@ -157,7 +157,7 @@ namespace Braverel.Comms {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return _host.GetHashCode() ^ _bufferSize ^ _readTimeout ^ _writeTimeout;
         }
 
         [XmlIgnore()]

@@ -154,11 +154,11 @@ namespace Braverel.Comms
                                 int intMinute = 0;
                                 int intSecond = 0;
                                 int intMillis = 0;
-                                // Day is always dD[0] and year dD[2]. For "2013/04/11" that gives
-                                // day 2013 and year 11, and the DateTime constructor throws
-                                // ArgumentOutOfRangeException. The parsed year is used as it
-                                // stands, so "13" becomes year 13, not 2013.
-                                _isValid = int.TryParse(dD[0], out intDay) && int.TryParse(dD[2], out intYear) && int.TryParse(dT[0], out intHour) && int.TryParse(dT[1], out intMinute);
+                                // Day is dD[0] and year dD[2], unless dD[0] holds a four-digit
+                                // year as in "2013/04/11"; then the two swap places. A two-digit
+                                // year such as "13" is widened below, to 2013.
+                                int yearIndex = (4 == dD[0].Length) ? 0 : 2;
+                                _isValid = int.TryParse(dD[2 - yearIndex], out intDay) && int.TryParse(dD[yearIndex], out intYear) && int.TryParse(dT[0], out intHour) && int.TryParse(dT[1], out intMinute);
                                 // This overwrites _isValid. A day, year, hour or minute that
                                 // failed to parse is therefore not caught when the month parses.
                                 if (2 == formatType) { _isValid = int.TryParse(dD[1], out intMonth); }
@@ -194,7 +194,7 @@ namespace Braverel.Comms
                                             foreach (string month in months)
                                             {
                                                 monthIndex++;
-                                                if (month.Equals(dD[1]))
+                                                if (month.Equals(dD[1]) || month.Substring(0, 3).Equals(dD[1]))
                                                 {
                                                     intMonth = monthIndex;
                                                     break;
@@ -204,7 +204,7 @@ namespace Braverel.Comms
                                         }
                                         if (_isValid)
                                         {
-                                            _timeStamp = new DateTime(intYear, intMonth, intDay, intHour, intMinute, intSecond, intMillis);
+                                            _timeStamp = new DateTime(System.Globalization.CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(intYear), intMonth, intDay, intHour, intMinute, intSecond, intMillis);
                                         }
                                     }
                                 }

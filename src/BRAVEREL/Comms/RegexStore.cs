@@ -5,10 +5,10 @@ namespace Braverel.Comms
     /// </summary>
     public static class RegexStore
     {
-        /// <summary>DD/MM/YYYY</summary>
+        /// <summary>DD/MM/YYYY or YYYY/MM/DD</summary>
         public static string GetNumberedDate()
         {
-            return @"^\d{1,2}/\d{1,2}/\d{4}$";
+            return @"^(\d{1,2}/\d{1,2}/\d{4}|\d{4}/\d{1,2}/\d{1,2})$";
         }
 
         /// <summary>HH:mm:ss</summary>
@@ -23,10 +23,10 @@ namespace Braverel.Comms
             return @"^\d{2}:\d{2}:\d{2}\.\d{3}$";
         }
 
-        /// <summary>D Month YYYY, the month in full</summary>
+        /// <summary>D Month YYYY or D Mon YY, the month in full or in three letters</summary>
         public static string GetTextDate()
         {
-            return @"^\d{1,2} (January|February|March|April|May|June|July|August|September|October|November|December) \d{4}$";
+            return @"^\d{1,2} (Jan(uary)?|Feb(ruary)?|Mar(ch)?|Apr(il)?|May|June?|July?|Aug(ust)?|Sep(tember)?|Oct(ober)?|Nov(ember)?|Dec(ember)?) (\d{2}|\d{4})$";
         }
     }
 }
