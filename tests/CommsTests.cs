@@ -182,6 +182,17 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void ClosedLogServerLoadsAndSignalsAgain()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", Capture), Write("braverel.log", Connections));
+            Load(server_);
+            server_.CloseLogServer();
+            InitialisedEventArgs args_ = Load(server_);
+            Assert.Equal(3, args_.Count);
+            Assert.Equal(2, server_.ConnectionItems.Count);
+        }
+
+        [Fact]
         public void LoadingSetsItsStatusBeforeTheWorkerRuns()
         {
             string capture_ = Write("capture.log", "TX - 11 April 2013 10:00:01.250\na\n");

@@ -644,8 +644,11 @@ namespace Braverel.Comms
                 _replayTimer.Stop();
                 _replayTimer = null;
             }
-            // Loaded items are discarded, so a later replay needs the data loaded again.
+            // Loaded items and connection records are discarded, so a later replay needs the
+            // data loaded again, and that load is signalled through OnInitialised again.
             _items.Clear();
+            _connectionItems.Clear();
+            _initialised = false;
         }
         #endregion
 
