@@ -120,6 +120,40 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void ReadsHeadersOfCrLfLines()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", "TX - 11 April 2013 10:00:01.250\r\nhello\r\n"
+                + "RX - 11 April 2013 10:00:02\r\nworld\r\n"));
+            Load(server_);
+            Assert.Equal(2, server_.Count);
+            Assert.Equal(new DateTime(2013, 4, 11, 10, 0, 1, 250), server_.Items[0].TimeStamp);
+            Assert.Equal(new DateTime(2013, 4, 11, 10, 0, 2), server_.Items[1].TimeStamp);
+            Assert.Equal("world\r\n", Text(server_.Items[1].Message));
+        }
+
+        [Fact]
+        public void ReadsConnectionLinesWithShortMonthsAndYearsAndYearFirstDates()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", Capture), Write("braverel.log",
+                "11 Apr 13 10:00:03 event disconnect: lost\n2013/04/11 10:00:04.500 event connect: back\n"
+                + "11 Apr 2013 10:00:06 event disconnect: lost\n"));
+            Load(server_);
+            Assert.Equal(new[] { new DateTime(2013, 4, 11, 10, 0, 3), new DateTime(2013, 4, 11, 10, 0, 4, 500),
+                new DateTime(2013, 4, 11, 10, 0, 6) }, server_.ConnectionItems.Select(c => c.TimeStamp));
+        }
+
+        [Fact]
+        public void CaptureOverADaySendsEveryHourlyBatchAndAFinalOne()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", "TX - 11 April 2013 10:00:00.000\na\n"
+                + "TX - 11 April 2013 11:00:01.000\nb\nTX - 12 April 2013 10:30:00.000\nc\nTX - 12 April 2013 10:40:00.000\nd\n"));
+            List<string> batches_ = new List<string>();
+            server_.OnHourlyUpdate += (s, e) => batches_.Add(string.Join(",", e.Items.Items.Select(i => i.TimeStamp.ToString("HH:mm"))) + e.MoreToFollow);
+            Assert.Equal(2, Load(server_).Count);
+            Assert.Equal(new[] { "10:30True", "10:40False" }, batches_);
+        }
+
+        [Fact]
         public void LongCaptureLogStillReadsConnectionLogs()
         {
             string first_ = Write("first.log", "TX - 11 April 2013 10:00:00.000\na\n");
@@ -145,6 +179,17 @@ namespace Braverel.Tests
             Assert.Contains("missing.log", args_.ErrorMessage);
             Assert.Equal(0, args_.Count);
             Assert.Empty(server_.ConnectionItems);
+        }
+
+        [Fact]
+        public void ClosedLogServerLoadsAndSignalsAgain()
+        {
+            CCDLogServer server_ = new CCDLogServer(Write("capture.log", Capture), Write("braverel.log", Connections));
+            Load(server_);
+            server_.CloseLogServer();
+            InitialisedEventArgs args_ = Load(server_);
+            Assert.Equal(3, args_.Count);
+            Assert.Equal(2, server_.ConnectionItems.Count);
         }
 
         [Fact]
@@ -266,6 +311,15 @@ namespace Braverel.Tests
             foreach (string port_ in CommsSerialSettings.SystemSerialPorts.Take(1))
             { Assert.True(new CommsSerialSettings(port_).IsValid); }
             Assert.Throws<Exception>(() => new CommsSerialSettings("nosuchport"));
+        }
+
+        [Fact]
+        public void UnresolvedHostLeavesTheSettingsInvalid()
+        {
+            Assert.Throws<Exception>(() => new CommsTCPSettings("nosuchhost.invalid"));
+            CommsUDPSettings udp_ = new CommsUDPSettings("localhost", 6000);
+            udp_.Host = "nosuchhost.invalid";
+            Assert.False(udp_.IsValid);
         }
 
         private class Protocol : GenericRXProtocol
