@@ -133,6 +133,7 @@ namespace Braverel.Tests
             _host.DriverMode = false;
             Assert.Equal("CSI not in driver mode", Assert.Throws<BraverelCommunicationException>(() => other.RegisterForDriverID(13)).Message);
             _host.DriverMode = true;
+            other.RegisterForDriverID(13);
             csi.UnregisterForDriverID(12);
             csi.RegisterForDriverID(12);
 

@@ -89,6 +89,8 @@ namespace Braverel.Tests
 
                 negative.SendRevertive(-1, 1);
                 Assert.Equal(-1, host.GetRoute(8, 1));
+                Assert.Equal(-1, negative.GetSource(1));
+                Assert.Equal(0u, negative.Statistics.Errors);
             }
         }
 

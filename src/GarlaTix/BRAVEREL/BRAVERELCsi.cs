@@ -682,7 +682,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The native return value is passed straight back as the index. Per the summary, 0
                 // means not found.
-                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2165, deviceNumber_, pEntry, 1, 256);
+                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2165, deviceNumber_, pEntry, 1, entry_.Length + 1);
             }
             catch (Exception ex)
             {
@@ -1707,6 +1707,7 @@ namespace GarlaTix.BRAVEREL
             }
             catch (Exception ex)
             {
+                this._registeredDrivers.Remove(driverId_);
                 throw new BraverelCommunicationException(ex.Message);
             }
         }

@@ -35,8 +35,8 @@ namespace GarlaTix.BRAVEREL
         private const Int32 LOWEST_INVALID_DEST = 0;
         private readonly bool _allowNegativeSources;
         /// <summary>
-        /// SendRevertive accepts sources strictly above this value. That gives 0 and up by default,
-        /// or -1 and up when negative sources are allowed.
+        /// SendRevertive and UpdateDestInfo accept sources strictly above this value. That gives 0
+        /// and up by default, or -1 and up when negative sources are allowed.
         /// </summary>
         private Int32 LOWEST_INVALID_SRC = -1;
         private Int32[] _destInfo;
@@ -347,11 +347,11 @@ namespace GarlaTix.BRAVEREL
         /// </summary>
         public Boolean UpdateDestInfo(UInt32 destination_, Int32 source_)
         {
-            if ((source_ >= 0) && (source_ < _destInfo.Length))
+            if ((source_ > LOWEST_INVALID_SRC) && (source_ < _destInfo.Length))
             {
                 if ((destination_ > 0) && (destination_ < _destInfo.Length))
                 {
-                    if ((source_ >= 0) && (source_ < _maxDestinations))
+                    if ((source_ > LOWEST_INVALID_SRC) && (source_ < _maxDestinations))
                     {
                         _destInfo[destination_] = source_;
                         LogMessage(

@@ -17,10 +17,10 @@ namespace GarlaTix.BRAVEREL {
         public const Int32 APP_32BIT_DLL = 4;
 
         /// <summary>
-        /// -1 is passed where a window handle is expected to mean every top-level window, not a
-        /// single target.
+        /// 0xFFFF (HWND_BROADCAST) is passed where a window handle is expected to mean every
+        /// top-level window, not a single target.
         /// </summary>
-        public const Int32 BROADCAST = -1;  // Broadcast a message to all applications
+        public const Int32 BROADCAST = 0xFFFF;  // Broadcast a message to all applications
 
         /// <summary>
         /// 74 (0x4A) is the standard Windows WM_COPYDATA number. The receiver gets a
