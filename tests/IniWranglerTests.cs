@@ -67,6 +67,21 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void AFileLockedByAnotherIsReadOnly()
+        {
+            File.WriteAllLines(_file, new[] { "[Main]", "A=1" });
+            using (new FileStream(_file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (INIFileWrangler ini = new INIFileWrangler(_file, true))
+            {
+                ini.SaveSetting("Main", "A", "2", false);
+                Assert.Empty(ini.ReadAllSectionNames());
+                Assert.Empty(ini.ReadAllSettingsInSection("Main", false));
+                Assert.True(ini.IsReadOnly);
+            }
+            Assert.Equal(new[] { "[Main]", "A=1" }, File.ReadAllLines(_file));
+        }
+
+        [Fact]
         public void SavesDeletesAndInitsSettingsKeepingOtherLines()
         {
             using (INIFileWrangler ini = Open("; top", "[Main]", "A=1", "B=2", "", "[Other]", "C=3"))

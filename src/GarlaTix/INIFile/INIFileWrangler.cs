@@ -60,6 +60,7 @@ namespace GarlaTix.INIFile
 			catch (IOException)
 			{
 				// Assume for any other reason we are not here to write...
+				_readOnly = true;
 			}
 
 			if (_readOnly)
@@ -447,6 +448,9 @@ namespace GarlaTix.INIFile
 			ArrayList returnAL = new ArrayList();
 			string fileLine;
 
+			if (_reader == null)
+				return returnAL;
+
 			_reader.BaseStream.Position = 0;
 			_reader.DiscardBufferedData();
 
@@ -484,6 +488,9 @@ namespace GarlaTix.INIFile
 				strCompare = StringComparison.CurrentCulture;
 			else
 				strCompare = StringComparison.CurrentCultureIgnoreCase;
+
+			if (_reader == null)
+				return linesInSection;
 
 			_reader.BaseStream.Position = 0;
 			_reader.DiscardBufferedData();
