@@ -51,6 +51,7 @@ namespace Braverel.Tests
             try
             {
                 writer.Open(LogFileNameFormat.Hourly_NoRotation);
+                Assert.True(((Thread)typeof(LogWriter).GetField("writerThread", Private).GetValue(writer)).IsBackground);
                 string file = writer.FileNameAndPath;
                 Assert.Equal(Path.Combine(_dir, "logs"), Path.GetDirectoryName(file));
                 Assert.Matches(@"^DEV_007_\d{8}\.\d\d$", Path.GetFileName(file));
@@ -73,6 +74,42 @@ namespace Braverel.Tests
             {
                 Logger.LogEventHappened -= writer.WriteLine;
                 writer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ARotationThatOutrunsTheWriterKeepsItsLinesAndTheFile()
+        {
+            List<string> opened = new List<string>();
+            LogWriter writer = new LogWriter();
+            writer.LogFileOpened += (s_, e_) => { lock (opened) opened.Add(e_.Success ? e_.FileOpened : e_.Error); };
+            writer.SetFilePath(_dir);
+            writer.SetFileName("big");
+            try
+            {
+                writer.Open(LogFileNameFormat.Hourly_NoRotation);
+                string file = writer.FileNameAndPath;
+                for (int i = 0; i < 300000; i++)
+                    writer.WriteLine(new LogItem(1, "Main", "line " + i, 0, 0));
+                writer.Open(LogFileNameFormat.Hourly_NoRotation);
+                WaitFor(() => Read(file).Contains("] line 299999\n"));
+                Assert.Equal(new[] { file, file }, opened.ToArray());
+            }
+            finally
+            {
+                writer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AClockChangeBeforeStartLeavesTheTimerUnstarted()
+        {
+            Type type = typeof(LogWriter).Assembly.GetType("GarlaTix.Timer.MidnightTimer");
+            object hourly = Enum.ToObject(typeof(LogWriter).Assembly.GetType("GarlaTix.Timer.MidnightTimerInterval"), 2);
+            using (IDisposable timer = (IDisposable)Activator.CreateInstance(type, hourly))
+            {
+                type.GetMethod("SystemEvents_TimeChanged", Private).Invoke(timer, new object[] { null, EventArgs.Empty });
+                Assert.Null(type.GetField("_timer", Private).GetValue(timer));
             }
         }
 
@@ -118,6 +155,30 @@ namespace Braverel.Tests
                     WaitFor(() => box.Items.Cast<LogItem>().Any(i_ => i_.Message == "five"));
                     Assert.Equal(new[] { "three", "four", "five" }, box.Items.Cast<LogItem>().Select(i_ => i_.Message));
                     Assert.Equal(Color.LightPink, box.BackColor);
+                }
+                finally
+                {
+                    Logger.LogEventHappened -= box.AddMessage;
+                    box.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void ListBoxStartedBeforeItHasAHandleShowsItemsOnceItHasOne()
+        {
+            using (Form form = new Form())
+            {
+                LoggingListBox box = new LoggingListBox { LoggingLevel = 2 };
+                Logger.LogEventHappened += box.AddMessage;
+                box.Start();
+                try
+                {
+                    Logger.LogMessage(1, "A", "early", 1, 1);
+                    Thread.Sleep(600);
+                    form.Controls.Add(box);
+                    form.Show();
+                    WaitFor(() => box.Items.Count == 1);
                 }
                 finally
                 {

@@ -245,6 +245,7 @@ namespace GarlaTix.Logging
 			goForWrite.Set();
 			quitWriting = false;
 			writerThread = new Thread(new ThreadStart(doWriting));
+			writerThread.IsBackground = true;
 			writerThread.Start();
 
 			// A timer-driven rotation keeps the same interval, so the existing timer is kept and
@@ -281,30 +282,37 @@ namespace GarlaTix.Logging
 			if (sw == null)
 				return;
 
-			sw.WriteLine("Log file opened at " + DateTime.Now.ToString() + " by " + appName);
-			while (!quitWriting)
+			try
 			{
-				// An AutoResetEvent merges several Set calls into one wake, so each wake drains
-				// the whole queue.
-				goForWrite.WaitOne();
-				// Messages still queued at quit are left for the next writer thread.
-				if (quitWriting)
-					break;
-
-				while (messageQueue.Count > 0)
+				sw.WriteLine("Log file opened at " + DateTime.Now.ToString() + " by " + appName);
+				while (!quitWriting)
 				{
-					lock (messageQueue)
-						li = messageQueue.Dequeue();
+					// An AutoResetEvent merges several Set calls into one wake, so each wake drains
+					// the whole queue.
+					goForWrite.WaitOne();
+					// Messages still queued at quit are left for the next writer thread.
+					if (quitWriting)
+						break;
 
-					if (fullFormat)
-						sw.WriteLine(li.LogLevel + "/" + li.Colour + " " + li.Time.ToString("HH:mm:ss-fff") + " [" + li.Section + "] " + li.Message);
-					else
-						sw.WriteLine(li.Time.ToString("HH:mm:ss-fff") + " [" + li.Section + "] " + li.Message);
+					while (messageQueue.Count > 0)
+					{
+						lock (messageQueue)
+							li = messageQueue.Dequeue();
+
+						if (fullFormat)
+							sw.WriteLine(li.LogLevel + "/" + li.Colour + " " + li.Time.ToString("HH:mm:ss-fff") + " [" + li.Section + "] " + li.Message);
+						else
+							sw.WriteLine(li.Time.ToString("HH:mm:ss-fff") + " [" + li.Section + "] " + li.Message);
+					}
+					sw.Flush();
 				}
-				sw.Flush();
+				sw.WriteLine("Log file closed at " + DateTime.Now.ToString());
 			}
-			sw.WriteLine("Log file closed at " + DateTime.Now.ToString());
-			sw.Dispose();
+			finally
+			{
+				// An abort from closeFile still writes out what is buffered and closes the file.
+				sw.Dispose();
+			}
 		}
 
 		private StreamWriter openFile()
@@ -352,6 +360,7 @@ namespace GarlaTix.Logging
 			if (!writerThread.Join(250))
 			{
 				writerThread.Abort();
+				writerThread.Join();
 			}
 		}
 

@@ -217,8 +217,14 @@ namespace GarlaTix.Logging
         private void logTick(Object state)
         {
             // Marshals the flush onto the UI thread. BeginInvoke throws if the control's handle
-            // has not been created yet.
-            this.BeginInvoke(processLogMessages);
+            // has not been created yet or is gone; the queue then waits for a later tick.
+            try
+            {
+                this.BeginInvoke(processLogMessages);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>
@@ -274,6 +280,7 @@ namespace GarlaTix.Logging
                             }
                         }
                     }
+                    g.Dispose();
                     if (refreshItems)
                     {
                         if (Items.Count > linesDisplayed)

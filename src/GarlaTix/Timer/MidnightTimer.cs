@@ -13,6 +13,7 @@ namespace GarlaTix.Timer
 		private MidnightTimerInterval _interval;
 		private int _additionalOffset;
 		private EventHandler _timeChangedEventHandler;
+		private readonly object _lock = new object();
 
 		public MidnightTimer(MidnightTimerInterval interval_)
 		{
@@ -33,17 +34,26 @@ namespace GarlaTix.Timer
 		{
 			GarlaTix.Logging.Logger.LogMessage(Name, "Clock change detected, recalculating interval.", 5);
 			// After a clock change the pending delay is wrong, so it is rebuilt from the new time.
-			_timer.Dispose();
-			this.Start();
+			// Before Start there is no delay to rebuild.
+			lock (_lock)
+			{
+				if (_timer == null)
+					return;
+				_timer.Dispose();
+				this.Start();
+			}
 		}
 
 		private void TimerElapsed(object sender, ElapsedEventArgs e)
 		{
 			// The fired timer is discarded and Start builds a new one. Each firing therefore
 			// recalculates the delay rather than repeating the first one.
-			_timer.Dispose();
-			OnTimeReached();
-			this.Start();
+			lock (_lock)
+			{
+				_timer.Dispose();
+				OnTimeReached();
+				this.Start();
+			}
 		}
 
 		protected void Dispose(bool disposing_)
