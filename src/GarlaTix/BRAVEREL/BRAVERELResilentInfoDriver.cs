@@ -249,7 +249,7 @@ namespace GarlaTix.BRAVEREL
                         {
                             this.ChangeIfMode(HostDriverIFMode.TxRx);
                         }
-                        catch(BraverelIfModeException) { }
+                        catch(BraverelIfModeException) { return IntPtr.Zero; }
 
                         return new IntPtr(1);
                     }
@@ -453,7 +453,12 @@ namespace GarlaTix.BRAVEREL
                         }
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    // Left uninitialised, so the next connect tries the switch again.
+                    LogMessage("exception going TxRx on initialise: " + e.Message, 1, 1);
+                    this._initialised = false;
+                }
             }
         }
 
