@@ -35,7 +35,7 @@ namespace Braverel.Tests
             + "<!-- note --><values min='0' max='10'/><display units='dB'/></param>"
             + "<param name='Mute' class='enum' style='button' access='readonly' slot='4' msg='pn=pseudo'>"
             + "<off value='0' caption='Off' msg='m0'/><on value='1' caption='On' style='red'/></param>"
-            + "<param name='Label' slot='5' msg='pN=user'/>"
+            + "<param name='Label' slot='5' msg='pN=user'>Name<![CDATA[ & text]]></param>"
             + "<param name='NoSlot' slot='x'/></device_description>";
 
         [Fact]
@@ -56,6 +56,7 @@ namespace Braverel.Tests
             Assert.True(mute.IsPseudoParameter && !mute.IsUserParameter && mute.ParameterNumber == -1);
             Assert.Equal(new[] { "0|Off|m0|", "1|On||red" }, mute.States.Select(s_ => s_.Value + "|" + s_.Caption + "|" + s_.Msg + "|" + s_.Style));
             Assert.True(type.Parameters[2].IsUserParameter);
+            Assert.Empty(type.Parameters[2].States);
         }
 
         [Fact]
@@ -167,6 +168,13 @@ namespace Braverel.Tests
             Assert.Null(reread.GetInstance("grp").Reference);
             Assert.Equal("red", reread.GetInstance("mix1").SeekExtraAttribute("colour"));
             Assert.Equal("m1 Studio", reread.GetInstance("mix1").AltID + " " + reread.GetInstance("mix1").Location);
+
+            // A write that fails (a location cut inside a surrogate pair) gives false and puts the old file back.
+            string saved = File.ReadAllText(instances.Filename);
+            reread.GetInstance("mix1").Location = "Studio \ud83c";
+            Assert.False(BRAVERELSaveInstances.Save(instances.Filename, reread.Instances, true));
+            Assert.Equal(saved, File.ReadAllText(instances.Filename));
+            Assert.Equal(new[] { "instances.xml" }, Directory.GetFiles(_dir).Select(Path.GetFileName));
         }
 
         private static string ReadShared(string path_)

@@ -26,8 +26,8 @@ namespace BRAVEREL
         {
             _name = node_.Name;
 
-            // A node with no attributes would make this loop throw, so the caller filters out
-            // comment nodes before building a state.
+            // A node with no attributes would make this loop throw, so the caller passes only
+            // element nodes.
             foreach (XmlAttribute attribute in node_.Attributes)
             {
                 switch (attribute.Name.ToLower())
@@ -182,17 +182,16 @@ namespace BRAVEREL
                 {
                     foreach (XmlNode node in node_.ChildNodes)
                     {
-                        // Only comment nodes are excluded, so text or whitespace children would
-                        // reach the state constructor, whose attribute loop needs a non-null
-                        // Attributes.
-                        if (!node.Name.Equals("#comment"))
+                        // Only element children become states: text, CDATA and comment nodes have
+                        // no Attributes for the state constructor's attribute loop.
+                        if (node.NodeType == XmlNodeType.Element)
                         {
                             _states.Add(new BRAVERELDeviceTypeParameterState(node));
                         }
                     }
 
-                    // Children without attributes, including comments, are left out. Every child
-                    // is also added to States above, so a child can appear in both lists.
+                    // Children without attributes, including comments, are left out. Every element
+                    // child is also added to States above, so a child can appear in both lists.
                     foreach (XmlNode node in node_.ChildNodes)
                     {
                         BRAVERELDeviceTypeParameterNode parameterNode = new BRAVERELDeviceTypeParameterNode(node);

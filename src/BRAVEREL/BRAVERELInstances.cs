@@ -349,10 +349,16 @@ namespace BRAVEREL
                     rootNode.AppendChild(node);
                 }
 
-                // An exception here escapes the method, leaving the original only under the temp
-                // name.
-                xmlDoc.Save(filename_);
-                result = FileFuncs.Exists(filename_);
+                // A failed write gives false, so the original is restored from the temp name.
+                try
+                {
+                    xmlDoc.Save(filename_);
+                    result = FileFuncs.Exists(filename_);
+                }
+                catch (Exception)
+                {
+                    result = false;
+                }
 
                 // path is empty when no backup was made, so no delete or restore happens.
                 if (FileFuncs.Exists(path))
