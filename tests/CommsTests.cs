@@ -222,13 +222,20 @@ namespace Braverel.Tests
             Assert.Equal(ConnectionStatus.Connected, back_.ConnectionItems[1].Status);
 
             CCDLogServerItemCollection collection_ = new CCDLogServerItemCollection();
-            collection_.Items = server_.Items;
+            collection_.Items = Enumerable.Repeat(server_.Items, 100).SelectMany(i => i).ToList();
             bool newInstance_;
+            byte[] buffer_ = collection_.SaveToBuffer();
+            Assert.Equal((byte)'>', buffer_.Last());
             CCDLogServerItemCollection fromBuffer_ = (CCDLogServerItemCollection)PersistedXML.Open(
-                collection_.SaveToBuffer(), typeof(CCDLogServerItemCollection), out newInstance_);
+                buffer_, typeof(CCDLogServerItemCollection), out newInstance_);
             Assert.False(newInstance_);
             Assert.Equal(LogServerItemType.Rx, fromBuffer_.Items[1].ItemType);
             Assert.Equal("bye\n", Text(fromBuffer_.Items[2].Message));
+
+            string information_;
+            Assert.Empty(((CCDLogServerItemCollection)PersistedXML.Open((byte[])null, typeof(CCDLogServerItemCollection), out information_, out newInstance_)).Items);
+            Assert.True(newInstance_);
+            Assert.Equal("Null memory stream", information_);
         }
 
         [Fact]

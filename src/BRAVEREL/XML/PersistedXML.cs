@@ -205,9 +205,8 @@ namespace Braverel.XML
         {
             information_ = string.Empty;
             newInstance_ = false;
-            // A null content_ makes the MemoryStream constructor throw ArgumentNullException
-            // before this check, so the null branch below is never reached.
-            MemoryStream ms = new MemoryStream(content_);
+            // A null content_ gives no stream, so the null branch below returns a default instance.
+            MemoryStream ms = content_ == null ? null : new MemoryStream(content_);
             if (ms != null)
             {
                 try
@@ -471,9 +470,8 @@ namespace Braverel.XML
                 }
                 MemoryStream tw = new MemoryStream();
                 serializer.Serialize(tw, this);
-                // GetBuffer returns the whole internal array, which can be longer than the data
-                // written, so the result may end with zero bytes after the XML.
-                returnBuffer = tw.GetBuffer();
+                // ToArray copies only the bytes written, not the unused end of the internal array.
+                returnBuffer = tw.ToArray();
             }
             catch (Exception e)
             {
