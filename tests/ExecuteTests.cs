@@ -105,6 +105,7 @@ namespace Braverel.Tests
             other.Start();
             held.WaitOne();
             Assert.False(SingleApplicationInstance.IsOnlyInstance(name));
+            Assert.False(SingleApplicationInstance.IsOnlyInstance(name));
             SingleApplicationInstance.Close();
             release.Set();
             other.Join();

@@ -7,6 +7,7 @@ namespace Braverel.Execute {
 	/// </summary>
 	public static class SingleApplicationInstance {
 		private static Mutex _mutex;
+		private static bool _isOnlyInstance;
 
 		/// <summary>
 		/// Checks to see if the current instance is the first instance.
@@ -20,9 +21,10 @@ namespace Braverel.Execute {
 				_mutex=new Mutex(true,guid_);
 				// A zero timeout returns at once, giving false while another process still holds
 				// the mutex.
-				return _mutex.WaitOne(TimeSpan.Zero,true);
+				_isOnlyInstance=_mutex.WaitOne(TimeSpan.Zero,true);
+				return _isOnlyInstance;
 			}
-			else return true;
+			else return _isOnlyInstance;
 		}
 
 		/// <summary>
