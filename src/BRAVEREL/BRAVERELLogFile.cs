@@ -96,7 +96,13 @@ namespace BRAVEREL
         #region Constructor/Destructor Helper Functions...
         ~BRAVERELLogFile()
         {
-            Close();
+            // The writer's file stream may have been finalised first; its buffered lines are then
+            // lost, and flushing into it must not throw on the finaliser thread.
+            try
+            {
+                Close();
+            }
+            catch (ObjectDisposedException) { }
         }
 
         /// <summary>
@@ -153,8 +159,8 @@ namespace BRAVEREL
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread from System.Timers.Timer, so it can race with Write on
-        /// another thread.
+        /// Runs on a thread-pool thread from System.Timers.Timer, so it takes Write's lock to swap
+        /// the writer.
         /// </summary>
         private void TimerElapsed(System.Object sender, ElapsedEventArgs e)
         {
@@ -181,13 +187,16 @@ namespace BRAVEREL
             // linked when reading.
             Write("Automatic closing of log, log will continue in \"" + filename + "\"");															
             // Close sets _closeCalled and stops the timer. Both are undone below, so the rollover
-            // can continue.
-            this.Close();
+            // can continue. The writer is swapped under the lock, so no Write meets it closed.
+            lock(_criticalSection)
+            {
+                this.Close();
 
-            _filename = filename;														
-            _writer = new System.IO.StreamWriter(_filename);
-            _okToWrite = true;
-            _closeCalled = false;
+                _filename = filename;														
+                _writer = new System.IO.StreamWriter(_filename);
+                _okToWrite = true;
+                _closeCalled = false;
+            }
 
             if (_onArchive != null)
             {
@@ -315,21 +324,24 @@ namespace BRAVEREL
 
                 StopArchiver();
 
-                if (_writer != null)
+                lock(_criticalSection)
                 {
-                    // The flag is cleared before the writer closes, so Write stops using the
-                    // writer.
-                    _okToWrite = false;
-                    _writer.Close();
-                    try
+                    if (_writer != null)
                     {
-                        _writer.Dispose();
-                    }
-                    catch (ArgumentOutOfRangeException) { }
-                    catch (IndexOutOfRangeException) { }
-                    catch (ObjectDisposedException) { }
+                        // The flag is cleared before the writer closes, so Write stops using the
+                        // writer.
+                        _okToWrite = false;
+                        _writer.Close();
+                        try
+                        {
+                            _writer.Dispose();
+                        }
+                        catch (ArgumentOutOfRangeException) { }
+                        catch (IndexOutOfRangeException) { }
+                        catch (ObjectDisposedException) { }
 
-                    _writer = null;
+                        _writer = null;
+                    }
                 }
             }
         }
@@ -368,18 +380,21 @@ namespace BRAVEREL
                     writer_.WriteLine(message_);
                     writer_.Close();
                 }
-                catch (System.IO.IOException e)
+                catch (Exception e)
                 {
                     // A failure writing the tail file is recorded in the main log, one line per
                     // exception in the inner-exception chain.
-                    if (_okToWrite)
+                    lock(_criticalSection)
                     {
-                        // The above code is causing Driver crashes when the _mirorTai..file contains a pipe symbol as it's an array seperator which the C++ Class doesn't understand
-                        // So we should write an alert to the logfile to tell the user their dastardly mistake.
-                        for (Exception e2 = e; e2 != null; e2 = e2.InnerException)
+                        if (_okToWrite && _writer != null)
                         {
-                            string msg = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + "   EXCEPTION IN DEBUG: " + e2.Message;
-                            _writer.WriteLine(msg);
+                            // The above code is causing Driver crashes when the _mirorTai..file contains a pipe symbol as it's an array seperator which the C++ Class doesn't understand
+                            // So we should write an alert to the logfile to tell the user their dastardly mistake.
+                            for (Exception e2 = e; e2 != null; e2 = e2.InnerException)
+                            {
+                                string msg = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + "   EXCEPTION IN DEBUG: " + e2.Message;
+                                _writer.WriteLine(msg);
+                            }
                         }
                     }
                 }
