@@ -23,8 +23,8 @@ namespace BRAVEREL
         public BRAVERELEventItem(string text_, BRAVERELEventCatergory<T> catergories_)
         {
             _text = text_;
-            // Newlines are removed so that every event shows on a single line.
-            _text = _text.Replace("\n", string.Empty);
+            // Carriage returns and newlines are removed so that every event shows on a single line.
+            _text = _text.Replace("\r", string.Empty).Replace("\n", string.Empty);
             // The colours are copied when the item is created, so changing the category's brushes
             // later does not recolour existing items.
             _foreground = catergories_.Foreground;

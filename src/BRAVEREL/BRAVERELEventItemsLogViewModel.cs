@@ -119,7 +119,21 @@ namespace BRAVEREL
                 }
             }
         }
-        public System.Collections.ObjectModel.ObservableCollection<BRAVERELEventItem<T>> Items { get { return _items; } set { _items = value; } }
+        public System.Collections.ObjectModel.ObservableCollection<BRAVERELEventItem<T>> Items
+        {
+            get { return _items; }
+            set
+            {
+                _items.CollectionChanged -= ItemsChanged;
+                _items = value;
+                _items.CollectionChanged += ItemsChanged;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("Items"));
+                }
+                LastIndex = _items.Count - 1;
+            }
+        }
         public bool AutoScroll { get { return _autoScroll; } set { _autoScroll = value; } }
         public ListBox ListBox { get { return _listBox; } set { _listBox = value; } }
 
