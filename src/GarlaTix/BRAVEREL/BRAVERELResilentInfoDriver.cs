@@ -249,7 +249,7 @@ namespace GarlaTix.BRAVEREL
                         {
                             this.ChangeIfMode(HostDriverIFMode.TxRx);
                         }
-                        catch(BraverelIfModeException) { return IntPtr.Zero; }
+                        catch(BraverelIfModeException) { }
 
                         return new IntPtr(1);
                     }
