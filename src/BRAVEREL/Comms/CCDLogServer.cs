@@ -224,7 +224,7 @@ namespace Braverel.Comms
                     // Percentage of bytes consumed so far. With 5,000 of 20,000 bytes consumed
                     // this is 25. The event fires only when the value rises, so at most about once
                     // per percent.
-                    newPercentage_ = (srcIndex_ * 100) / _content.Length;
+                    newPercentage_ = (int)((long)srcIndex_ * 100 / _content.Length);
                     if (newPercentage_ > currentPercentage)
                     {
                         currentPercentage = newPercentage_;
