@@ -157,7 +157,7 @@ namespace Braverel.Comms {
         }
 
         public override int GetHashCode() {
-            return _host.GetHashCode() ^ _bufferSize ^ _readTimeout ^ _writeTimeout;
+            return (_host ?? String.Empty).GetHashCode() ^ _bufferSize ^ _readTimeout ^ _writeTimeout;
         }
 
         [XmlIgnore()]
