@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BRAVEREL;
 using Xunit;
@@ -185,6 +186,20 @@ namespace Braverel.Tests
             }
         }
 
+        // Signals when the log starts closing it, then holds the rollover there for a while.
+        private sealed class LingeringWriter : StreamWriter
+        {
+            public readonly ManualResetEvent Closing = new ManualResetEvent(false);
+
+            public LingeringWriter(string path_) : base(path_, true) { }
+
+            protected override void Dispose(bool disposing_)
+            {
+                if (disposing_ && !Closing.WaitOne(0)) { Closing.Set(); Thread.Sleep(300); }
+                base.Dispose(disposing_);
+            }
+        }
+
         [Fact]
         public void WritesAndRollsOverLogFiles()
         {
@@ -211,6 +226,14 @@ namespace Braverel.Tests
             log.Flush();
             Assert.EndsWith("   hello", ReadShared(first).TrimEnd());
 
+            // A line written while the rollover swaps the writer waits for the new file.
+            FieldInfo writer = typeof(BRAVERELLogFile).GetField("_writer", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((TextWriter)writer.GetValue(log)).Close();
+            LingeringWriter lingering = new LingeringWriter(first);
+            writer.SetValue(log, lingering);
+            Assert.True(lingering.Closing.WaitOne(5000));
+            Assert.True(log.Write("during"));
+
             Assert.True(done.WaitOne(5000));
             Thread.Sleep(100);
             Assert.True(log.Write(new[] { "after", "roll" }));
@@ -218,6 +241,7 @@ namespace Braverel.Tests
             Assert.False(log.Write("closed"));
             Assert.Equal(archived, log.Filename);
             Assert.EndsWith("Automatic closing of log, log will continue in \"" + archived + "\"", File.ReadAllText(first).TrimEnd());
+            Assert.Contains("   during", File.ReadAllText(archived));
             Assert.EndsWith("   after  roll", File.ReadAllText(archived).TrimEnd());
         }
 

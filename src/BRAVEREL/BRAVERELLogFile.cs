@@ -347,15 +347,19 @@ namespace BRAVEREL
         }
 
         /// <summary>
-        /// The loop busy-waits for about 100 ms of TickCount, blocking the calling thread.
+        /// The loop busy-waits for about 100 ms of TickCount, blocking the calling thread. The
+        /// writer is used under the lock, so a rollover never leaves it null here.
         /// </summary>
         public void Flush()
         {
-            ((StreamWriter)_writer).AutoFlush = true;
+            lock(_criticalSection) ((StreamWriter)_writer).AutoFlush = true;
             int waitUntil_ = System.Environment.TickCount + 100;
             do{}while(System.Environment.TickCount < waitUntil_);
-            _writer.Flush();
-            ((StreamWriter)_writer).AutoFlush = false;
+            lock(_criticalSection)
+            {
+                _writer.Flush();
+                ((StreamWriter)_writer).AutoFlush = false;
+            }
         }
         #endregion
 
@@ -400,7 +404,12 @@ namespace BRAVEREL
                 }
             }
 
-            if (_okToWrite && _writer != null)
+            // A rollover swaps the writer under the lock, so the flags are read under it too, and a
+            // Write during the swap waits for the new file.
+            bool okToWrite_;
+            lock(_criticalSection) okToWrite_ = _okToWrite && _writer != null;
+
+            if (okToWrite_)
             {
                 bool ok_ = true;
                 // The timestamp is built from DateTime.Now before the lock is taken, so lines from
@@ -445,7 +454,10 @@ namespace BRAVEREL
         /// </summary>
         public bool Write(string[] messageElements_, bool writeToDebug_)
         {
-            if (_writer != null)
+            bool hasWriter_;
+            lock(_criticalSection) hasWriter_ = _writer != null;
+
+            if (hasWriter_)
             {
                 string message = string.Empty;
 
