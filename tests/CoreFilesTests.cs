@@ -246,6 +246,19 @@ namespace Braverel.Tests
         }
 
         [Fact]
+        public void ACloseDuringARolloverLeavesTheLogClosed()
+        {
+            BRAVERELLogFile log = new BRAVERELLogFile("drv", 1u, _dir);
+            FieldInfo writer = typeof(BRAVERELLogFile).GetField("_writer", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((TextWriter)writer.GetValue(log)).Close();
+            LingeringWriter lingering = new LingeringWriter(log.Filename);
+            writer.SetValue(log, lingering);
+            Assert.True(lingering.Closing.WaitOne(5000));
+            log.Close();
+            Assert.False(log.Write("closed"));
+        }
+
+        [Fact]
         public void QueuesInfoSlotWrites()
         {
             BRAVERELInternalInfoDriver driver = new BRAVERELInternalInfoDriver();

@@ -190,6 +190,8 @@ namespace BRAVEREL
             // can continue. The writer is swapped under the lock, so no Write meets it closed.
             lock(_criticalSection)
             {
+                // A Close from another thread, or before this late tick, keeps the log closed.
+                if (_closeCalled) return;
                 this.Close();
 
                 _filename = filename;														
@@ -318,14 +320,15 @@ namespace BRAVEREL
         /// </summary>
         public void Close()
         {
-            if (!_closeCalled)
+            // Taken first, so a Close during a rollover waits for it and then closes the new file.
+            lock(_criticalSection)
             {
-                _closeCalled = true;
-
-                StopArchiver();
-
-                lock(_criticalSection)
+                if (!_closeCalled)
                 {
+                    _closeCalled = true;
+
+                    StopArchiver();
+
                     if (_writer != null)
                     {
                         // The flag is cleared before the writer closes, so Write stops using the
