@@ -88,7 +88,8 @@ namespace GarlaTix.Logging
 				{
 					// Pending messages are dropped on Dispose. The timer is disposed before the
 					// thread is stopped so no rotation can reopen a file.
-					messageQueue.Clear();
+					lock (messageQueue)
+						messageQueue.Clear();
 					if (tmrMidnight != null)
 						tmrMidnight.Dispose();
 					if ((writerThread != null) && (writerThread.IsAlive))
@@ -290,11 +291,13 @@ namespace GarlaTix.Logging
 					// An AutoResetEvent merges several Set calls into one wake, so each wake drains
 					// the whole queue.
 					goForWrite.WaitOne();
-					// Messages still queued at quit are left for the next writer thread.
+					// Messages still queued at quit are left for the next writer thread, so a
+					// backlog does not keep this thread past closeFile's wait and into an abort
+					// that could land inside the Dequeue.
 					if (quitWriting)
 						break;
 
-					while (messageQueue.Count > 0)
+					while (messageQueue.Count > 0 && !quitWriting)
 					{
 						lock (messageQueue)
 							li = messageQueue.Dequeue();
