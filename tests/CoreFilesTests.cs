@@ -191,7 +191,17 @@ namespace Braverel.Tests
         {
             public readonly ManualResetEvent Closing = new ManualResetEvent(false);
 
-            public LingeringWriter(string path_) : base(path_, true) { }
+            private LingeringWriter(string path_) : base(path_, true) { }
+
+            // Closes the log's own writer and puts one of these on its file in its place.
+            public static LingeringWriter Replace(BRAVERELLogFile log_)
+            {
+                FieldInfo writer = typeof(BRAVERELLogFile).GetField("_writer", BindingFlags.NonPublic | BindingFlags.Instance);
+                ((TextWriter)writer.GetValue(log_)).Close();
+                LingeringWriter lingering = new LingeringWriter(log_.Filename);
+                writer.SetValue(log_, lingering);
+                return lingering;
+            }
 
             protected override void Dispose(bool disposing_)
             {
@@ -227,10 +237,7 @@ namespace Braverel.Tests
             Assert.EndsWith("   hello", ReadShared(first).TrimEnd());
 
             // A line written while the rollover swaps the writer waits for the new file.
-            FieldInfo writer = typeof(BRAVERELLogFile).GetField("_writer", BindingFlags.NonPublic | BindingFlags.Instance);
-            ((TextWriter)writer.GetValue(log)).Close();
-            LingeringWriter lingering = new LingeringWriter(first);
-            writer.SetValue(log, lingering);
+            LingeringWriter lingering = LingeringWriter.Replace(log);
             Assert.True(lingering.Closing.WaitOne(5000));
             Assert.True(log.Write("during"));
 
@@ -249,12 +256,12 @@ namespace Braverel.Tests
         public void ACloseDuringARolloverLeavesTheLogClosed()
         {
             BRAVERELLogFile log = new BRAVERELLogFile("drv", 1u, _dir);
-            FieldInfo writer = typeof(BRAVERELLogFile).GetField("_writer", BindingFlags.NonPublic | BindingFlags.Instance);
-            ((TextWriter)writer.GetValue(log)).Close();
-            LingeringWriter lingering = new LingeringWriter(log.Filename);
-            writer.SetValue(log, lingering);
+            ManualResetEvent done = new ManualResetEvent(false);
+            log.OnArchive += (sender_, e_) => done.Set();
+            LingeringWriter lingering = LingeringWriter.Replace(log);
             Assert.True(lingering.Closing.WaitOne(5000));
             log.Close();
+            Assert.True(done.WaitOne(5000));
             Assert.False(log.Write("closed"));
         }
 

@@ -93,7 +93,8 @@ namespace Braverel.Tests
                     writer.WriteLine(new LogItem(1, "Main", "line " + i, 0, 0));
                 writer.Open(LogFileNameFormat.Hourly_NoRotation);
                 WaitFor(() => Read(file).Contains("] line 299999\n"));
-                Assert.InRange(Read(file).IndexOf("Log file closed at"), 0, Read(file).IndexOf("] line 299999\n"));
+                string text = Read(file);
+                Assert.InRange(text.IndexOf("Log file closed at"), 0, text.IndexOf("] line 299999\n"));
                 Assert.Equal(new[] { file, file }, opened.ToArray());
             }
             finally
