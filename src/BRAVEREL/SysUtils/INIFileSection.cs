@@ -51,14 +51,14 @@ namespace Braverel.SysUtils
         /// </summary>
         public bool AddSetting(string line_)
         {
-            int a = line_.IndexOf('=');
-            if (a > 0)
+            int equalsIndex = line_.IndexOf('=');
+            if (equalsIndex > 0)
             {
-                string temp1 = line_.Substring(0, a).Trim();
-                if (_settings.ContainsKey(temp1))
+                string key = line_.Substring(0, equalsIndex).Trim();
+                if (_settings.ContainsKey(key))
                     return false;
 
-                _settings.Add(temp1, line_.Substring(a + 1));
+                _settings.Add(key, line_.Substring(equalsIndex + 1));
 
                 return true;
             }
@@ -153,8 +153,7 @@ namespace Braverel.SysUtils
                                 int rightBracket = kvp.Key.IndexOf('}');
                                 if (rightBracket > -1)
                                 {
-                                    string temp = kvp.Key.Substring(1, rightBracket - 1);
-                                    if (int.TryParse(temp, out lineToInsertAt))
+                                    if (int.TryParse(kvp.Key.Substring(1, rightBracket - 1), out lineToInsertAt))
                                         text.Insert(Math.Min(lineToInsertAt + 1, text.Count), kvp.Key.Substring(rightBracket + 1));
                                 }
                                 break;
