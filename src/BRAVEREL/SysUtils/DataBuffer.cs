@@ -483,7 +483,7 @@ namespace Braverel.SysUtils
             string localBuffer_ = string.Empty;
             foreach (byte character_ in this._buffer)
             {
-                localBuffer_ += (char)(!Char.IsControl((char)character_) ? (char)character_ : '-');
+                localBuffer_ += !Char.IsControl((char)character_) ? (char)character_ : '-';
             }
 
             return localBuffer_;
@@ -735,13 +735,13 @@ namespace Braverel.SysUtils
 
                 byte[] localBuffer_ = new byte[this._buffer.Length - count_];
 
-                int a = -1;
-                int b = -1;
+                int sourceIndex = -1;
+                int targetIndex = -1;
                 foreach (byte byte_ in this._buffer)
                 {
-                    if (++a < startIndex_ || a >= startIndex_ + count_)
+                    if (++sourceIndex < startIndex_ || sourceIndex >= startIndex_ + count_)
                     {
-                        localBuffer_[++b] = byte_;
+                        localBuffer_[++targetIndex] = byte_;
                     }
                 }
 
