@@ -62,15 +62,15 @@ namespace Braverel.SysUtils
                 System.IO.FileInfo fi = new System.IO.FileInfo(filename_);
                 if (fi.Extension.ToLower().Equals(".lnk"))    // shell link
                 {
-                    int i;
+                    int dotIndex;
 
                     // get external icon
                     if (_iconBehaviour > IconLoadBehaviour.IgnoreExternalICOFile)
                     {
-                        i = filename_.LastIndexOf('.');
-                        if (i > -1)
+                        dotIndex = filename_.LastIndexOf('.');
+                        if (dotIndex > -1)
                         {
-                            externalIconFilename = filename_.Substring(0, i) + ".ico";
+                            externalIconFilename = filename_.Substring(0, dotIndex) + ".ico";
                             if (!System.IO.File.Exists(externalIconFilename))
                                 externalIconFilename = null;
                         }
@@ -89,14 +89,14 @@ namespace Braverel.SysUtils
                     {
                         // The match is on lower-cased text but Remove uses its index on the
                         // original, which works because lowering keeps length.
-                        int x = link.Target.ToLower().IndexOf("program files (x86)");
-                        if (x > -1)
+                        int x86Index = link.Target.ToLower().IndexOf("program files (x86)");
+                        if (x86Index > -1)
                         {
                             // try without (x86) on 64bit O.S architecture
                             string target = link.Target;
                             // Index 13 is just past "program files" and the six characters removed
                             // are " (x86)", giving the plain Program Files path.
-                            target = target.Remove(x + 13, 6);
+                            target = target.Remove(x86Index + 13, 6);
                             if (System.IO.File.Exists(target))
                             {
                                 _target = target;
@@ -128,20 +128,20 @@ namespace Braverel.SysUtils
 
         private bool ExtractInternalIcon()  // from an .exe or .dll
         {
-            IconExtractor ic = null;
+            IconExtractor extractor = null;
             try 
             { 
-                ic = new IconExtractor(_target); 
+                extractor = new IconExtractor(_target); 
             }
             catch (Exception) { }
-            if (ic != null)
+            if (extractor != null)
             {
                 // Only the first icon in the file is used.
-                if (ic.IconCount > 0)
+                if (extractor.IconCount > 0)
                 {
                     try
                     {
-                        _image = new Picture(ic.Icons[0].ToBitmap()).ToImage;   // just get the first icon
+                        _image = new Picture(extractor.Icons[0].ToBitmap()).ToImage;   // just get the first icon
                         return true;
                     }
                     catch (Exception) { }
@@ -168,9 +168,9 @@ namespace Braverel.SysUtils
                 return base.ToString();
             string name = _target;
             // Shows only the last part of the target path.
-            int fs = name.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-            if (fs > -1)
-                name = name.Substring(fs+1);
+            int separatorIndex = name.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            if (separatorIndex > -1)
+                name = name.Substring(separatorIndex+1);
             return name; 
         }
 
