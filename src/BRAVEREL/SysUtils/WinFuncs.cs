@@ -62,7 +62,7 @@ namespace Braverel.SysUtils
                 winPlacement.Length = Marshal.SizeOf(winPlacement);
                 if (WinAPI.GetWindowPlacement(hwnd_, ref winPlacement))
                 {
-                    return (ShowWindowCommands)winPlacement.ShowCmd;
+                    return winPlacement.ShowCmd;
                 }
             }
             // Returned for a zero handle or when the placement query fails.
@@ -136,19 +136,19 @@ namespace Braverel.SysUtils
             List<IntPtr> output_ = new List<IntPtr>();
             foreach (IntPtr wnd in windows_)
             {
-                // builder_ is null when no class name was given; the class list then holds only an
-                // empty string, so the c.Length == 0 test short-circuits before builder_ is ever
+                // windowClass is null when no class name was given; the class list then holds only an
+                // empty string, so the c.Length == 0 test short-circuits before windowClass is ever
                 // dereferenced.
-                StringBuilder builder_ = (className_ == null ? null : new StringBuilder(256));
-                StringBuilder caption__ = null;
+                StringBuilder windowClass = (className_ == null ? null : new StringBuilder(256));
+                StringBuilder windowText = null;
 
                 if (caption_ != null && caption_.Trim().Length > 0)
                 {
                     int textLength_ = WinAPI.SendMessage(wnd, (uint)WinMsgs.WM_GETTEXTLENGTH, IntPtr.Zero, IntPtr.Zero).ToInt32();
                     // One extra character leaves room for the terminating null, so a 5-character
                     // caption needs a capacity of 6.
-                    caption__ = new StringBuilder(textLength_ + 1);
-                    WinAPI.SendMessage(wnd, (uint)WinMsgs.WM_GETTEXT, (IntPtr)caption__.Capacity, caption__);
+                    windowText = new StringBuilder(textLength_ + 1);
+                    WinAPI.SendMessage(wnd, (uint)WinMsgs.WM_GETTEXT, (IntPtr)windowText.Capacity, windowText);
                 }
 
                 foreach (string c in classes_)
@@ -157,12 +157,12 @@ namespace Braverel.SysUtils
                     // an empty entry matches any window. The first matching class adds the window
                     // once, then the loop breaks, so duplicate classes in the list never add it
                     // twice.
-                    if ((c.Length == 0) || (WinAPI.GetClassName(wnd, builder_, builder_.Capacity) != 0) && (string.Compare(builder_.ToString(), c, true, CultureInfo.InvariantCulture) == 0))
+                    if ((c.Length == 0) || (WinAPI.GetClassName(wnd, windowClass, windowClass.Capacity) != 0) && (string.Compare(windowClass.ToString(), c, true, CultureInfo.InvariantCulture) == 0))
                     {
-                        // When no caption filter is given, caption__ stays null and every class
+                        // When no caption filter is given, windowText stays null and every class
                         // match is accepted. Otherwise the caption must equal caption_ ignoring
                         // case; a window whose text reads back empty is rejected.
-                        if (((null == caption__) || ((WinAPI.GetWindowText(wnd, caption__, caption__.Capacity) != 0)) && (string.Compare(caption__.ToString(), caption_, true, CultureInfo.InvariantCulture) == 0)))
+                        if (((null == windowText) || ((WinAPI.GetWindowText(wnd, windowText, windowText.Capacity) != 0)) && (string.Compare(windowText.ToString(), caption_, true, CultureInfo.InvariantCulture) == 0)))
                         {
                             output_.Add(wnd);
                             break;
