@@ -236,7 +236,7 @@ namespace Braverel.SysUtils
 
       if ( token_.Length > 0 ) {
 
-        for ( SpecialDirEx specialDir = SpecialDirEx.ApplicationData; ( (int)specialDir ) <= ( (int)SpecialDirEx.Custom ); specialDir++ ) {
+        for ( SpecialDirEx specialDir = SpecialDirEx.ApplicationData; specialDir <= SpecialDirEx.Custom; specialDir++ ) {
 
           if ( ( tokenNames[ (int)specialDir ] ).Equals( token_ ) ) {
             return specialDir;
