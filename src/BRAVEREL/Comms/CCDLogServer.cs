@@ -200,7 +200,7 @@ namespace Braverel.Comms
         }
         private void ReadData()
         {
-            byte[] cr_ = { (byte)10 }; 
+            byte[] lf_ = { 10 }; 
             DataBuffer tmpBuffer_ = new DataBuffer(_content);
             int index_;
             int srcIndex_ = 0;
@@ -208,12 +208,12 @@ namespace Braverel.Comms
             byte[] message_ = null;
             int currentPercentage = -1;
             int newPercentage_ = -1;
-            int rIndex = -1;
-            int filePosition_ = -1;
+            int lastMsMinute_ = -1;
+            int lastMs_ = -1;
             int lastHourDiff_ = 0;
             // Splits the loaded content on LF bytes. The loop ends when IndexOf returns -1,
             // meaning no further LF is found.
-            while (-1 != (index_ = tmpBuffer_.IndexOf(cr_, ++searchIndex_)))
+            while (-1 != (index_ = tmpBuffer_.IndexOf(lf_, ++searchIndex_)))
             {
                 // Reading is cancelled by setting the status to Stopped from another thread,
                 // through Stop or CloseLogServer.
@@ -243,13 +243,13 @@ namespace Braverel.Comms
                     if (null != message_)
                     {
                         srcIndex_ += message_.Length;
-                        string tmp_ = new DataBuffer(message_).ToString();
+                        string line_ = new DataBuffer(message_).ToString();
                         // Only lines starting with "TX - " or "RX - " begin a new item. Any other
                         // line is continuation text for the previous item and is dropped if no
                         // item exists yet.
-                        if ((tmp_.StartsWith("TX - ")) || (tmp_.StartsWith("RX - ")))
+                        if ((line_.StartsWith("TX - ")) || (line_.StartsWith("RX - ")))
                         {
-                            CCDLogServerItem item_ = new CCDLogServerItem(tmp_, rIndex, filePosition_); 
+                            CCDLogServerItem item_ = new CCDLogServerItem(line_, lastMsMinute_, lastMs_); 
                             if (item_.IsValidItem)
                             {
                                 _items.Add(item_);
