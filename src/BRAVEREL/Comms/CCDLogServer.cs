@@ -70,7 +70,7 @@ namespace Braverel.Comms
         /// </summary>
         private DataBuffer ReadFiles2()
         {
-            byte[] b;
+            byte[] chunk_;
             if (null == _readStream)
             {
                 if (File.Exists(_sourceFilenames[_sourceFileNameIndex]))
@@ -103,10 +103,10 @@ namespace Braverel.Comms
             }
             // A short read at the end of a file returns fewer than 1024 bytes. A read of zero
             // bytes returns null.
-            b = _reader.ReadBytes(1024);
-            if ((null == b) || (0 == b.Length))
+            chunk_ = _reader.ReadBytes(1024);
+            if ((null == chunk_) || (0 == chunk_.Length))
             { return null; }
-            return new DataBuffer(b); 
+            return new DataBuffer(chunk_); 
 
         }
 
@@ -544,7 +544,7 @@ namespace Braverel.Comms
                     {
                         lastTime_ = (null != _nextQueuedItem) ? 
                             (DateTime?)_nextQueuedItem.TimeStamp :   
-                            (DateTime?)null;
+                            null;
                         _nextQueuedItem = _queue.Dequeue();
                         if (null == _nextQueuedItem)
                         {
@@ -582,7 +582,7 @@ namespace Braverel.Comms
                     {
                         lastTime_ = (null != _nextQueuedItem) ?
                             (DateTime?)_nextQueuedItem.TimeStamp :
-                            (DateTime?)null;
+                            null;
                         _nextQueuedItem = _queue.Dequeue();
                         if (null == _nextQueuedItem)
                         {
@@ -868,9 +868,7 @@ namespace Braverel.Comms
                     {
                         DateTime dt_ = _items[_items.Count - 1].TimeStamp;
                         TimeSpan ts_ = dt_.Subtract(_items[0].TimeStamp);
-                        DateTime rt_ = _startTime.Value;
-                        DateTime et_ = rt_.Add(ts_);
-                        return et_.ToString();
+                        return _startTime.Value.Add(ts_).ToString();
                     }
                     else
                     { return DateTime.Now.ToString(); }
