@@ -687,23 +687,23 @@ namespace Braverel.Comms
                 CCDLogServerItem lastItem_ = null;
                 foreach (CCDLogServerItem item_ in itemsTmp)
                 {
-                    int tmpIndex_ = -1;
-                    int indexTmp_ = -1;
+                    int insertIndex_ = -1;
+                    int scanIndex_ = -1;
                     foreach(CCDLogServerItem itemsItem_ in _items)
                     {
-                        ++indexTmp_;
-                        // tmpIndex_ becomes the first item strictly later than this record, or -1
+                        ++scanIndex_;
+                        // insertIndex_ becomes the first item strictly later than this record, or -1
                         // if none is later. An item with an equal timestamp stays ahead of the
                         // record.
                         if (-1 == item_.TimeStamp.CompareTo(itemsItem_.TimeStamp))
                         { 
-                            tmpIndex_ = indexTmp_;
+                            insertIndex_ = scanIndex_;
                             break;      
                         }
                     }
                     if (connect_)
                     {
-                        if (-1 == tmpIndex_)
+                        if (-1 == insertIndex_)
                         {
                             _items.Add(item_);
                             // lastIndex_ remembers where the matching connect must go: -2 after an
@@ -714,8 +714,8 @@ namespace Braverel.Comms
                         }
                         else
                         {
-                            _items.Insert(tmpIndex_, item_);
-                            lastIndex_ = tmpIndex_+1;
+                            _items.Insert(insertIndex_, item_);
+                            lastIndex_ = insertIndex_+1;
                             lastItem_ = item_;
                         }
                     }
@@ -724,29 +724,28 @@ namespace Braverel.Comms
                         Boolean error_ = false;
                         // A connect is accepted directly only if no log item lies between it and
                         // its disconnect. Otherwise it is placed right after the disconnect.
-                        if (-1 == tmpIndex_)//log message timestamp is later than the last one
+                        if (-1 == insertIndex_)//log message timestamp is later than the last one
                         {
                             if (lastIndex_ == -2) //last added item is the last
                             { _items.Add(item_); }
                             else //not added as the next insert failed
                             { error_ = true; }
                         }
-                        else if (tmpIndex_ == lastIndex_) //tmpIndex is the last add position
-                        { _items.Insert(tmpIndex_, item_); }
+                        else if (insertIndex_ == lastIndex_) //insertIndex_ is the last add position
+                        { _items.Insert(insertIndex_, item_); }
                         else
                         { error_ = true; }
 
                         if (error_ )
                         {
-                            if (-1 == tmpIndex_) //log has entries later than this connection data
+                            if (-1 == insertIndex_) //log has entries later than this connection data
                             {
                                 //if timestamp is earlier than the last log server entry we need to increment it by 20s
-                                DateTime test_ = item_.TimeStamp;
                                 // A connect older than its disconnect is moved to 20 seconds after
                                 // the disconnect, so the pair stays ordered. For example, a
                                 // disconnect at 10:00:00 with a connect at 09:59:50 gives
                                 // 10:00:20.
-                                if (test_.CompareTo(lastItem_.TimeStamp) < 0 )
+                                if (item_.TimeStamp.CompareTo(lastItem_.TimeStamp) < 0 )
                                 { item_.TimeStamp = lastItem_.TimeStamp.AddSeconds(20); }
                                 _items.Add(item_);
                             }
@@ -754,18 +753,17 @@ namespace Braverel.Comms
                             {
                                 //need to add the connection item before the first message after 
                                 //the initial connection and with a timestamp less than it +20seconds
-                                tmpIndex_ = lastIndex_;
+                                insertIndex_ = lastIndex_;
                                 //if timestamp is earlier than the last log server entry we need to increment it by 20s
-                                DateTime test_ = item_.TimeStamp;
-                                if (test_.CompareTo(lastItem_.TimeStamp) < 0)
+                                if (item_.TimeStamp.CompareTo(lastItem_.TimeStamp) < 0)
                                 { item_.TimeStamp = lastItem_.TimeStamp.AddSeconds(20); }
-                                _items.Insert(tmpIndex_, item_);
+                                _items.Insert(insertIndex_, item_);
                             }
                         }
                         // A connect that has a following item takes that item's timestamp, so
                         // replay sends it with no gap before the next message.
-                        if ((-1 < tmpIndex_) && (tmpIndex_ + 1 < _items.Count))
-                        { item_.TimeStamp = _items[tmpIndex_ + 1].TimeStamp; }
+                        if ((-1 < insertIndex_) && (insertIndex_ + 1 < _items.Count))
+                        { item_.TimeStamp = _items[insertIndex_ + 1].TimeStamp; }
                     }
                     connect_ = !connect_;
                 }//end for each
