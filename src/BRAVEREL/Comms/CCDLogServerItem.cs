@@ -51,27 +51,27 @@ namespace Braverel.Comms
             header_ = header_.Substring(5);
 
             // Interpret - dd mmm yyyy hh:mm:ss.mmm, without the line's LF or CR LF
-            string[] test = header_.TrimEnd('\r', '\n').Split(' ');
+            string[] tokens = header_.TrimEnd('\r', '\n').Split(' ');
             // Expects exactly "dd Month yyyy time". Extra or doubled spaces change the token count
             // and leave the item invalid.
-            if (4 == test.Length)
+            if (4 == tokens.Length)
             {
                 // The time token must be 12 or 8 characters long. The switch below accepts only
                 // seconds of length 2 or 6, so the accepted shapes depend on the hour and minute
                 // widths.
-                if (12 == test[3].Length || 8 == test[3].Length) // hh:mm:ss.mmm or hh:mm:ss
+                if (12 == tokens[3].Length || 8 == tokens[3].Length) // hh:mm:ss.mmm or hh:mm:ss
                 {
                     int intDay = 0;
                     int intYear = 0;
                     int intMonth = 0;
                     //is day a number?
-                    if (int.TryParse(test[0], out intDay) && int.TryParse(test[2], out intYear))
+                    if (int.TryParse(tokens[0], out intDay) && int.TryParse(tokens[2], out intYear))
                     {
                         // Convert literal month to number
                         string[] months = new string[] { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
                         for (int monthIndex = 0; monthIndex < months.Length; monthIndex++)
                         {
-                            if (months[monthIndex].Equals(test[1]))
+                            if (months[monthIndex].Equals(tokens[1]))
                             {
                                 intMonth = monthIndex + 1;
                                 break;
@@ -81,22 +81,22 @@ namespace Braverel.Comms
                         { // We have date values
 
                             // Strip out date
-                            header_ = test[3];
+                            header_ = tokens[3];
                             // Split remainder up
-                            test = header_.Split(':');
+                            tokens = header_.Split(':');
                             int hh = 0;
                             int mm = 0;
-                            if (3 == test.Length && int.TryParse(test[0], out hh) && int.TryParse(test[1], out mm))
+                            if (3 == tokens.Length && int.TryParse(tokens[0], out hh) && int.TryParse(tokens[1], out mm))
                             {
                                 // Define placeholder values
                                 int ss = 0;
                                 int mmm = -1; // Not set
-                                switch (test[2].Length)
+                                switch (tokens[2].Length)
                                 {
                                     // A two-character seconds field such as "24" or "04" is
                                     // parsed as whole seconds with zero milliseconds.
                                     case 2:
-                                        if (!int.TryParse(test[2], out ss))
+                                        if (!int.TryParse(tokens[2], out ss))
                                         {
                                             break;
                                         }
@@ -111,15 +111,15 @@ namespace Braverel.Comms
                                     // = 500. Any other field length leaves the item invalid with
                                     // no timestamp.
                                     case 6: // Can be interpreted as a hours/minute/ss.mmm value
-                                        int dotIndex = test[2].IndexOf('.');
+                                        int dotIndex = tokens[2].IndexOf('.');
                                         if (2 == dotIndex)
                                         { // Properly formatted ss.mmm
                                             // Get ss value
-                                            header_ = test[2].Substring(0, 2);
+                                            header_ = tokens[2].Substring(0, 2);
                                             if (int.TryParse(header_, out ss))
                                             {
                                                 // Get mmm value
-                                                header_ = test[2].Substring(3);
+                                                header_ = tokens[2].Substring(3);
                                                 if (int.TryParse(header_, out mmm))
                                                 {
                                                     _timeStamp = new DateTime(intYear, intMonth, intDay, hh, mm, ss, mmm);
@@ -177,14 +177,13 @@ namespace Braverel.Comms
             { // Extend array by length of buffer
                 byte[] newMessage = new byte[buffer_.Length + _message.Length];
                 int index = -1;
-                byte[] oldMessage = _message;
-                foreach (byte fooByte in oldMessage)
+                foreach (byte messageByte in _message)
                 {
-                    newMessage[++index] = fooByte;
+                    newMessage[++index] = messageByte;
                 }
-                foreach (byte fooByte in buffer_)
+                foreach (byte messageByte in buffer_)
                 {
-                    newMessage[++index] = fooByte;
+                    newMessage[++index] = messageByte;
                 }
                 _message = newMessage;
             }
