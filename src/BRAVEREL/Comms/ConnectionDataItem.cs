@@ -45,7 +45,7 @@ namespace Braverel.Comms
                 // Order matters: " disconnect" is tested before " connect", so a line holding both
                 // is read as a disconnect.
                 string[] substrings = new string[] { " disconnect", " connect" };
-                string testType = line_.ToLower();
+                string lowerLine = line_.ToLower();
                 // The counter runs down from the array length, so " disconnect" maps to 1
                 // (Disconnected) and " connect" to 0 (Connected). Reordering either array or enum
                 // breaks this mapping.
@@ -53,7 +53,7 @@ namespace Braverel.Comms
                 foreach (string substring in substrings)
                 {
                     statusIndex--;
-                    if (testType.Contains(substring))
+                    if (lowerLine.Contains(substring))
                     {
                         _isValid = true;
                         _status = (ConnectionStatus)statusIndex;
@@ -122,29 +122,29 @@ namespace Braverel.Comms
                             // the message starts at token 2, "event". Repeated spaces give empty
                             // tokens, which add extra spaces inside the message; Trim only removes
                             // them at the ends.
-                            for (int datePart = formatType; datePart < lineParts.Length; datePart++)
+                            for (int messagePart = formatType; messagePart < lineParts.Length; messagePart++)
                             {
-                                _message += lineParts[datePart] + " ";
+                                _message += lineParts[messagePart] + " ";
                             }
                             _message = _message.Trim();
 
                             _isValid = true;
 
                             // Validate timestamp format
-                            string[] dT = timeString.Split(':');
-                            string[] dD = new string[0];
+                            string[] timeParts = timeString.Split(':');
+                            string[] dateParts = new string[0];
                             switch (formatType)
                             {
                                 case 2:
-                                    dD = dateString.Split('/');
+                                    dateParts = dateString.Split('/');
                                     break;
                                 case 4:
-                                    dD = dateString.Split(' ');
+                                    dateParts = dateString.Split(' ');
                                     break;
                             }
                             // Both the time and the date must split into exactly three parts, or
                             // the line is rejected even though a status was found.
-                            _isValid = (3 == dT.Length) && (3 == dD.Length);
+                            _isValid = (3 == timeParts.Length) && (3 == dateParts.Length);
                             if (_isValid)
                             {
                                 int intYear = 0;
@@ -154,33 +154,33 @@ namespace Braverel.Comms
                                 int intMinute = 0;
                                 int intSecond = 0;
                                 int intMillis = 0;
-                                // Day is dD[0] and year dD[2], unless dD[0] holds a four-digit
+                                // Day is dateParts[0] and year dateParts[2], unless dateParts[0] holds a four-digit
                                 // year as in "2013/04/11"; then the two swap places. A two-digit
                                 // year such as "13" is widened below, to 2013.
-                                int yearIndex = (4 == dD[0].Length) ? 0 : 2;
-                                _isValid = int.TryParse(dD[2 - yearIndex], out intDay) && int.TryParse(dD[yearIndex], out intYear) && int.TryParse(dT[0], out intHour) && int.TryParse(dT[1], out intMinute);
+                                int yearIndex = (4 == dateParts[0].Length) ? 0 : 2;
+                                _isValid = int.TryParse(dateParts[2 - yearIndex], out intDay) && int.TryParse(dateParts[yearIndex], out intYear) && int.TryParse(timeParts[0], out intHour) && int.TryParse(timeParts[1], out intMinute);
                                 // This overwrites _isValid. A day, year, hour or minute that
                                 // failed to parse is therefore not caught when the month parses.
-                                if (2 == formatType) { _isValid = int.TryParse(dD[1], out intMonth); }
+                                if (2 == formatType) { _isValid = int.TryParse(dateParts[1], out intMonth); }
                                 if (_isValid)
                                 {
                                     // Seconds may carry a fraction, as in "24.500" giving 24 s and
                                     // 500 ms. Any out-of-range value makes the DateTime
                                     // constructor below throw.
-                                    int millisecondIndex = dT[2].IndexOf('.');
+                                    int millisecondIndex = timeParts[2].IndexOf('.');
                                     if (millisecondIndex > -1)
                                     {
-                                        dT = dT[2].Split('.');
-                                        _isValid = (2 == dT.Length);
+                                        timeParts = timeParts[2].Split('.');
+                                        _isValid = (2 == timeParts.Length);
                                         if (_isValid)
                                         {
-                                            _isValid = int.TryParse(dT[0], out intSecond) && int.TryParse(dT[1], out intMillis);
+                                            _isValid = int.TryParse(timeParts[0], out intSecond) && int.TryParse(timeParts[1], out intMillis);
                                         }
                                     }
                                     else
                                     {
                                         intMillis = 0;
-                                        _isValid = int.TryParse(dT[2], out intSecond);
+                                        _isValid = int.TryParse(timeParts[2], out intSecond);
                                     }
                                     if (_isValid)
                                     {
@@ -194,7 +194,7 @@ namespace Braverel.Comms
                                             foreach (string month in months)
                                             {
                                                 monthIndex++;
-                                                if (month.Equals(dD[1]) || month.Substring(0, 3).Equals(dD[1]))
+                                                if (month.Equals(dateParts[1]) || month.Substring(0, 3).Equals(dateParts[1]))
                                                 {
                                                     intMonth = monthIndex;
                                                     break;
