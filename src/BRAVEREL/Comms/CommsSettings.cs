@@ -82,15 +82,15 @@ namespace Braverel.Comms {
                     } else {
                         // The host counts as local when it shares at least one address with this
                         // machine's own host entry.
-                        IPHostEntry current = Dns.GetHostEntry(Dns.GetHostName()); // This system ip info
+                        IPHostEntry localEntry = Dns.GetHostEntry(Dns.GetHostName()); // This system ip info
                         IPAddress serverAddress = null;
                         if (IPAddress.TryParse(_host, out serverAddress)) {
-                            _hostIsLocalMachine = current.AddressList.Any(x => x.Equals(serverAddress));
+                            _hostIsLocalMachine = localEntry.AddressList.Any(x => x.Equals(serverAddress));
                         } else {
                             // A name is resolved first, then local is decided by any overlap
                             // between its addresses and this machine's.
-                            IPHostEntry first = Dns.GetHostEntry(_host);
-                            _hostIsLocalMachine = current.AddressList.Any(x => first.AddressList.Any(y => x.Equals(y)));
+                            IPHostEntry hostEntry = Dns.GetHostEntry(_host);
+                            _hostIsLocalMachine = localEntry.AddressList.Any(x => hostEntry.AddressList.Any(y => x.Equals(y)));
                         }
                     }
                 } catch (SocketException e) {
