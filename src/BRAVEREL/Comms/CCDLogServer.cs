@@ -70,7 +70,7 @@ namespace Braverel.Comms
         /// </summary>
         private DataBuffer ReadFiles2()
         {
-            byte[] b;
+            byte[] chunk_;
             if (null == _readStream)
             {
                 if (File.Exists(_sourceFilenames[_sourceFileNameIndex]))
@@ -103,10 +103,10 @@ namespace Braverel.Comms
             }
             // A short read at the end of a file returns fewer than 1024 bytes. A read of zero
             // bytes returns null.
-            b = _reader.ReadBytes(1024);
-            if ((null == b) || (0 == b.Length))
+            chunk_ = _reader.ReadBytes(1024);
+            if ((null == chunk_) || (0 == chunk_.Length))
             { return null; }
-            return new DataBuffer(b); 
+            return new DataBuffer(chunk_); 
 
         }
 
@@ -200,7 +200,7 @@ namespace Braverel.Comms
         }
         private void ReadData()
         {
-            byte[] cr_ = { (byte)10 }; 
+            byte[] lf_ = { 10 }; 
             DataBuffer tmpBuffer_ = new DataBuffer(_content);
             int index_;
             int srcIndex_ = 0;
@@ -208,12 +208,12 @@ namespace Braverel.Comms
             byte[] message_ = null;
             int currentPercentage = -1;
             int newPercentage_ = -1;
-            int rIndex = -1;
-            int filePosition_ = -1;
+            int lastMsMinute_ = -1;
+            int lastMs_ = -1;
             int lastHourDiff_ = 0;
             // Splits the loaded content on LF bytes. The loop ends when IndexOf returns -1,
             // meaning no further LF is found.
-            while (-1 != (index_ = tmpBuffer_.IndexOf(cr_, ++searchIndex_)))
+            while (-1 != (index_ = tmpBuffer_.IndexOf(lf_, ++searchIndex_)))
             {
                 // Reading is cancelled by setting the status to Stopped from another thread,
                 // through Stop or CloseLogServer.
@@ -243,13 +243,13 @@ namespace Braverel.Comms
                     if (null != message_)
                     {
                         srcIndex_ += message_.Length;
-                        string tmp_ = new DataBuffer(message_).ToString();
+                        string line_ = new DataBuffer(message_).ToString();
                         // Only lines starting with "TX - " or "RX - " begin a new item. Any other
                         // line is continuation text for the previous item and is dropped if no
                         // item exists yet.
-                        if ((tmp_.StartsWith("TX - ")) || (tmp_.StartsWith("RX - ")))
+                        if ((line_.StartsWith("TX - ")) || (line_.StartsWith("RX - ")))
                         {
-                            CCDLogServerItem item_ = new CCDLogServerItem(tmp_, rIndex, filePosition_); 
+                            CCDLogServerItem item_ = new CCDLogServerItem(line_, lastMsMinute_, lastMs_); 
                             if (item_.IsValidItem)
                             {
                                 _items.Add(item_);
@@ -544,7 +544,7 @@ namespace Braverel.Comms
                     {
                         lastTime_ = (null != _nextQueuedItem) ? 
                             (DateTime?)_nextQueuedItem.TimeStamp :   
-                            (DateTime?)null;
+                            null;
                         _nextQueuedItem = _queue.Dequeue();
                         if (null == _nextQueuedItem)
                         {
@@ -582,7 +582,7 @@ namespace Braverel.Comms
                     {
                         lastTime_ = (null != _nextQueuedItem) ?
                             (DateTime?)_nextQueuedItem.TimeStamp :
-                            (DateTime?)null;
+                            null;
                         _nextQueuedItem = _queue.Dequeue();
                         if (null == _nextQueuedItem)
                         {
@@ -687,23 +687,23 @@ namespace Braverel.Comms
                 CCDLogServerItem lastItem_ = null;
                 foreach (CCDLogServerItem item_ in itemsTmp)
                 {
-                    int tmpIndex_ = -1;
-                    int indexTmp_ = -1;
+                    int insertIndex_ = -1;
+                    int scanIndex_ = -1;
                     foreach(CCDLogServerItem itemsItem_ in _items)
                     {
-                        ++indexTmp_;
-                        // tmpIndex_ becomes the first item strictly later than this record, or -1
+                        ++scanIndex_;
+                        // insertIndex_ becomes the first item strictly later than this record, or -1
                         // if none is later. An item with an equal timestamp stays ahead of the
                         // record.
                         if (-1 == item_.TimeStamp.CompareTo(itemsItem_.TimeStamp))
                         { 
-                            tmpIndex_ = indexTmp_;
+                            insertIndex_ = scanIndex_;
                             break;      
                         }
                     }
                     if (connect_)
                     {
-                        if (-1 == tmpIndex_)
+                        if (-1 == insertIndex_)
                         {
                             _items.Add(item_);
                             // lastIndex_ remembers where the matching connect must go: -2 after an
@@ -714,8 +714,8 @@ namespace Braverel.Comms
                         }
                         else
                         {
-                            _items.Insert(tmpIndex_, item_);
-                            lastIndex_ = tmpIndex_+1;
+                            _items.Insert(insertIndex_, item_);
+                            lastIndex_ = insertIndex_+1;
                             lastItem_ = item_;
                         }
                     }
@@ -724,29 +724,28 @@ namespace Braverel.Comms
                         Boolean error_ = false;
                         // A connect is accepted directly only if no log item lies between it and
                         // its disconnect. Otherwise it is placed right after the disconnect.
-                        if (-1 == tmpIndex_)//log message timestamp is later than the last one
+                        if (-1 == insertIndex_)//log message timestamp is later than the last one
                         {
                             if (lastIndex_ == -2) //last added item is the last
                             { _items.Add(item_); }
                             else //not added as the next insert failed
                             { error_ = true; }
                         }
-                        else if (tmpIndex_ == lastIndex_) //tmpIndex is the last add position
-                        { _items.Insert(tmpIndex_, item_); }
+                        else if (insertIndex_ == lastIndex_) //insertIndex_ is the last add position
+                        { _items.Insert(insertIndex_, item_); }
                         else
                         { error_ = true; }
 
                         if (error_ )
                         {
-                            if (-1 == tmpIndex_) //log has entries later than this connection data
+                            if (-1 == insertIndex_) //log has entries later than this connection data
                             {
                                 //if timestamp is earlier than the last log server entry we need to increment it by 20s
-                                DateTime test_ = item_.TimeStamp;
                                 // A connect older than its disconnect is moved to 20 seconds after
                                 // the disconnect, so the pair stays ordered. For example, a
                                 // disconnect at 10:00:00 with a connect at 09:59:50 gives
                                 // 10:00:20.
-                                if (test_.CompareTo(lastItem_.TimeStamp) < 0 )
+                                if (item_.TimeStamp.CompareTo(lastItem_.TimeStamp) < 0 )
                                 { item_.TimeStamp = lastItem_.TimeStamp.AddSeconds(20); }
                                 _items.Add(item_);
                             }
@@ -754,18 +753,17 @@ namespace Braverel.Comms
                             {
                                 //need to add the connection item before the first message after 
                                 //the initial connection and with a timestamp less than it +20seconds
-                                tmpIndex_ = lastIndex_;
+                                insertIndex_ = lastIndex_;
                                 //if timestamp is earlier than the last log server entry we need to increment it by 20s
-                                DateTime test_ = item_.TimeStamp;
-                                if (test_.CompareTo(lastItem_.TimeStamp) < 0)
+                                if (item_.TimeStamp.CompareTo(lastItem_.TimeStamp) < 0)
                                 { item_.TimeStamp = lastItem_.TimeStamp.AddSeconds(20); }
-                                _items.Insert(tmpIndex_, item_);
+                                _items.Insert(insertIndex_, item_);
                             }
                         }
                         // A connect that has a following item takes that item's timestamp, so
                         // replay sends it with no gap before the next message.
-                        if ((-1 < tmpIndex_) && (tmpIndex_ + 1 < _items.Count))
-                        { item_.TimeStamp = _items[tmpIndex_ + 1].TimeStamp; }
+                        if ((-1 < insertIndex_) && (insertIndex_ + 1 < _items.Count))
+                        { item_.TimeStamp = _items[insertIndex_ + 1].TimeStamp; }
                     }
                     connect_ = !connect_;
                 }//end for each
@@ -868,9 +866,7 @@ namespace Braverel.Comms
                     {
                         DateTime dt_ = _items[_items.Count - 1].TimeStamp;
                         TimeSpan ts_ = dt_.Subtract(_items[0].TimeStamp);
-                        DateTime rt_ = _startTime.Value;
-                        DateTime et_ = rt_.Add(ts_);
-                        return et_.ToString();
+                        return _startTime.Value.Add(ts_).ToString();
                     }
                     else
                     { return DateTime.Now.ToString(); }
