@@ -48,79 +48,79 @@ namespace Braverel.CSharp
 
             #endregion
 
-            #region Scan for interfaces.
+            #region Scan for classes.
 
             bool inCodeSection = false;
             uint openCount = 0, closeCount = 0;
             uint lineNo = 0;
-            uint breakpoints = 0;
-            string interfaceName = string.Empty;
-            List<string> interfaceLines = new List<string>();
-            bool finishedInterface = false;
+            uint classLine = 0;
+            string className = string.Empty;
+            List<string> classLines = new List<string>();
+            bool finishedClass = false;
 
 
-            foreach (string val in _sourceCode)
+            foreach (string line in _sourceCode)
             {
                 // A using line inside a class is a statement, not a directive.
-                if (!inCodeSection && val.Trim().StartsWith("using "))
+                if (!inCodeSection && line.Trim().StartsWith("using "))
                 {
                     // Strips "using " (6 characters) and any trailing ";". An alias directive is
                     // kept whole, for example "X = Y".
-                    string val2 = val.Trim().Substring(6);
+                    string usingName = line.Trim().Substring(6);
 
-                    if (val2.EndsWith(";"))
+                    if (usingName.EndsWith(";"))
                     {
-                        val2 = val2.Substring(0, val2.Length - 1);
+                        usingName = usingName.Substring(0, usingName.Length - 1);
                     }
-                    _using.Add(val2);
+                    _using.Add(usingName);
                 }
 
-                if (val.Trim().StartsWith("namespace "))
+                if (line.Trim().StartsWith("namespace "))
                 {
                     // Strips "namespace " (10 characters) and any brace after the name.
-                    _namespaces.Add(val.Trim().Substring(10).Split('{')[0].Trim());
+                    _namespaces.Add(line.Trim().Substring(10).Split('{')[0].Trim());
                 }
 
                 lineNo++;
                 if (inCodeSection)
                 {
-                    interfaceLines.Add(val);
-                    string val3 = new SourceCodeLine(val).ActiveLine;
+                    classLines.Add(line);
+                    string activeLine = new SourceCodeLine(line).ActiveLine;
 
                     // Unlike CSClass, this counts braces after removing comments, and it also
                     // counts lines that end with "{". A "}" that shares a line with code is not
                     // counted.
-                    if (1 == val3.Length)
+                    if (1 == activeLine.Length)
                     {
-                        switch (val3)
+                        switch (activeLine)
                         {
                             case "{": 
                                 openCount++;
                                 break;
                             case "}":
                                 closeCount++;
-                                finishedInterface = true;
+                                finishedClass = true;
                                 break;
                             default:
                                 break;     // Do nothing - continue to next line.
                         }
                     }
-                    else if (val3.EndsWith("{"))
+                    else if (activeLine.EndsWith("{"))
                     {
                         openCount++;
                     }
 
-                    if (finishedInterface)
+                    if (finishedClass)
                     {
                         inCodeSection = !(openCount == closeCount);
                         if (!inCodeSection)
                         {
-                            // breakpoints holds the one-based line number of the class
+                            // classLine holds the one-based line number of the class
                             // declaration. It is passed to CSClass as unitLine.
-                            _classes.Add(new CSClass(interfaceName, interfaceLines, breakpoints, new FileInfo(_filename).Name, this));
-                            interfaceName = string.Empty;
-                            interfaceLines.Clear();
-                            finishedInterface = false;
+                            _classes.Add(new CSClass(className, classLines, classLine, new FileInfo(_filename).Name, this));
+                            className = string.Empty;
+                            classLines.Clear();
+                            finishedClass = false;
                         }
                     }
                 }
@@ -128,13 +128,13 @@ namespace Braverel.CSharp
                 {
                     // Nested classes are not detected separately, because this only runs outside a
                     // class body.
-                    interfaceName = IsClassDeclaration(val);
-                    inCodeSection = interfaceName.Length > 0;
+                    className = IsClassDeclaration(line);
+                    inCodeSection = className.Length > 0;
 
                     if (inCodeSection)
                     {
-                        interfaceLines.Add(val);
-                        breakpoints = lineNo;
+                        classLines.Add(line);
+                        classLine = lineNo;
                     }
                 }
             }
