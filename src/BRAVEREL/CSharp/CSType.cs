@@ -27,7 +27,7 @@ namespace Braverel.CSharp
         /// takes the argument text of the name, for example "List`1[[System.Int32]]" for
         /// "List&lt;int&gt;". genericQ uses the resolved full names of the subtypes.
         /// </summary>
-        private void Initialise(List<string> _assemblies, List<CSType> subTypes_)
+        private void Initialise(List<string> assemblies_, List<CSType> subTypes_)
         {
             string genericQ = (null == subTypes_ || subTypes_.Count <= 0) ? null : string.Empty;
 
@@ -100,17 +100,17 @@ namespace Braverel.CSharp
 
                 if (!_validated)
                 {
-                    foreach (Assembly assembly1 in AppDomain.CurrentDomain.GetAssemblies())
+                    foreach (Assembly loadedAssembly in AppDomain.CurrentDomain.GetAssemblies())
                     {
                         string assembly = string.Empty;
                         // The simple assembly name plus a dot is used as a namespace guess. For
                         // "mscorlib, Version=..." this gives "mscorlib.".
-                        index = assembly1.FullName.IndexOf(',');
+                        index = loadedAssembly.FullName.IndexOf(',');
                         if (index > -1)
                         {
-                            assembly = assembly1.FullName.Substring(0, index) + ".";
+                            assembly = loadedAssembly.FullName.Substring(0, index) + ".";
                         }
-                        toValidate = assembly1.GetType(assembly + _name);
+                        toValidate = loadedAssembly.GetType(assembly + _name);
 
                         if (null != toValidate)
                         {
@@ -118,7 +118,7 @@ namespace Braverel.CSharp
                             _validated = true;
                             break;
                         }
-                        toValidate = assembly1.GetType(assembly + genericNS);
+                        toValidate = loadedAssembly.GetType(assembly + genericNS);
 
                         if (null != toValidate)
                         {
@@ -126,7 +126,7 @@ namespace Braverel.CSharp
                             _validated = true;
                             break;
                         }
-                        toValidate = assembly1.GetType(assembly + genericQ);
+                        toValidate = loadedAssembly.GetType(assembly + genericQ);
 
                         if (null != toValidate)
                         {
@@ -140,7 +140,7 @@ namespace Braverel.CSharp
                     {
                         // This is the last resort. The unit's using directives are tried as
                         // prefixes, and each already ends in a dot from CSClass.
-                        foreach (string assembly in _assemblies)
+                        foreach (string assembly in assemblies_)
                         {
                             
                             toValidate = Type.GetType(assembly + _name);
