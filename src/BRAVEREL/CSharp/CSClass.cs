@@ -226,23 +226,23 @@ namespace Braverel.CSharp
                 int index = code.IndexOf('(');
                 if (index > -1)
                 {
-                    int index2 = code.IndexOf(')');
+                    int closeIndex = code.IndexOf(')');
                     // The ")" must come after the "(". Otherwise the line is not treated as a
                     // declaration.
-                    if (index2 > index)
+                    if (closeIndex > index)
                     {
                         index = code.IndexOf('{');
 
                         // Cuts the line after ")", dropping the brace and anything following, so
                         // that IsMethodDeclaration sees a line ending in ")".
-                        code = code.Substring(0, index2 + 1);
+                        code = code.Substring(0, closeIndex + 1);
                         code = IsMethodDeclaration(code);
 
                         if (code.Length > 0)
                         {
                             // The brace is counted only when a method starts here, not for a
                             // field initialiser such as "new Foo() {".
-                            if (index > index2)
+                            if (index > closeIndex)
                             {
                                 openCount_++;
                             }
