@@ -94,7 +94,7 @@ namespace Braverel.CSharp
 
                     if (cutOut)
                     {
-                        break;;
+                        break;
                     }
                 }
             }
