@@ -76,11 +76,11 @@ namespace Braverel.Debug
                     // wParam carries 0 when the direction is unknown, 1 for transmit and 2 for
                     // receive. Only 1 selects the Tx message id; 0 and 2 use
                     // the Rx message id.
-                    int isTx = !message_.IsTx.HasValue ? 0 : (message_.IsTx.Value) ? 1 : 2;
+                    int direction = !message_.IsTx.HasValue ? 0 : (message_.IsTx.Value) ? 1 : 2;
 
                     IntPtr result = WinAPI.SendMessage(_info.Hwnd, 
-                        isTx == 1 ? _braverelTxRxMessages.BraverelTxMessage : _braverelTxRxMessages.BraverelRxMessage, 
-                        (IntPtr)isTx, ptr);
+                        direction == 1 ? _braverelTxRxMessages.BraverelTxMessage : _braverelTxRxMessages.BraverelRxMessage, 
+                        (IntPtr)direction, ptr);
 
                     // Only a reply of exactly 1 from the display counts as delivered.
                     ok = result.Equals((IntPtr)1);
@@ -127,20 +127,20 @@ namespace Braverel.Debug
         {
             // Returns true only when every queued message was delivered. A message that fails
             // again is put back on the queue.
-            int result = _queue.Count;
+            int undelivered = _queue.Count;
 
-            if (result > 0)
+            if (undelivered > 0)
             {
-                int count = result;
+                int count = undelivered;
                 for (int i = 0; i < count; i++)
                 {
                     if (Write(_queue.Dequeue(), false))
                     {
-                        result--;
+                        undelivered--;
                     }
                 }
 
-                return 0 == result;
+                return 0 == undelivered;
             }
 
             return true;
