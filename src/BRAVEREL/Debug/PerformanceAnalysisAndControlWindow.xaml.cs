@@ -389,9 +389,9 @@ namespace Braverel.Debug
 
 		/// <summary>The main timer event method that calls getting the status
 		/// and number of passes.</summary>
-		/// <param name="age">Not used, inherited parameter.</param>
+		/// <param name="sender">Not used, inherited parameter.</param>
 		/// <param name="e">Not used, inherited parameter.</param>
-		private void CPUTimer(object age, ElapsedEventArgs e)
+		private void CPUTimer(object sender, ElapsedEventArgs e)
         {
             // A frequency below the time GetCpu takes lets ticks overlap on pool threads. A tick
             // that comes while the last one still samples is skipped, so the totals and the
@@ -400,13 +400,13 @@ namespace Braverel.Debug
                 return;
             try
             {
-                int per = GetCpu();
+                int percentage = GetCpu();
                 // -1 means the process is not running. A reading equal to the last one queues no
                 // redraw, so the peak and average bars are only refreshed when the current value
                 // changes.
-                if (per != _currentCpuPercentage && -1 < per)
+                if (percentage != _currentCpuPercentage && -1 < percentage)
                 {
-                    _currentCpuPercentage = per;
+                    _currentCpuPercentage = percentage;
                     // System.Timers.Timer raises Elapsed on a thread-pool thread, so every control
                     // update has to go through the Dispatcher.
                     Dispatcher.BeginInvoke(new Action(() => { this.SetCpu(); }));
