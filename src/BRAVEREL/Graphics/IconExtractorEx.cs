@@ -32,7 +32,7 @@ namespace Braverel.Graphics
 		static public Icon ExtractIconFromExe(string filename_, bool largeIcon_, int iconIndex_ )
 		{
 			// set up our API call variables, plus an results variable
-			int iIconIndex = 0;
+			int iconCount = 0;
 			IntPtr[] hSmallIcons = new IntPtr[] { IntPtr.Zero };
 			IntPtr[] hLargeIcons = new IntPtr[] { IntPtr.Zero };
 
@@ -43,21 +43,19 @@ namespace Braverel.Graphics
 				{
 					// Both arrays are passed because the call may fill both sizes; passing the
 					// wanted size first puts it in hLargeIcons[0] either way.
-					iIconIndex = ExtractIconEx(filename_, iconIndex_, hLargeIcons, hSmallIcons, 1);
+					iconCount = ExtractIconEx(filename_, iconIndex_, hLargeIcons, hSmallIcons, 1);
 				}
 				else
-					iIconIndex = ExtractIconEx(filename_, iconIndex_, hSmallIcons, hLargeIcons, 1);
+					iconCount = ExtractIconEx(filename_, iconIndex_, hSmallIcons, hLargeIcons, 1);
 				
 				// did we succeed?
-				if (iIconIndex > 0)
+				if (iconCount > 0)
 				{
 					if ( hLargeIcons[0] != IntPtr.Zero)
 					{
 						// Clone before the finally block destroys the native handle, which the
 						// returned Icon would otherwise share.
-						Icon icon = (Icon)Icon.FromHandle( hLargeIcons[0]).Clone();
-
-						return icon;
+						return (Icon)Icon.FromHandle( hLargeIcons[0]).Clone();
 					}
 					else
 						return null;
