@@ -221,15 +221,15 @@ namespace Braverel.Graphics
 			{
 				_dispose = false;
 
-				bool getcon = GetIconToFile(filename_);
+				bool gotIcon = GetIconToFile(filename_);
 
-				if (!getcon && _tryRootlevelOnFailure && !_tryRoot)
+				if (!gotIcon && _tryRootlevelOnFailure && !_tryRoot)
 				{
 					_tryRoot = true;
 					return GetIconToFile(filename_);
 				}
 
-				return getcon;
+				return gotIcon;
 			}
 
 			return false;
