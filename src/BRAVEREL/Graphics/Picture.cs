@@ -75,27 +75,27 @@ namespace Braverel.Graphics
 
             for (int control = 0; control < bmp.StreamSource.Length; ++control)
             {
-                int temp = bmp.StreamSource.ReadByte();
+                int nextByte = bmp.StreamSource.ReadByte();
 
-                switch (temp)
+                switch (nextByte)
                 {
                     // The stream ended before its reported length, so the buffer is trimmed to the
                     // bytes actually read.
                     case -1:
                         {
-                            byte[] temp2 = new byte[control];
+                            byte[] trimmed = new byte[control];
 
                             for (int copy = 0; copy < control; ++copy)
-                                temp2[copy] = _image[copy];
-                            _image = temp2;
+                                trimmed[copy] = _image[copy];
+                            _image = trimmed;
                             return;
                         }
                     default:
                         {
-                            if (temp > 255)
+                            if (nextByte > 255)
                                 _image = null;
                             else
-                                _image[control] = (byte)temp;
+                                _image[control] = (byte)nextByte;
                             break;
                         }
                 }
