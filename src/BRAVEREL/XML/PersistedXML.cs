@@ -56,9 +56,9 @@ namespace Braverel.XML
         /// <param name="xmlRootName_">Overriden class identifier</param>
         public static object Open(string fileName_, Type expectedType_, string xmlRootName_)
         {
-            bool foo;
+            bool newInstance;
             string information;
-            return Open(fileName_, expectedType_, out information, out foo, xmlRootName_);
+            return Open(fileName_, expectedType_, out information, out newInstance, xmlRootName_);
         }
         /// <summary>
         /// Open file and deserialise content
@@ -69,8 +69,8 @@ namespace Braverel.XML
         /// <param name="xmlRootName_">Overriden class identifier</param>
         public static object Open(string fileName_, Type expectedType_, out string information_, string xmlRootName_)
         {
-            bool foo;
-            return Open(fileName_, expectedType_, out information_, out foo, xmlRootName_);
+            bool newInstance;
+            return Open(fileName_, expectedType_, out information_, out newInstance, xmlRootName_);
         }
         /// <summary>
         /// Open file and deserialise content
@@ -80,8 +80,8 @@ namespace Braverel.XML
         /// <param name="xmlRootName_">Overriden class identifier</param>
         public static object Open(string fileName_, Type expectedType_, out bool newInstance_, string xmlRootName_)
         {
-            string foo;
-            return Open(fileName_, expectedType_, out foo, out newInstance_, xmlRootName_);
+            string information;
+            return Open(fileName_, expectedType_, out information, out newInstance_, xmlRootName_);
         }
         /// <summary>
         /// Open file and deserialise content
@@ -89,9 +89,9 @@ namespace Braverel.XML
         /// <param name="fileName_">FileName specified</param>
         /// <param name="expectedType_">Calling class type</param>
         public static object Open(string fileName_, Type expectedType_) {
-            bool foo;
+            bool newInstance;
             string information;
-            return Open(fileName_, expectedType_, out information, out foo, "");
+            return Open(fileName_, expectedType_, out information, out newInstance, "");
         }
         /// <summary>
         /// Open file and deserialise content
@@ -101,8 +101,8 @@ namespace Braverel.XML
         /// <param name="information_">Errors or messages</param>
         public static object Open(string fileName_, Type expectedType_, out string information_)
         {
-            bool foo;
-            return Open(fileName_, expectedType_, out information_, out foo, "");
+            bool newInstance;
+            return Open(fileName_, expectedType_, out information_, out newInstance, "");
         }
         /// <summary>
         /// Open file and deserialise content
@@ -111,8 +111,8 @@ namespace Braverel.XML
         /// <param name="expectedType_">Type to deserialise to</param>
         public static object Open(string fileName_, Type expectedType_, out bool newInstance_)
         {
-            string foo;
-            return Open(fileName_, expectedType_, out foo, out newInstance_, "");
+            string information;
+            return Open(fileName_, expectedType_, out information, out newInstance_, "");
         }
         /// <summary>
         /// Open file and deserialise content
@@ -175,19 +175,19 @@ namespace Braverel.XML
 
         public static object Open(byte[] content_, Type expectedType_)
         {
-            bool foo;
+            bool newInstance;
             string information;
-            return Open(content_, expectedType_, out information, out foo, string.Empty);
+            return Open(content_, expectedType_, out information, out newInstance, string.Empty);
         }
         public static object Open(byte[] content_, Type expectedType_, out string information_)
         {
-            bool foo;
-            return Open(content_, expectedType_, out information_, out foo, string.Empty);
+            bool newInstance;
+            return Open(content_, expectedType_, out information_, out newInstance, string.Empty);
         }
         public static object Open(byte[] content_, Type expectedType_, out bool newInstance_)
         {
-            string foo;
-            return Open(content_, expectedType_, out foo, out newInstance_,  string.Empty);
+            string information;
+            return Open(content_, expectedType_, out information, out newInstance_,  string.Empty);
         }
         public static object Open(byte[] content_, Type expectedType_, out string information_, out bool newInstance_)
         {
@@ -269,9 +269,9 @@ namespace Braverel.XML
         /// <param name="xmlRootName_">Overriden class identifier</param>
         public bool Save(string fileName_, string xmlRootName_)
         {
-            string foo;
+            string information;
             // Unlike the other overloads, this one and the next do not back up the file.
-            return Save(fileName_, out foo, false, false, xmlRootName_);
+            return Save(fileName_, out information, false, false, xmlRootName_);
         }
         /// <summary>
         /// Serialise object to the file specified (overriding class identifier)
@@ -299,8 +299,8 @@ namespace Braverel.XML
         /// <param name="fileName_"></param>
         public bool Save(string fileName_)
         {
-            string foo;
-            return Save(fileName_, out foo, false);
+            string information;
+            return Save(fileName_, out information, false);
         }
         /// <summary>
         /// Serialise object to the file specified
@@ -436,8 +436,8 @@ namespace Braverel.XML
         /// </summary>
         public byte[] SaveToBuffer()
         {
-            string foo;
-            return SaveToBuffer(out foo, string.Empty);
+            string information;
+            return SaveToBuffer(out information, string.Empty);
         }
         /// <summary>
         /// Serialise object to a byte buffer (overriding class identifier)
@@ -445,8 +445,8 @@ namespace Braverel.XML
         /// <param name="xmlRootName_">Overriden class identifier</param>
         public byte[] SaveToBuffer(string xmlRootName_ = "")
         {
-            string foo;
-            return SaveToBuffer(out foo, xmlRootName_);
+            string information;
+            return SaveToBuffer(out information, xmlRootName_);
         }
         /// <summary>
         /// Serialise object to a byte buffer (overriding class identifier)
@@ -468,10 +468,10 @@ namespace Braverel.XML
                 {
                     serializer = new XmlSerializer(this.GetType());
                 }
-                MemoryStream tw = new MemoryStream();
-                serializer.Serialize(tw, this);
+                MemoryStream stream = new MemoryStream();
+                serializer.Serialize(stream, this);
                 // ToArray copies only the bytes written, not the unused end of the internal array.
-                returnBuffer = tw.ToArray();
+                returnBuffer = stream.ToArray();
             }
             catch (Exception e)
             {
