@@ -50,19 +50,19 @@ namespace Braverel.Execute {
 		/// the LastError property for details.</returns>
 		public bool Run(int timeout_) {
 			// Quotes keep a filename containing spaces together as one argument.
-			string str="\""+Filename+"\"";
+			string quotedFilename="\""+Filename+"\"";
 
 			// Without a '|' Program is empty, so this check fails and the system's default handler
 			// opens the file instead.
 			if (File.Exists(Program)) {
-				return Execute.Run(Program,str,timeout_);
+				return Execute.Run(Program,quotedFilename,timeout_);
 			}
 			else {
 				// Only -1 skips waiting; 0 and any positive timeout are passed on for the wait.
 				if (timeout_==-1)
-					return Execute.ShellExecute(str);
+					return Execute.ShellExecute(quotedFilename);
 				else
-					return Execute.ShellExecuteWait(str,timeout_);
+					return Execute.ShellExecuteWait(quotedFilename,timeout_);
 			}
 		}
 
@@ -111,13 +111,13 @@ namespace Braverel.Execute {
 		[XmlIgnore]
 		public bool Exists {
 			get {
-				bool b=File.Exists(Filename);
+				bool exists=File.Exists(Filename);
 
 				// The program is only checked when one is given.
-				if (b && (Program.Length>0))
-					b=File.Exists(Program);
+				if (exists && (Program.Length>0))
+					exists=File.Exists(Program);
 
-				return b;
+				return exists;
 			}
 		}
 
