@@ -371,19 +371,19 @@ namespace BRAVEREL
                     new XAttribute("name", param.Name)
                     );
                 string paramClass = "string";
-                string paramStype = "label";
+                string paramStyle = "label";
 
                 // The class is chosen by precedence: any enum list makes it an enum, otherwise
                 // non-empty units make it a range, otherwise it is a string label.
                 if (param.EnumList.Count() > 0)
                 {
                     paramClass = "enum";
-                    paramStype = "button";
+                    paramStyle = "button";
                 }
                 else if (param.Units.Length > 0)
                 {
                     paramClass = "range";
-                    paramStype = "bigupdown";
+                    paramStyle = "bigupdown";
                 }
 
                 string paramAccess = "readwrite";
@@ -393,7 +393,7 @@ namespace BRAVEREL
                 }
 
                 XAttribute cl = new XAttribute("class", paramClass);
-                XAttribute style = new XAttribute("style", paramStype);
+                XAttribute style = new XAttribute("style", paramStyle);
                 // The slot and the pN number are both taken from param.Number, so a file written
                 // here reads back with ParameterNumber equal to Slot.
                 XAttribute slot = new XAttribute("slot", param.Number);
@@ -411,17 +411,17 @@ namespace BRAVEREL
                     // Each state value is its zero-based position in the comma list. For example
                     // "Off,On" gives Off=0 and On=1.
                     string[] enumList = param.EnumList.Split(',');
-                    int x = 0;
+                    int stateValue = 0;
                     foreach (string enumValue in enumList)
                     {
                         XElement enumeration = new XElement(
                             "state",
-                            new XAttribute("value", x),
+                            new XAttribute("value", stateValue),
                             new XAttribute("style", string.Empty),
                             new XAttribute("caption", enumValue)
                             );
                         element.Add(enumeration);
-                        ++x;
+                        ++stateValue;
                     }
                 }
                 else if (cl.Value.Equals("range"))
