@@ -362,9 +362,7 @@ namespace BRAVEREL
 
             XElement root = doc.Root;
 
-            IEnumerable<DeviceParameter> collection = from param in parameters_ select param;
-
-            foreach (DeviceParameter param in collection)
+            foreach (DeviceParameter param in parameters_)
             {
                 XElement element = new XElement(
                     "param",
