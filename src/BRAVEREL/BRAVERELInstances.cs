@@ -136,7 +136,7 @@ namespace BRAVEREL
 
         public System.Collections.IEnumerator GetEnumerator()
         {
-            return (System.Collections.IEnumerator)new InstancesEnumerator(this);
+            return new InstancesEnumerator(this);
         }
 
         public BRAVERELDeviceInstance GetInstance(string id_)

@@ -343,7 +343,7 @@ namespace BRAVEREL
                         {
                             // With no workstation in the message, the local workstation is used
                             // instead.
-                            workstationNumber_ = includesWorkstation_ ? (uint)parameters_[parameters_.Length - 1] : (uint)BRAVERELUtilities.GetWorkstation();
+                            workstationNumber_ = includesWorkstation_ ? (uint)parameters_[parameters_.Length - 1] : BRAVERELUtilities.GetWorkstation();
                         }
                         catch (InvalidCastException)
                         {
