@@ -40,13 +40,13 @@ namespace BRAVEREL
 		{
 			if (object_ is BRAVERELIdSlotRange)
 			{
-                BRAVERELIdSlotRange lhs = (BRAVERELIdSlotRange)object_;
+                BRAVERELIdSlotRange other = (BRAVERELIdSlotRange)object_;
 				// Compares stored (unoffset) bounds, entry count and device number only; the slot
 				// offset and the individual parameters are not compared.
-				return (lhs.Lowest == this.Lowest
-				        && lhs.Highest == this.Highest
-				        && _idSlots.Count == lhs._idSlots.Count
-				        && _deviceNumber == lhs.DeviceNumber);
+				return (other.Lowest == this.Lowest
+				        && other.Highest == this.Highest
+				        && _idSlots.Count == other._idSlots.Count
+				        && _deviceNumber == other.DeviceNumber);
 			}
 			return false;
 		}
