@@ -1,18 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Windows.Interop;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.IO;
-using System.Windows;
-using System.Windows.Interop;
-using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Braverel.SysUtils;
 
