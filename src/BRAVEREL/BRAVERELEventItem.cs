@@ -20,16 +20,16 @@ namespace BRAVEREL
         private Brush _foreground = Brushes.White;
         private Brush _background = Brushes.Black;
 
-        public BRAVERELEventItem(string text_, BRAVERELEventCatergory<T> catergories_)
+        public BRAVERELEventItem(string text_, BRAVERELEventCatergory<T> catergory_)
         {
             _text = text_;
             // Carriage returns and newlines are removed so that every event shows on a single line.
             _text = _text.Replace("\r", string.Empty).Replace("\n", string.Empty);
             // The colours are copied when the item is created, so changing the category's brushes
             // later does not recolour existing items.
-            _foreground = catergories_.Foreground;
-            _background = catergories_.Background;
-            _catergory = catergories_;
+            _foreground = catergory_.Foreground;
+            _background = catergory_.Background;
+            _catergory = catergory_;
         }
 
         public override string ToString()
