@@ -93,10 +93,10 @@ namespace BRAVEREL
 		{
 			// Removes the last added entry, which is the highest slot only when entries were added
 			// in ascending order.
-			int lastIndex = _idSlots.Count;
-			if (lastIndex > 0)
+			int count = _idSlots.Count;
+			if (count > 0)
 			{
-				_idSlots.RemoveAt(lastIndex - 1);
+				_idSlots.RemoveAt(count - 1);
 				return true;
 			}
 			return false;
