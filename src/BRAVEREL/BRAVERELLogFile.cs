@@ -221,9 +221,9 @@ namespace BRAVEREL
             int currentMinute = DateTime.Now.Minute;
             int offsetToNext = 59 - currentMinute;
 
-            int timeMinutes = 60 - DateTime.Now.Second + (offsetToNext * 60);
+            int timeSeconds = 60 - DateTime.Now.Second + (offsetToNext * 60);
 
-            return timeMinutes * 1000.0;     // convert to milliseconds and return
+            return timeSeconds * 1000.0;     // convert to milliseconds and return
         }
 
         /// <summary>
