@@ -141,19 +141,19 @@ namespace BRAVEREL
             // state does not carry over to the next parameter.
             int? boolValue = null; // - nullable type
 
-            foreach (object s in parameters_)
+            foreach (object element in parameters_)
             {
                 // Convert true or false to 1 or 0
-                if (s is bool) boolValue = ((bool)s) ? 1 : 0;
+                if (element is bool) boolValue = ((bool)element) ? 1 : 0;
 
                 if (!boolValue.HasValue)
                 {
                     string parameter = string.Empty;
 
                     // Quote the string
-                    if (s is string)
+                    if (element is string)
                     {
-                        parameter = (string)s;
+                        parameter = (string)element;
 
                         // Ensure parameter starts with a ' and ends with a ' (it might already)
                         if (!parameter.StartsWith("'"))
@@ -164,7 +164,7 @@ namespace BRAVEREL
                     }
                     else
                     {
-                        parameter = s.ToString();
+                        parameter = element.ToString();
                     }
 
                     _networkMessage = _networkMessage + " " + parameter;
