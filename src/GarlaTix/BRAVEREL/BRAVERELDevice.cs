@@ -25,7 +25,7 @@ namespace GarlaTix.BRAVEREL {
         protected int _maxSoureNames=4096;
         protected int _maxDestinations=4096;
         protected int _maxDestinationNames=4096;
-        protected uint _maxDatabases=10;
+        protected uint _maxDatabases=NativeMethods.MAXDATABASES_V45;
 
         protected BRAVERELDeviceStats _stats;
         protected System.Threading.Thread _windowThread;
@@ -138,16 +138,16 @@ namespace GarlaTix.BRAVEREL {
             this._connectAttempt += 1;
             if (this.DriverType == HostDriverType.Grd) {
                 this.OnConnectAttempt(new BraverelConnectAttemptEventArgs(this._connectAttempt));
-                NativeMethods.SendMessage(BRAVERELWindowHandles.GetGRDHandleFromDLL(this.DevNum), 49155, _localHandle, (int)this.DevNum);
+                NativeMethods.SendMessage(BRAVERELWindowHandles.GetGRDHandleFromDLL(this.DevNum), NativeMethods.BBC_GRDCONNECT32, _localHandle, (int)this.DevNum);
             } else if (this.DriverType == HostDriverType.Id) {
                 this.OnConnectAttempt(new BraverelConnectAttemptEventArgs(this._connectAttempt));
-                NativeMethods.SendMessage(BRAVERELWindowHandles.GetIDHandleFromDLL(this.DevNum), 49154, _localHandle, (int)this.DevNum);
+                NativeMethods.SendMessage(BRAVERELWindowHandles.GetIDHandleFromDLL(this.DevNum), NativeMethods.BBC_IDCONNECT32, _localHandle, (int)this.DevNum);
             }
             else if (this.DriverType == HostDriverType.Csi)
             {
                 this.OnConnectAttempt(new BraverelConnectAttemptEventArgs(this._connectAttempt));
                 // The CSI connect carries no device number.
-                NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49153, _localHandle, 0);
+                NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETHWNDCSI32, _localHandle, 0);
             } else {
                 // The timer is stopped before throwing so retries do not repeat the failure every
                 // tick.
@@ -182,26 +182,26 @@ namespace GarlaTix.BRAVEREL {
                 //get max databases before we try to send any database requests/retrievals
                 this._maxDatabaseEstablished = true;
                 // The limits are always asked of the CSI window, whatever DriverType is.
-                int maxDatabases = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49243, 0, 0);
+                int maxDatabases = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETMAXDATABASES, 0, 0);
                 if (maxDatabases == 0)
-                    this._maxDatabases = 65536;
+                    this._maxDatabases = NativeMethods.MAXDATABASES_V2;
                 else if (maxDatabases > 0)
                     this._maxDatabases = (uint)maxDatabases;
                 
             }
             if (e.ConnectStatus == HostDriverConnectState.Connected && this._maxSourceDestinationInfoEstablished == false) {
                 this._maxSourceDestinationInfoEstablished = true;
-                int maxSources = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49234, 0, 0);
+                int maxSources = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETMAXSOURCES, 0, 0);
                 // A reply of zero or less keeps the default of 4096.
                 if (maxSources > 0)
                     this._maxSources = maxSources;
-                int maxSouceNames = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49235, 0, 0);
+                int maxSouceNames = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETMAXSOURCENAMES, 0, 0);
                 if (maxSouceNames > 0)
                     this._maxSoureNames = maxSouceNames;
-                int maxDestinations = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49233, 0, 0);
+                int maxDestinations = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETMAXDESTS, 0, 0);
                 if (maxDestinations > 0)
                     this._maxDestinations = maxDestinations;
-                int maxDestinationNames = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), 49236, 0, 0);
+                int maxDestinationNames = NativeMethods.SendMessage(BRAVERELWindowHandles.GetCSIHandleFromDLL(), NativeMethods.BBC_GETMAXDESTNAMES, 0, 0);
                 if (maxDestinationNames > 0)
                     this._maxDestinationNames = maxDestinationNames;
             }
@@ -242,7 +242,7 @@ namespace GarlaTix.BRAVEREL {
             }
             this.LogMessage("Asking IFMode",5);
             try {
-                int response = NativeMethods.SendMessage(_windowHandle, 2732, 0, 0);
+                int response = NativeMethods.SendMessage(_windowHandle, NativeMethods.BBC_IDGETTXRXMODE, 0, 0);
                 // Enum.Parse on a numeric string returns that number even when it is not a named
                 // mode, so an unexpected reply does not throw here.
                 IfMode = (HostDriverIFMode)Enum.Parse(typeof(HostDriverIFMode), response.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -278,9 +278,9 @@ namespace GarlaTix.BRAVEREL {
             this.LogMessage("Disconnected from host BRAVEREL driver '" + this.Name + "', #" + this.DevNum.ToString("000", System.Globalization.CultureInfo.InvariantCulture), 1,1);
 
             if (this.DriverType == HostDriverType.Grd) {
-                NativeMethods.SendMessage(_windowHandle, 2735, 0, (int)DevNum);
+                NativeMethods.SendMessage(_windowHandle, NativeMethods.BBC_GRDDISCONNECT, 0, (int)DevNum);
             } else if (this.DriverType == HostDriverType.Id) {
-                NativeMethods.SendMessage(_windowHandle, 2725, 0, (int)DevNum);
+                NativeMethods.SendMessage(_windowHandle, NativeMethods.BBC_IDDISCONNECT, 0, (int)DevNum);
             } else if (this.DriverType == HostDriverType.Csi) {
                 // The CSI link is dropped with message 2, the same value StopThread sends to its
                 // own window as WM_CLOSE.
@@ -361,7 +361,7 @@ namespace GarlaTix.BRAVEREL {
             }
             else if (this.DriverType == HostDriverType.Grd || this.DriverType == HostDriverType.Id) {
                 this.LogMessage("Sending BBC_CSICLOSING message to host",5);
-                NativeMethods.SendMessage(this._windowHandle, 2175, 0, (int)this.DevNum);
+                NativeMethods.SendMessage(this._windowHandle, NativeMethods.BBC_CSICLOSING, 0, (int)this.DevNum);
                 this._stats.MessagesTx += 1;
             }
             else
@@ -415,7 +415,7 @@ namespace GarlaTix.BRAVEREL {
                 this.LogMessage("Resending IfMode of " + newIfMode_,5);
             }
             
-            int response = NativeMethods.SendMessage(_windowHandle, 2733, (int)newIfMode_, 0);
+            int response = NativeMethods.SendMessage(_windowHandle, NativeMethods.BBC_IDSETTXRXMODE, (int)newIfMode_, 0);
             // The host replies with the mode now in effect; anything other than the requested mode
             // clears IfMode to None and throws, so the event is raised only after the host
             // accepts.
