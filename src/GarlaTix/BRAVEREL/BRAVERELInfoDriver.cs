@@ -19,7 +19,7 @@ namespace GarlaTix.BRAVEREL
 		/// Indexed directly by slot number, so element 0 is never used and slots 1 to 4096 map to
 		/// their own index. Slots not yet polled or stored hold null.
 		/// </summary>
-		private string[] _slotContents = new string[4096 + 1];
+		private string[] _slotContents = new string[NativeMethods.MAX_SLOTS + 1];
 
 		/// <summary>
 		/// Blocks until the listener thread has either created its receive window or failed to, so
@@ -145,7 +145,7 @@ namespace GarlaTix.BRAVEREL
             // query messages 1 means yes and 0 means no.
             switch (message_.Msg)
             {
-                case 2181: // BBC_INQDEVGOTXRX
+                case NativeMethods.BBC_INQDEVGOTXRX:
                     LogMessage("BBC_INQDEVGOTXRX message received (can we go TxRx?)", 6);
                     ++_stats.MessagesRx;
                     if (OkToGoTXRX)
@@ -158,7 +158,7 @@ namespace GarlaTix.BRAVEREL
                         6);
                     return new IntPtr(0);
 
-                case 2179: // BBC_REQDEVGORXONLY
+                case NativeMethods.BBC_REQDEVGORXONLY:
                     LogMessage("BBC_REQDEVGORXONLY message received (can we go RxOnly)",
                         6);
                     ++_stats.MessagesRx;
@@ -172,7 +172,7 @@ namespace GarlaTix.BRAVEREL
                         6);
                     return new IntPtr(0);
 
-                case 2180: // BBC_REQDEVGOTXRX
+                case NativeMethods.BBC_REQDEVGOTXRX:
                     LogMessage("BBC_REQDEVGOTXRX message received (telling us to go TxRx)",
                         6);
                     ++_stats.MessagesRx;
@@ -192,7 +192,7 @@ namespace GarlaTix.BRAVEREL
                     }
                     return new IntPtr(0);
 
-                case 2190: // BBC_DEVICEIDINUSE
+                case NativeMethods.BBC_DEVICEIDINUSE:
                     LogMessage("BBC_DEVICEIDINUSE message received (telling us to go RxOnly)",
                         6);
                     ++_stats.MessagesRx;
@@ -207,7 +207,7 @@ namespace GarlaTix.BRAVEREL
                     // Answers 0 even though the mode change was attempted.
                     return new IntPtr(0);
 
-                case 2074: // BBC_COPYDATA
+                case NativeMethods.BBC_COPYDATA:
                     ++CopyDataCount;
                     LogMessage(CopyDataCount + " " + "BBC_COPYDATA called (WParam: " + message_.WParam +
                         " LParam: " + message_.LParam + ")", 6);
@@ -215,7 +215,7 @@ namespace GarlaTix.BRAVEREL
                     NativeMethods.BRAVEREL32RxMessage((int)message_.HWnd, message_.WParam.ToInt32(), message_.LParam.ToInt32());
                     break;
 
-                case 2729:
+                case NativeMethods.BBC_IDHANDLE:
                     LogMessage("Received handle from BRAVEREL host driver", 6);
                     // WParam carries the host driver's handle; the mode is read and listeners told
                     // only if the connection is accepted.
@@ -226,7 +226,7 @@ namespace GarlaTix.BRAVEREL
                     }
                     break;
 
-                case 2722: // IDREVINFO
+                case NativeMethods.BBC_IDREVINFO:
                     string temp;
                     uint revSlotNumber;
                     try
@@ -271,7 +271,7 @@ namespace GarlaTix.BRAVEREL
                     LogMessage("IDREVINFO: '" + temp + "' wparam=" + message_.WParam, 6);
                     break;
 
-                case 2728: // IDSLOTMSG
+                case NativeMethods.BBC_IDSLOTMSG:
                     try
                     {
                         temp = Marshal.PtrToStringAnsi(message_.LParam);
@@ -286,7 +286,7 @@ namespace GarlaTix.BRAVEREL
                     var slotMessage = (uint)(int)message_.WParam;
                     // WParam is the target slot; only 1 to 4096 is accepted, matching the local
                     // slot array.
-                    if (slotMessage > 0 && slotMessage <= 4096)
+                    if (slotMessage > 0 && slotMessage <= NativeMethods.MAX_SLOTS)
                     {
                         LogMessage("New msg for slot: " + slotMessage + " data: '" + temp + "'",
                             5, 4);
@@ -302,7 +302,7 @@ namespace GarlaTix.BRAVEREL
                     }
                     break;
 
-                case 2730: // IDUSERSTR
+                case NativeMethods.BBC_IDUSERSTR:
                     ++_stats.MessagesRx;
                     try
                     {
@@ -319,7 +319,7 @@ namespace GarlaTix.BRAVEREL
                     // Handle the I/F mode messages.
                     ProcessUserString(temp);
                     break;
-                case 2175: // BBC_CLOSING
+                case NativeMethods.BBC_CSICLOSING:
                     LogMessage("BRAVEREL closing message received, disconnecting from BRAVEREL",
                         1, 1);
                     ++_stats.MessagesRx;
@@ -352,7 +352,7 @@ namespace GarlaTix.BRAVEREL
                 ++_stats.Errors;
                 throw new BraverelNotConnectedException();
             }
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 if (message_ == null)
                 {
@@ -379,7 +379,7 @@ namespace GarlaTix.BRAVEREL
                     if (updateNetwork_)
                     {
                         NativeMethods.BRAVEREL32TxMessage(WindowHandle,
-                            2726, (int)slotNumber_, messagePtr,
+                            NativeMethods.BBC_IDSETSLOT, (int)slotNumber_, messagePtr,
                             1, message_.Length + 1);
                     }
                     else
@@ -387,7 +387,7 @@ namespace GarlaTix.BRAVEREL
                         // Stores the value without telling the network, then polls the slot back
                         // so the local copy matches what the driver now holds.
                         NativeMethods.BRAVEREL32TxMessage(WindowHandle,
-                            2731, (int)slotNumber_, messagePtr,
+                            NativeMethods.BBC_IDSETSLOTONLY, (int)slotNumber_, messagePtr,
                             1, message_.Length + 1);
                         Poll(slotNumber_);
                     }
@@ -452,7 +452,7 @@ namespace GarlaTix.BRAVEREL
                 ++_stats.Errors;
                 throw new BraverelNotConnectedException();
             }
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 LogMessage("Retrieving slot " + slotNumber_.ToString("0000", CultureInfo.InvariantCulture),
                     6);
@@ -465,7 +465,7 @@ namespace GarlaTix.BRAVEREL
                 try
                 {
                     NativeMethods.BRAVEREL32TxMessage(WindowHandle,
-                        2727, (int)slotNumber_, messagePtr,
+                        NativeMethods.BBC_IDGETSLOT, (int)slotNumber_, messagePtr,
                         1, bufferSize);
                     string messageContent = Marshal.PtrToStringAnsi(messagePtr);
 
@@ -519,7 +519,7 @@ namespace GarlaTix.BRAVEREL
         /// </summary>
         public string GetSlot(uint slotNumber_)
         {
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 return _slotContents[slotNumber_];
             }
@@ -533,7 +533,7 @@ namespace GarlaTix.BRAVEREL
         /// </summary>
         public void StoreRevertive(uint slotNumber_, string message_)
         {
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 _slotContents[slotNumber_] = message_;
                 LogMessage("Revertive '" + message_ + "' for slot " + slotNumber_ +
