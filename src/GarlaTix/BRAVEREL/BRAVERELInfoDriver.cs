@@ -227,11 +227,11 @@ namespace GarlaTix.BRAVEREL
                     break;
 
                 case NativeMethods.BBC_IDREVINFO:
-                    string temp;
-                    uint revSlotNumber;
+                    string receivedMessage;
+                    uint revDeviceNumber;
                     try
                     {
-                        temp = Marshal.PtrToStringAnsi(message_.LParam);
+                        receivedMessage = Marshal.PtrToStringAnsi(message_.LParam);
                     }
                     catch (Exception e)
                     {
@@ -243,17 +243,17 @@ namespace GarlaTix.BRAVEREL
 
                     // WParam is this driver's device number, and LParam points to an ANSI string
                     // of the form "slot,contents".
-                    revSlotNumber = (uint)(int)message_.WParam;
+                    revDeviceNumber = (uint)(int)message_.WParam;
                     // Splits at the first comma only, so commas inside the contents survive. For
                     // "12,A,B" the slot is 12 and the contents are "A,B".
-                    string[] contentsParts = temp.Split(",".ToCharArray(), 2);
+                    string[] contentsParts = receivedMessage.Split(",".ToCharArray(), 2);
                     if (contentsParts.Length == 2)
                     {
                         // Throws FormatException or OverflowException on a non-numeric slot; only
                         // range errors are caught below.
                         uint forSlot = Convert.ToUInt32(contentsParts[0], CultureInfo.InvariantCulture);
                         // Revertives for other devices are logged but not stored or counted.
-                        if (revSlotNumber == DevNum)
+                        if (revDeviceNumber == DevNum)
                         {
                             ++_stats.MessagesRx;
                             try
@@ -268,13 +268,13 @@ namespace GarlaTix.BRAVEREL
                             }
                         }
                     }
-                    LogMessage("IDREVINFO: '" + temp + "' wparam=" + message_.WParam, 6);
+                    LogMessage("IDREVINFO: '" + receivedMessage + "' wparam=" + message_.WParam, 6);
                     break;
 
                 case NativeMethods.BBC_IDSLOTMSG:
                     try
                     {
-                        temp = Marshal.PtrToStringAnsi(message_.LParam);
+                        receivedMessage = Marshal.PtrToStringAnsi(message_.LParam);
                     }
                     catch (Exception e)
                     {
@@ -283,20 +283,20 @@ namespace GarlaTix.BRAVEREL
                         ++_stats.Errors;
                         break;
                     }
-                    var slotMessage = (uint)(int)message_.WParam;
+                    var slotNumber = (uint)(int)message_.WParam;
                     // WParam is the target slot; only 1 to 4096 is accepted, matching the local
                     // slot array.
-                    if (slotMessage > 0 && slotMessage <= NativeMethods.MAX_SLOTS)
+                    if (slotNumber > 0 && slotNumber <= NativeMethods.MAX_SLOTS)
                     {
-                        LogMessage("New msg for slot: " + slotMessage + " data: '" + temp + "'",
+                        LogMessage("New msg for slot: " + slotNumber + " data: '" + receivedMessage + "'",
                             5, 4);
                         ++_stats.MessagesRx;
 
-                        OnSlotMessage(new BraverelSlotMessageEventArgs(slotMessage, temp));
+                        OnSlotMessage(new BraverelSlotMessageEventArgs(slotNumber, receivedMessage));
                     }
                     else
                     {
-                        LogMessage("msg for out of range slot (" + slotMessage + ") being ignored", 
+                        LogMessage("msg for out of range slot (" + slotNumber + ") being ignored", 
                             1, 1);
                         ++_stats.Errors;
                     }
@@ -306,7 +306,7 @@ namespace GarlaTix.BRAVEREL
                     ++_stats.MessagesRx;
                     try
                     {
-                        temp = Marshal.PtrToStringAnsi(message_.LParam);
+                        receivedMessage = Marshal.PtrToStringAnsi(message_.LParam);
                     }
                     catch (Exception e)
                     {
@@ -315,9 +315,9 @@ namespace GarlaTix.BRAVEREL
                         ++_stats.Errors;
                         break;
                     }
-                    LogMessage("IDUSERSTR: " + temp, 6);
+                    LogMessage("IDUSERSTR: " + receivedMessage, 6);
                     // Handle the I/F mode messages.
-                    ProcessUserString(temp);
+                    ProcessUserString(receivedMessage);
                     break;
                 case NativeMethods.BBC_CSICLOSING:
                     LogMessage("BRAVEREL closing message received, disconnecting from BRAVEREL",
