@@ -286,9 +286,7 @@ namespace GarlaTix.BRAVEREL
 
                     // let the native driver handle the rest..
 
-                    var handle = message_.HWnd;
-
-                    NativeMethods.BRAVEREL32RxMessage(handle.ToInt32(),
+                    NativeMethods.BRAVEREL32RxMessage(message_.HWnd.ToInt32(),
                                                         message_.WParam.ToInt32(), 
                                                         message_.LParam.ToInt32());
                     break;
@@ -368,12 +366,12 @@ namespace GarlaTix.BRAVEREL
 
                     uint slotNumber = (uint)message_.WParam.ToInt32();
 
-                    if (slotNumber > 0 && slotNumber <= 4096)
+                    if (slotNumber > 0 && slotNumber <= NativeMethods.MAX_SLOTS)
                     {
                         LogMessage("New msg for slot: " + slotNumber + " data: '" + receivedMessage + "'", 5, 4);
                         this._stats.MessagesRx++;
 
-                        this.OnSlotMessage(new BraverelSlotMessageEventArgs(Convert.ToUInt32(slotNumber),
+                        this.OnSlotMessage(new BraverelSlotMessageEventArgs(slotNumber,
                                                                         receivedMessage));
                     }
                     else
@@ -554,7 +552,7 @@ namespace GarlaTix.BRAVEREL
 
         public string GetSlot(uint slotNumber_)
         {
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 return this._slotContents[slotNumber_];
             }
@@ -591,7 +589,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
 
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 this.LogMessage("Retrieving slot " + slotNumber_.ToString("0000", CultureInfo.InvariantCulture), 6);
                 this._stats.MessagesTx++;
@@ -638,9 +636,9 @@ namespace GarlaTix.BRAVEREL
 
             this.LogMessage("Polling host for slots " + startSlot_ + " to " + endSlot_, 5);
 
-            for (uint l = startSlot_; l <= endSlot_; l++)
+            for (uint slot = startSlot_; slot <= endSlot_; slot++)
             {
-                if (!this.Poll(l))
+                if (!this.Poll(slot))
                 {
                     return false;
                 }
@@ -669,7 +667,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
 
-            if (slotNumber_ > 0 && slotNumber_ <= 4096)
+            if (slotNumber_ > 0 && slotNumber_ <= NativeMethods.MAX_SLOTS)
             {
                 if (message_ == null)
                 {
@@ -774,7 +772,7 @@ namespace GarlaTix.BRAVEREL
 
         public void StoreRevertive(uint slotNumber, string message)
         {
-            if (slotNumber > 0 && slotNumber <= 4096)
+            if (slotNumber > 0 && slotNumber <= NativeMethods.MAX_SLOTS)
             {
                 this._slotContents[slotNumber] = message;
                 this.LogMessage("Revertive '" + message + "' for slot " + slotNumber + " stored locally.", 6);
