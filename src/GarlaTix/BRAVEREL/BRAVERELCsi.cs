@@ -119,14 +119,14 @@ namespace GarlaTix.BRAVEREL
 			// Only message numbers between 1024 and 48000 are logged, as an offset from 1024. For
 			// example, 2224 is logged as 1200. 49224 falls outside this range and is never logged
 			// here.
-			if(message_.Msg > 1024 && message_.Msg < 48000)
+			if(message_.Msg > NativeMethods.WM_USER && message_.Msg < 48000)
 			{
-				LogMessage("windows message caught: " + (message_.Msg - 1024), 6);
+				LogMessage("windows message caught: " + (message_.Msg - NativeMethods.WM_USER), 6);
 			}
 
 			switch (message_.Msg)
 			{
-				case 2074:
+				case NativeMethods.BBC_COPYDATA:
 					CopyDataCount++;
 					this.LogMessage(CopyDataCount.ToString() + " BBC_COPYDATA called (WParam: " + message_.WParam + " LParam: " + message_.LParam + ")", 6);
 					// This hands the copy-data message parameters back to the native library,
@@ -134,7 +134,7 @@ namespace GarlaTix.BRAVEREL
 					NativeMethods.BRAVEREL32RxMessage((int)message_.HWnd, (int)message_.WParam, (int)message_.LParam);
 					break;
 				
-				case 2032:
+				case NativeMethods.BBC_HWNDCSI:
 					if (this.HostConnectState != HostDriverConnectState.Connected)
 					{
 						this.LogMessage("Received handle from BRAVEREL host driver (WS:" + ((IntPtr)message_.LParam) + ")", 6);
@@ -151,7 +151,7 @@ namespace GarlaTix.BRAVEREL
 					}
 					break;
 
-				case 2175:
+				case NativeMethods.BBC_CSICLOSING:
 					this.LogMessage("Closing message received", 1, 1);
 					this._stats.MessagesRx++;
 					// After the closing message, the host driver is treated as gone and client
@@ -162,7 +162,7 @@ namespace GarlaTix.BRAVEREL
 					this.OnClosing(new BraverelClosingEventArgs());	
 					break;
 
-				case 2174:
+				case NativeMethods.BBC_DATABASECHANGE:
 					BraverelClientDatabaseChangeEventArgs changeArgs = new BraverelClientDatabaseChangeEventArgs();
 					changeArgs.DriverNumber = (uint)((IntPtr)message_.WParam);
 					// The high 16 bits of LParam carry the database number and the low 16 bits
@@ -176,7 +176,7 @@ namespace GarlaTix.BRAVEREL
 					this.OnClientDatabaseChange(changeArgs);
  					break;
 
-				case 2163:
+				case NativeMethods.BBC_NETTXRXSTATUS:
 					BraverelClientTxRxNetMsgEventArgs txRxArgs = new BraverelClientTxRxNetMsgEventArgs();
 					txRxArgs.DeviceNumber = (uint)((IntPtr)message_.WParam);
 					// The workstation sits in the high 16 bits of LParam, and the status in the
@@ -198,7 +198,7 @@ namespace GarlaTix.BRAVEREL
 					this.OnClientTxRxNetMsg(txRxArgs);
 					break;
 
-				case 49224:
+				case NativeMethods.BBC_PKTSERNUMERR:
 					BraverelClientPktSerErrEventArgs pktErrArgs = new BraverelClientPktSerErrEventArgs();
 					pktErrArgs.Workstation = (uint)((IntPtr)message_.WParam);
 					pktErrArgs.DeviceNumber = (uint)((IntPtr)message_.LParam);
@@ -208,7 +208,7 @@ namespace GarlaTix.BRAVEREL
 					this.OnClientPktSerErrEventArgs(pktErrArgs);
 					break;
 
-				case 2244:
+				case NativeMethods.BBC_RXINFONETMSG:
 					string message;
 
 					try
@@ -245,7 +245,7 @@ namespace GarlaTix.BRAVEREL
 					}
 					break;
                 
-				case 2224:
+				case NativeMethods.BBC_RXRTRNETMSG:
 					try
 					{
 						message = Marshal.PtrToStringAnsi(message_.LParam);
@@ -285,7 +285,7 @@ namespace GarlaTix.BRAVEREL
 					}
 					break;
 
-				case 2234:
+				case NativeMethods.BBC_RXGPINETMSG:
 					try
 					{
 						message = Marshal.PtrToStringAnsi(message_.LParam);
@@ -468,19 +468,19 @@ namespace GarlaTix.BRAVEREL
             switch (driverType_)
             {
                 case HostDriverType.Id:
-                    message = 2144;
+                    message = NativeMethods.BBC_TXINFONETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXINFONETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Grd:
-                    message = 2124;
+                    message = NativeMethods.BBC_TXRTRNETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXRTRNETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Gpid:
-                    message = 2134;
+                    message = NativeMethods.BBC_TXGPINETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXGPINETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
@@ -488,12 +488,12 @@ namespace GarlaTix.BRAVEREL
                 // CSI and REV messages carry no device number in the option word, only the
                 // write-now bit.
                 case HostDriverType.Csi:
-                    message = 2159;
+                    message = NativeMethods.BBC_TXCSINETMSG;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXCSINETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Rev:
-                    message = 2160;
+                    message = NativeMethods.BBC_TXREVPACKET;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXREVPACKET for device " + driverNumber_.ToString("000"), 6);
                     break;
 
@@ -641,7 +641,7 @@ namespace GarlaTix.BRAVEREL
             Marshal.WriteInt32(pResult, 4, (int)index_);
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2164, 0, pResult, 1, 255);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDBASENAME, 0, pResult, 1, 255);
                 returnValue = Marshal.PtrToStringAnsi(pResult);
             }
             catch (Exception ex)
@@ -682,7 +682,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The native return value is passed straight back as the index. Per the summary, 0
                 // means not found.
-                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2165, deviceNumber_, pEntry, 1, entry_.Length + 1);
+                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDBASEINDEX, deviceNumber_, pEntry, 1, entry_.Length + 1);
             }
             catch (Exception ex)
             {
@@ -767,7 +767,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The native call writes at most 64 bytes of reply into the buffer, and a return
                 // of 1 means success. Any other return becomes a BraverelCommunicationException.
-                int result = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2041, (int)deviceID_, pResult, 1, 64);
+                int result = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDEVPROPERTIES, (int)deviceID_, pResult, 1, 64);
                 if (1 == result)
                 {
                     string response = Marshal.PtrToStringAnsi(pResult);
@@ -861,7 +861,7 @@ namespace GarlaTix.BRAVEREL
 
             // Message 2054 passes our window handle. A parameter of 4 registers and 2 unregisters.
             // The flag is set with no check of a return value.
-            NativeMethods.SendMessage(this.WindowHandle, 2054, this._localHandle, 4);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGCLIENT32, this._localHandle, 4);
             this._stats.MessagesTx++;
             this.IsRegisteredAsClient = true;
             this.LogMessage("Registered with CSI as a client", 5, 2);
@@ -881,7 +881,7 @@ namespace GarlaTix.BRAVEREL
             {
                 throw new BraverelNotConnectedException();
             }
-            NativeMethods.SendMessage(this.WindowHandle, 2054, this._localHandle, 2);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGCLIENT32, this._localHandle, 2);
             this._stats.MessagesTx++;
             this.IsRegisteredAsClient = false;
             this.LogMessage("Unregistered with CSI as a client", 5, 2);
@@ -949,7 +949,7 @@ namespace GarlaTix.BRAVEREL
 
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2274, this._localHandle, pParam, 1, 6);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_REGDEVICE, this._localHandle, pParam, 1, 6);
             }
             catch (Exception ex)
             {
@@ -1004,7 +1004,7 @@ namespace GarlaTix.BRAVEREL
             this.LogMessage("Unregistering for revertives from device " + deviceNumber_.ToString(CultureInfo.InvariantCulture) + ", index " + startIndex_.ToString(CultureInfo.InvariantCulture) + " to " + endIndex_.ToString(CultureInfo.InvariantCulture), 5);
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2276, this._localHandle, pParam, 1, 6);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICERANGE, this._localHandle, pParam, 1, 6);
             }
             catch (Exception ex)
             {
@@ -1038,7 +1038,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // This drops every slot registration for the device in one SendMessage, with no
                 // index range.
-                NativeMethods.SendMessage(this.WindowHandle, 2275, this._localHandle, (int)deviceNumber_);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICE, this._localHandle, (int)deviceNumber_);
             }
             catch (Exception ex)
             {
@@ -1072,7 +1072,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The flag is set only after SendMessage returns without throwing. A failed call
                 // leaves the object unregistered, so it can be retried.
-                NativeMethods.SendMessage(this.WindowHandle, 49222, this._localHandle, 0);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_PKTSERNUMERR_REG, this._localHandle, 0);
                 this.IsRegisteredForPktErrs = true;
             }
             catch (Exception ex)
@@ -1106,7 +1106,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 // As with registering, the flag is cleared only after the send returns.
-                NativeMethods.SendMessage(this.WindowHandle, 49223, this._localHandle, 0);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_PKTSERNUMERR_UNREG, this._localHandle, 0);
                 this.IsRegisteredForPktErrs = false;
             }
             catch (Exception ex)
@@ -1693,7 +1693,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 this.LogMessage("Registering for driver ID " + driverId_.ToString("000"), 5);
-                result = NativeMethods.SendMessage(this.WindowHandle, 2193, this._localHandle, driverIdOption);
+                result = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGDEVICEID32, this._localHandle, driverIdOption);
                 this._stats.MessagesTx++;
                 this.LogMessage("BBC_REGDEVICEID32 completed with return " + result, 5);
                 // Return codes 1 to 3 map to specific failures. Any other value is treated as
@@ -1732,7 +1732,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 this.LogMessage("Unregistering for driver ID " + driverId_.ToString("000"), 5);
-                result = NativeMethods.SendMessage(this.WindowHandle, 2185, this._localHandle, driverIdOption);
+                result = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICEID, this._localHandle, driverIdOption);
                 this._stats.MessagesTx++;
                 this.LogMessage("BBC_UNREGDEVICEID completed with return " + result, 5);
                 // The ID leaves the list only after SendMessage returns, whatever the result code
@@ -1756,7 +1756,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
             // The cache setting travels as the integer value of CsiCache in WParam.
-            NativeMethods.SendMessage(this.WindowHandle, 2036, (int)newCacheSetting_, 0);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_CACHESWITCH, (int)newCacheSetting_, 0);
             this._stats.MessagesTx++;
         }
 
@@ -1769,7 +1769,7 @@ namespace GarlaTix.BRAVEREL
             {
                 throw new BraverelNotConnectedException();
             }
-            NativeMethods.SendMessage(this.WindowHandle, 2038, 0, 0);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_CACHEFLUSH, 0, 0);
             this._stats.MessagesTx++;
         }
 
@@ -1784,7 +1784,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
             // The current setting comes back as the SendMessage result.
-            int cacheStatus = NativeMethods.SendMessage(this.WindowHandle, 2040, 0, 0);
+            int cacheStatus = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_QUERYCACHEMODE, 0, 0);
             this._stats.MessagesTx++;
             // A cache status outside the values defined in CsiCache is reported as Off.
             if (Enum.IsDefined(typeof(CsiCache), cacheStatus))
