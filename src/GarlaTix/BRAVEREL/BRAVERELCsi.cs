@@ -706,7 +706,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="dumpTallyTable_">Updated database will create a commit tally when true</param>
         public void RouterModify(uint device_, uint database_, uint index_, string name_, bool dumpTallyTable_)
         {
-            if (device_ < 1 || device_ > 999)
+            if (device_ < 1 || device_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -757,7 +757,7 @@ namespace GarlaTix.BRAVEREL
         /// <returns>A structure containing the response about that device</returns>
         public CsiDeviceStatus GetDeviceStatus(uint deviceID_)
         {
-            if (deviceID_ < 1 | deviceID_ > 999)
+            if (deviceID_ < 1 | deviceID_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("DeviceID", "Device number is out of range");
             }
@@ -1123,14 +1123,14 @@ namespace GarlaTix.BRAVEREL
         /// <param name="message_">Text of the info message</param>
         public void InfoWrite(uint deviceNumber_, uint slot_, string message_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
             // Info slots are 1..4096 inclusive. `|` evaluates both tests but gives the same result
             // as `||`.
-            if (slot_ < 1 | slot_ > 4096)
+            if (slot_ < 1 | slot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("slot", "Slot number is out of range");
             }
@@ -1161,17 +1161,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endSlot_">Ending slot in the poll command</param>
         public void InfoPoll(uint deviceNumber_, uint startSlot_, uint endSlot_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1203,17 +1203,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="writeNow_">Host driver transmits now</param>
         public void InfoPoll(uint deviceNumber_, uint startSlot_, uint endSlot_, bool writeNow_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1242,17 +1242,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endSlot_">Ending slot for the query</param>
         public void InfoQuery(uint deviceNumber_, uint startSlot_, uint endSlot_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1284,17 +1284,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="locked_">True to lock, false to unlock</param>
         public void InfoLock(uint deviceNumber_, uint startIndex_, uint endIndex_, bool locked_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startIndex_ < 1 | startIndex_ > 4096)
+            if (startIndex_ < 1 | startIndex_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endIndex_ < 1 | endIndex_ > 4096)
+            if (endIndex_ < 1 | endIndex_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1329,7 +1329,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="routerMask_">Router mask that this specific driver supports</param>
         public void RouterCrosspoint(uint deviceNumber_, uint sourceNumber_, uint destinationNumber_, string routerMask_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1342,7 +1342,7 @@ namespace GarlaTix.BRAVEREL
                 throw new ArgumentOutOfRangeException("source", "Source is out of range");
             }
 
-            if (destinationNumber_ < 1 | destinationNumber_ > 4096)
+            if (destinationNumber_ < 1 | destinationNumber_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("destination", "Destination is out of range");
             }
@@ -1387,17 +1387,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endDestination_">End poll at this destination</param>
         public void RouterPoll(uint deviceNumber_, uint startDestination_, uint endDestination_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1428,17 +1428,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endDestination_">End query here</param>
         public void RouterQuery(uint deviceNumber_, uint startDestination_, uint endDestination_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1468,17 +1468,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="lock_">True to lock, false to unlock</param>
         public void RouterLock(uint deviceNumber_, uint startDestination_, uint endDestination_, bool lock_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1509,7 +1509,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="enabled_">Requested state to change to</param>
         public void GpiSet(uint deviceNumber_, uint gpi_, bool enabled_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1540,7 +1540,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endGpi_">Ending GPI index to poll</param>
         public void GpiPoll(uint deviceNumber_, uint startGpi_, uint endGpi_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1579,7 +1579,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endGpi_">Ending GPI index to query</param>
         public void GpiQuery(uint deviceNumber_, uint startGpi_, uint endGpi_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1619,7 +1619,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="lock_">True to lock, false to unlock</param>
         public void GpiLock(uint deviceNumber_, uint startGpi_, uint endGpi_, bool lock_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
