@@ -137,16 +137,16 @@ namespace GarlaTix.BRAVEREL
 				case NativeMethods.BBC_HWNDCSI:
 					if (this.HostConnectState != HostDriverConnectState.Connected)
 					{
-						this.LogMessage("Received handle from BRAVEREL host driver (WS:" + ((IntPtr)message_.LParam) + ")", 6);
+						this.LogMessage("Received handle from BRAVEREL host driver (WS:" + message_.LParam + ")", 6);
 						this._stats.MessagesRx++;
 						// The handle is accepted only while not yet connected, so a repeated
 						// handle message after connecting is ignored. The workstation ID is stored
 						// and OnConnected is raised only when Connected succeeds.
-						if (this.Connected((int)((IntPtr)message_.WParam)))
+						if (this.Connected((int)message_.WParam))
 						{
 							// workstation ID is passed in LPARAM
-							this.WorkstationID = (uint)((IntPtr)message_.LParam);
-							this.OnConnected(new BraverelConnectedEventArgs((int)((IntPtr)message_.WParam)));
+							this.WorkstationID = (uint)message_.LParam;
+							this.OnConnected(new BraverelConnectedEventArgs((int)message_.WParam));
 						}
 					}
 					break;
@@ -164,13 +164,13 @@ namespace GarlaTix.BRAVEREL
 
 				case NativeMethods.BBC_DATABASECHANGE:
 					BraverelClientDatabaseChangeEventArgs changeArgs = new BraverelClientDatabaseChangeEventArgs();
-					changeArgs.DriverNumber = (uint)((IntPtr)message_.WParam);
+					changeArgs.DriverNumber = (uint)message_.WParam;
 					// The high 16 bits of LParam carry the database number and the low 16 bits
 					// carry the index. For example, LParam 0x00020005 gives database 2, index 5.
 					// The cast to uint first makes the shift logical, so a set top bit does not
 					// sign-extend.
-					changeArgs.DatabaseNumber = ((uint)((int)((IntPtr)message_.LParam))) >> 16;
-					changeArgs.DatabaseIndex = (uint)(((int)((IntPtr)message_.LParam)) & 0x0000FFFF );
+					changeArgs.DatabaseNumber = ((uint)((int)message_.LParam)) >> 16;
+					changeArgs.DatabaseIndex = (uint)(((int)message_.LParam) & 0x0000FFFF );
 					this.LogMessage("DATABASECHANGE: Device=" + changeArgs.DriverNumber.ToString(CultureInfo.InvariantCulture) + " DB=" + changeArgs.DatabaseNumber.ToString(CultureInfo.InvariantCulture) + " Index=" + changeArgs.DatabaseIndex.ToString(CultureInfo.InvariantCulture), 5);
 					this._stats.MessagesRx++;
 					this.OnClientDatabaseChange(changeArgs);
@@ -178,12 +178,12 @@ namespace GarlaTix.BRAVEREL
 
 				case NativeMethods.BBC_NETTXRXSTATUS:
 					BraverelClientTxRxNetMsgEventArgs txRxArgs = new BraverelClientTxRxNetMsgEventArgs();
-					txRxArgs.DeviceNumber = (uint)((IntPtr)message_.WParam);
+					txRxArgs.DeviceNumber = (uint)message_.WParam;
 					// The workstation sits in the high 16 bits of LParam, and the status in the
 					// low two bits. The mask limits the status to 0..3, and any value not defined
 					// in TxRxNetMsgStatus is reported as Unknown.
-					txRxArgs.Workstation = ((uint)((int)((IntPtr)message_.LParam))) >> 16;
-					int rxTxStatus = ((int)((IntPtr)message_.LParam)) & 0x0003;
+					txRxArgs.Workstation = ((uint)((int)message_.LParam)) >> 16;
+					int rxTxStatus = ((int)message_.LParam) & 0x0003;
 					if (Enum.IsDefined(typeof(TxRxNetMsgStatus), rxTxStatus))
 					{
 						txRxArgs.DeviceStatus = (TxRxNetMsgStatus)rxTxStatus;
@@ -200,8 +200,8 @@ namespace GarlaTix.BRAVEREL
 
 				case NativeMethods.BBC_PKTSERNUMERR:
 					BraverelClientPktSerErrEventArgs pktErrArgs = new BraverelClientPktSerErrEventArgs();
-					pktErrArgs.Workstation = (uint)((IntPtr)message_.WParam);
-					pktErrArgs.DeviceNumber = (uint)((IntPtr)message_.LParam);
+					pktErrArgs.Workstation = (uint)message_.WParam;
+					pktErrArgs.DeviceNumber = (uint)message_.LParam;
 					string packetErrString = "Dev=" + pktErrArgs.DeviceNumber + " WS=" + pktErrArgs.Workstation;
 					this.LogMessage("PKTSERNUMERR: " + packetErrString, 6);
 					this._stats.MessagesRx++;
