@@ -23,7 +23,7 @@ namespace GarlaTix.BRAVEREL
         private const Int32 GRDDOREVFOR = 2736;
         private const Int32 GRDPOLL = 2737;
         private const Int32 GRDSERVCROSS = 2738;
-        private const Int32 WM_USER_HANDLE = 2739;
+        private const Int32 GRDHANDLE = 2739;
         private const Int32 GRDUSERSTR = 2740;
         private const Int32 GRDDESTINFO = 2741;
         private const Int32 GRDREVINFO = 2742;
@@ -38,7 +38,7 @@ namespace GarlaTix.BRAVEREL
         /// SendRevertive and UpdateDestInfo accept sources strictly above this value. That gives 0
         /// and up by default, or -1 and up when negative sources are allowed.
         /// </summary>
-        private Int32 LOWEST_INVALID_SRC = -1;
+        private Int32 _lowestInvalidSource = -1;
         private Int32[] _destInfo;
         private UInt32 _size;
         public event EventHandler<BraverelCrosspointRequestEventArgs> CrosspointRequest;
@@ -53,7 +53,7 @@ namespace GarlaTix.BRAVEREL
 
             if (_allowNegativeSources)
             {
-                LOWEST_INVALID_SRC = -2;
+                _lowestInvalidSource = -2;
             }
             
             Name = name_;
@@ -163,7 +163,7 @@ namespace GarlaTix.BRAVEREL
                                                   message_.LParam.ToInt32());
                     break;
 
-                case WM_USER_HANDLE:
+                case GRDHANDLE:
                     LogMessage("Received handle from BRAVEREL host driver", 6);
 
                     if (Connected((Int32) message_.WParam))
@@ -347,11 +347,11 @@ namespace GarlaTix.BRAVEREL
         /// </summary>
         public Boolean UpdateDestInfo(UInt32 destination_, Int32 source_)
         {
-            if ((source_ > LOWEST_INVALID_SRC) && (source_ < _destInfo.Length))
+            if ((source_ > _lowestInvalidSource) && (source_ < _destInfo.Length))
             {
                 if ((destination_ > 0) && (destination_ < _destInfo.Length))
                 {
-                    if ((source_ > LOWEST_INVALID_SRC) && (source_ < _maxDestinations))
+                    if ((source_ > _lowestInvalidSource) && (source_ < _maxDestinations))
                     {
                         _destInfo[destination_] = source_;
                         LogMessage(
@@ -505,7 +505,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
 
-            if ((sourceNumber_ > LOWEST_INVALID_SRC) && (sourceNumber_ < _destInfo.Length))
+            if ((sourceNumber_ > _lowestInvalidSource) && (sourceNumber_ < _destInfo.Length))
             {
                 if ((destinationNumber_ > 0) && (destinationNumber_ < _destInfo.Length))
                 {
