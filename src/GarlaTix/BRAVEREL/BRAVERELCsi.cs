@@ -88,17 +88,17 @@ namespace GarlaTix.BRAVEREL
 			// The listener thread owns the receive window. The monitor on the thread object is
 			// held only while the thread is named and started.
 			_windowThread = new Thread(new ThreadStart(ListenerThread));
-            bool _gotLock = false;
+            bool gotLock = false;
             try
             {
                 // Acquire the mutex
-                Monitor.Enter(_windowThread, ref _gotLock);
+                Monitor.Enter(_windowThread, ref gotLock);
                 _windowThread.Name = "BRAVEREL message listener window for " + Name;
                 _windowThread.Start();
             }
             finally
             {
-                if (_gotLock) Monitor.Exit(_windowThread);
+                if (gotLock) Monitor.Exit(_windowThread);
             }
 			// The constructor blocks here until the listener thread signals, so `_localHandle` is
 			// already set (or left at 0 on failure) before any caller can register or send.
