@@ -105,7 +105,7 @@ namespace GarlaTix.Timer
 			}
 
 			// Allow half a second for the midnight tasks to perform
-			timeToNext = timeToNext + 500 + (double)_additionalOffset;
+			timeToNext = timeToNext + 500 + _additionalOffset;
 
 			_timer = new System.Timers.Timer(timeToNext);
 			_timer.AutoReset = true;
