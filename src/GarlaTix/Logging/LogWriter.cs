@@ -202,7 +202,7 @@ namespace GarlaTix.Logging
 		public void Open(LogFileNameFormat Mode, int AdditionalOffset)
 		{
 			DateTime now = DateTime.Now;
-			Timer.MidnightTimerInterval MTO = Timer.MidnightTimerInterval.Midnightly;
+			Timer.MidnightTimerInterval rotationInterval = Timer.MidnightTimerInterval.Midnightly;
 
 			// Stop the old thread before currentFile changes. It then writes its closing line to
 			// the old file before the new thread opens the next one.
@@ -215,23 +215,23 @@ namespace GarlaTix.Logging
 			{
 				case LogFileNameFormat.Daily_NoRotation:
 					currentFile = Path.Combine(filePath, fileName + now.ToString(".yyyyMMdd"));
-					MTO = Timer.MidnightTimerInterval.Midnightly;
+					rotationInterval = Timer.MidnightTimerInterval.Midnightly;
 					break;
 				case LogFileNameFormat.Daily_MonthlyRotation:
 					// The name repeats each month, for example "DEV_007.05" on the fifth. openFile
 					// deletes the stale copy from the previous month.
 					currentFile = Path.Combine(filePath, fileName + now.ToString(".dd"));
-					MTO = Timer.MidnightTimerInterval.Midnightly;
+					rotationInterval = Timer.MidnightTimerInterval.Midnightly;
 					break;
 				case LogFileNameFormat.Hourly_DailyRotation:
 					// The name repeats each day, for example "DEV_007.14" for the 14:00 hour.
 					// openFile deletes yesterday's copy.
 					currentFile = Path.Combine(filePath, fileName + now.ToString(".HH"));
-					MTO = Timer.MidnightTimerInterval.Hourly;
+					rotationInterval = Timer.MidnightTimerInterval.Hourly;
 					break;
 				case LogFileNameFormat.Hourly_NoRotation:
 					currentFile = Path.Combine(filePath, fileName + now.ToString("_yyyyMMdd.HH"));
-					MTO = Timer.MidnightTimerInterval.Hourly;
+					rotationInterval = Timer.MidnightTimerInterval.Hourly;
 					break;
 				default:
 					throw new InvalidOperationException("LogFileNameFormat is not valid for Open()");
@@ -251,13 +251,13 @@ namespace GarlaTix.Logging
 
 			// A timer-driven rotation keeps the same interval, so the existing timer is kept and
 			// restarts itself. AdditionalOffset only takes effect when the interval changes.
-			if (tmrMidnightInterval != MTO)
+			if (tmrMidnightInterval != rotationInterval)
 			{
 				if (tmrMidnight != null)
 					tmrMidnight.Dispose();
 
-				tmrMidnightInterval = MTO;
-				tmrMidnight = new Timer.MidnightTimer(MTO);
+				tmrMidnightInterval = rotationInterval;
+				tmrMidnight = new Timer.MidnightTimer(rotationInterval);
 				tmrMidnight.TimeReached += new GarlaTix.Timer.TimeReachedEventHandler(tmrMidnight_TimeReached);
 				tmrMidnight.Name = "LogRotate";
 				tmrMidnight.Offset = AdditionalOffset;
