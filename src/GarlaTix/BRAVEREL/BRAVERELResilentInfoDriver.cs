@@ -330,9 +330,7 @@ namespace GarlaTix.BRAVEREL
                     if (2 == pieces.Length)
                     {
                         uint slotNo = Convert.ToUInt32(pieces[0], System.Globalization.CultureInfo.InvariantCulture);
-                        uint device = (uint)deviceNo;
-
-                        if (device == this.DevNum)
+                        if ((uint)deviceNo == this.DevNum)
                         {
                             this._stats.MessagesRx++;
                            
