@@ -100,11 +100,11 @@ namespace GarlaTix.BRAVEREL
     /// </summary>
     public class BraverelConnectStatusChangedEventArgs : EventArgs
     {
-        private HostDriverConnectState _mode;
+        private HostDriverConnectState _connectStatus;
 
         public BraverelConnectStatusChangedEventArgs(HostDriverConnectState newMode)
         {
-            _mode = newMode;
+            _connectStatus = newMode;
         }
 
         public BraverelConnectStatusChangedEventArgs()
@@ -113,8 +113,8 @@ namespace GarlaTix.BRAVEREL
 
         public HostDriverConnectState ConnectStatus
         {
-            get { return _mode; }
-            set { _mode = value; }
+            get { return _connectStatus; }
+            set { _connectStatus = value; }
         }
     }
 
