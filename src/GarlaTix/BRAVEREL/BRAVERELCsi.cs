@@ -88,17 +88,17 @@ namespace GarlaTix.BRAVEREL
 			// The listener thread owns the receive window. The monitor on the thread object is
 			// held only while the thread is named and started.
 			_windowThread = new Thread(new ThreadStart(ListenerThread));
-            bool _gotLock = false;
+            bool gotLock = false;
             try
             {
                 // Acquire the mutex
-                Monitor.Enter(_windowThread, ref _gotLock);
+                Monitor.Enter(_windowThread, ref gotLock);
                 _windowThread.Name = "BRAVEREL message listener window for " + Name;
                 _windowThread.Start();
             }
             finally
             {
-                if (_gotLock) Monitor.Exit(_windowThread);
+                if (gotLock) Monitor.Exit(_windowThread);
             }
 			// The constructor blocks here until the listener thread signals, so `_localHandle` is
 			// already set (or left at 0 on failure) before any caller can register or send.
@@ -119,14 +119,14 @@ namespace GarlaTix.BRAVEREL
 			// Only message numbers between 1024 and 48000 are logged, as an offset from 1024. For
 			// example, 2224 is logged as 1200. 49224 falls outside this range and is never logged
 			// here.
-			if(message_.Msg > 1024 && message_.Msg < 48000)
+			if(message_.Msg > NativeMethods.WM_USER && message_.Msg < 48000)
 			{
-				LogMessage("windows message caught: " + (message_.Msg - 1024), 6);
+				LogMessage("windows message caught: " + (message_.Msg - NativeMethods.WM_USER), 6);
 			}
 
 			switch (message_.Msg)
 			{
-				case 2074:
+				case NativeMethods.BBC_COPYDATA:
 					CopyDataCount++;
 					this.LogMessage(CopyDataCount.ToString() + " BBC_COPYDATA called (WParam: " + message_.WParam + " LParam: " + message_.LParam + ")", 6);
 					// This hands the copy-data message parameters back to the native library,
@@ -134,24 +134,24 @@ namespace GarlaTix.BRAVEREL
 					NativeMethods.BRAVEREL32RxMessage((int)message_.HWnd, (int)message_.WParam, (int)message_.LParam);
 					break;
 				
-				case 2032:
+				case NativeMethods.BBC_HWNDCSI:
 					if (this.HostConnectState != HostDriverConnectState.Connected)
 					{
-						this.LogMessage("Received handle from BRAVEREL host driver (WS:" + ((IntPtr)message_.LParam) + ")", 6);
+						this.LogMessage("Received handle from BRAVEREL host driver (WS:" + message_.LParam + ")", 6);
 						this._stats.MessagesRx++;
 						// The handle is accepted only while not yet connected, so a repeated
 						// handle message after connecting is ignored. The workstation ID is stored
 						// and OnConnected is raised only when Connected succeeds.
-						if (this.Connected((int)((IntPtr)message_.WParam)))
+						if (this.Connected((int)message_.WParam))
 						{
 							// workstation ID is passed in LPARAM
-							this.WorkstationID = (uint)((IntPtr)message_.LParam);
-							this.OnConnected(new BraverelConnectedEventArgs((int)((IntPtr)message_.WParam)));
+							this.WorkstationID = (uint)message_.LParam;
+							this.OnConnected(new BraverelConnectedEventArgs((int)message_.WParam));
 						}
 					}
 					break;
 
-				case 2175:
+				case NativeMethods.BBC_CSICLOSING:
 					this.LogMessage("Closing message received", 1, 1);
 					this._stats.MessagesRx++;
 					// After the closing message, the host driver is treated as gone and client
@@ -162,28 +162,28 @@ namespace GarlaTix.BRAVEREL
 					this.OnClosing(new BraverelClosingEventArgs());	
 					break;
 
-				case 2174:
+				case NativeMethods.BBC_DATABASECHANGE:
 					BraverelClientDatabaseChangeEventArgs changeArgs = new BraverelClientDatabaseChangeEventArgs();
-					changeArgs.DriverNumber = (uint)((IntPtr)message_.WParam);
+					changeArgs.DriverNumber = (uint)message_.WParam;
 					// The high 16 bits of LParam carry the database number and the low 16 bits
 					// carry the index. For example, LParam 0x00020005 gives database 2, index 5.
 					// The cast to uint first makes the shift logical, so a set top bit does not
 					// sign-extend.
-					changeArgs.DatabaseNumber = ((uint)((int)((IntPtr)message_.LParam))) >> 16;
-					changeArgs.DatabaseIndex = (uint)(((int)((IntPtr)message_.LParam)) & 0x0000FFFF );
+					changeArgs.DatabaseNumber = ((uint)((int)message_.LParam)) >> 16;
+					changeArgs.DatabaseIndex = (uint)(((int)message_.LParam) & 0x0000FFFF );
 					this.LogMessage("DATABASECHANGE: Device=" + changeArgs.DriverNumber.ToString(CultureInfo.InvariantCulture) + " DB=" + changeArgs.DatabaseNumber.ToString(CultureInfo.InvariantCulture) + " Index=" + changeArgs.DatabaseIndex.ToString(CultureInfo.InvariantCulture), 5);
 					this._stats.MessagesRx++;
 					this.OnClientDatabaseChange(changeArgs);
  					break;
 
-				case 2163:
+				case NativeMethods.BBC_NETTXRXSTATUS:
 					BraverelClientTxRxNetMsgEventArgs txRxArgs = new BraverelClientTxRxNetMsgEventArgs();
-					txRxArgs.DeviceNumber = (uint)((IntPtr)message_.WParam);
+					txRxArgs.DeviceNumber = (uint)message_.WParam;
 					// The workstation sits in the high 16 bits of LParam, and the status in the
 					// low two bits. The mask limits the status to 0..3, and any value not defined
 					// in TxRxNetMsgStatus is reported as Unknown.
-					txRxArgs.Workstation = ((uint)((int)((IntPtr)message_.LParam))) >> 16;
-					int rxTxStatus = ((int)((IntPtr)message_.LParam)) & 0x0003;
+					txRxArgs.Workstation = ((uint)((int)message_.LParam)) >> 16;
+					int rxTxStatus = ((int)message_.LParam) & 0x0003;
 					if (Enum.IsDefined(typeof(TxRxNetMsgStatus), rxTxStatus))
 					{
 						txRxArgs.DeviceStatus = (TxRxNetMsgStatus)rxTxStatus;
@@ -198,17 +198,17 @@ namespace GarlaTix.BRAVEREL
 					this.OnClientTxRxNetMsg(txRxArgs);
 					break;
 
-				case 49224:
+				case NativeMethods.BBC_PKTSERNUMERR:
 					BraverelClientPktSerErrEventArgs pktErrArgs = new BraverelClientPktSerErrEventArgs();
-					pktErrArgs.Workstation = (uint)((IntPtr)message_.WParam);
-					pktErrArgs.DeviceNumber = (uint)((IntPtr)message_.LParam);
+					pktErrArgs.Workstation = (uint)message_.WParam;
+					pktErrArgs.DeviceNumber = (uint)message_.LParam;
 					string packetErrString = "Dev=" + pktErrArgs.DeviceNumber + " WS=" + pktErrArgs.Workstation;
 					this.LogMessage("PKTSERNUMERR: " + packetErrString, 6);
 					this._stats.MessagesRx++;
 					this.OnClientPktSerErrEventArgs(pktErrArgs);
 					break;
 
-				case 2244:
+				case NativeMethods.BBC_RXINFONETMSG:
 					string message;
 
 					try
@@ -245,7 +245,7 @@ namespace GarlaTix.BRAVEREL
 					}
 					break;
                 
-				case 2224:
+				case NativeMethods.BBC_RXRTRNETMSG:
 					try
 					{
 						message = Marshal.PtrToStringAnsi(message_.LParam);
@@ -285,7 +285,7 @@ namespace GarlaTix.BRAVEREL
 					}
 					break;
 
-				case 2234:
+				case NativeMethods.BBC_RXGPINETMSG:
 					try
 					{
 						message = Marshal.PtrToStringAnsi(message_.LParam);
@@ -468,19 +468,19 @@ namespace GarlaTix.BRAVEREL
             switch (driverType_)
             {
                 case HostDriverType.Id:
-                    message = 2144;
+                    message = NativeMethods.BBC_TXINFONETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXINFONETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Grd:
-                    message = 2124;
+                    message = NativeMethods.BBC_TXRTRNETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXRTRNETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Gpid:
-                    message = 2134;
+                    message = NativeMethods.BBC_TXGPINETMSG;
                     writeOption |= (int)driverNumber_;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXGPINETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
@@ -488,12 +488,12 @@ namespace GarlaTix.BRAVEREL
                 // CSI and REV messages carry no device number in the option word, only the
                 // write-now bit.
                 case HostDriverType.Csi:
-                    message = 2159;
+                    message = NativeMethods.BBC_TXCSINETMSG;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXCSINETMSG for device " + driverNumber_.ToString("000"), 6);
                     break;
 
                 case HostDriverType.Rev:
-                    message = 2160;
+                    message = NativeMethods.BBC_TXREVPACKET;
                     this.LogMessage("Sending '" + networkMessage_ + "' to CSI via TXREVPACKET for device " + driverNumber_.ToString("000"), 6);
                     break;
 
@@ -641,7 +641,7 @@ namespace GarlaTix.BRAVEREL
             Marshal.WriteInt32(pResult, 4, (int)index_);
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2164, 0, pResult, 1, 255);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDBASENAME, 0, pResult, 1, 255);
                 returnValue = Marshal.PtrToStringAnsi(pResult);
             }
             catch (Exception ex)
@@ -682,7 +682,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The native return value is passed straight back as the index. Per the summary, 0
                 // means not found.
-                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2165, deviceNumber_, pEntry, 1, entry_.Length + 1);
+                indexFound = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDBASEINDEX, deviceNumber_, pEntry, 1, entry_.Length + 1);
             }
             catch (Exception ex)
             {
@@ -706,7 +706,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="dumpTallyTable_">Updated database will create a commit tally when true</param>
         public void RouterModify(uint device_, uint database_, uint index_, string name_, bool dumpTallyTable_)
         {
-            if (device_ < 1 || device_ > 999)
+            if (device_ < 1 || device_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -757,7 +757,7 @@ namespace GarlaTix.BRAVEREL
         /// <returns>A structure containing the response about that device</returns>
         public CsiDeviceStatus GetDeviceStatus(uint deviceID_)
         {
-            if (deviceID_ < 1 | deviceID_ > 999)
+            if (deviceID_ < 1 | deviceID_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("DeviceID", "Device number is out of range");
             }
@@ -767,7 +767,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The native call writes at most 64 bytes of reply into the buffer, and a return
                 // of 1 means success. Any other return becomes a BraverelCommunicationException.
-                int result = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2041, (int)deviceID_, pResult, 1, 64);
+                int result = NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_GETDEVPROPERTIES, (int)deviceID_, pResult, 1, 64);
                 if (1 == result)
                 {
                     string response = Marshal.PtrToStringAnsi(pResult);
@@ -861,7 +861,7 @@ namespace GarlaTix.BRAVEREL
 
             // Message 2054 passes our window handle. A parameter of 4 registers and 2 unregisters.
             // The flag is set with no check of a return value.
-            NativeMethods.SendMessage(this.WindowHandle, 2054, this._localHandle, 4);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGCLIENT32, this._localHandle, 4);
             this._stats.MessagesTx++;
             this.IsRegisteredAsClient = true;
             this.LogMessage("Registered with CSI as a client", 5, 2);
@@ -881,7 +881,7 @@ namespace GarlaTix.BRAVEREL
             {
                 throw new BraverelNotConnectedException();
             }
-            NativeMethods.SendMessage(this.WindowHandle, 2054, this._localHandle, 2);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGCLIENT32, this._localHandle, 2);
             this._stats.MessagesTx++;
             this.IsRegisteredAsClient = false;
             this.LogMessage("Unregistered with CSI as a client", 5, 2);
@@ -949,7 +949,7 @@ namespace GarlaTix.BRAVEREL
 
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2274, this._localHandle, pParam, 1, 6);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_REGDEVICE, this._localHandle, pParam, 1, 6);
             }
             catch (Exception ex)
             {
@@ -1004,7 +1004,7 @@ namespace GarlaTix.BRAVEREL
             this.LogMessage("Unregistering for revertives from device " + deviceNumber_.ToString(CultureInfo.InvariantCulture) + ", index " + startIndex_.ToString(CultureInfo.InvariantCulture) + " to " + endIndex_.ToString(CultureInfo.InvariantCulture), 5);
             try
             {
-                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, 2276, this._localHandle, pParam, 1, 6);
+                NativeMethods.BRAVEREL32TxMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICERANGE, this._localHandle, pParam, 1, 6);
             }
             catch (Exception ex)
             {
@@ -1038,7 +1038,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // This drops every slot registration for the device in one SendMessage, with no
                 // index range.
-                NativeMethods.SendMessage(this.WindowHandle, 2275, this._localHandle, (int)deviceNumber_);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICE, this._localHandle, (int)deviceNumber_);
             }
             catch (Exception ex)
             {
@@ -1072,7 +1072,7 @@ namespace GarlaTix.BRAVEREL
             {
                 // The flag is set only after SendMessage returns without throwing. A failed call
                 // leaves the object unregistered, so it can be retried.
-                NativeMethods.SendMessage(this.WindowHandle, 49222, this._localHandle, 0);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_PKTSERNUMERR_REG, this._localHandle, 0);
                 this.IsRegisteredForPktErrs = true;
             }
             catch (Exception ex)
@@ -1106,7 +1106,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 // As with registering, the flag is cleared only after the send returns.
-                NativeMethods.SendMessage(this.WindowHandle, 49223, this._localHandle, 0);
+                NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_PKTSERNUMERR_UNREG, this._localHandle, 0);
                 this.IsRegisteredForPktErrs = false;
             }
             catch (Exception ex)
@@ -1123,14 +1123,14 @@ namespace GarlaTix.BRAVEREL
         /// <param name="message_">Text of the info message</param>
         public void InfoWrite(uint deviceNumber_, uint slot_, string message_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
             // Info slots are 1..4096 inclusive. `|` evaluates both tests but gives the same result
             // as `||`.
-            if (slot_ < 1 | slot_ > 4096)
+            if (slot_ < 1 | slot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("slot", "Slot number is out of range");
             }
@@ -1161,17 +1161,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endSlot_">Ending slot in the poll command</param>
         public void InfoPoll(uint deviceNumber_, uint startSlot_, uint endSlot_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1203,17 +1203,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="writeNow_">Host driver transmits now</param>
         public void InfoPoll(uint deviceNumber_, uint startSlot_, uint endSlot_, bool writeNow_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1242,17 +1242,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endSlot_">Ending slot for the query</param>
         public void InfoQuery(uint deviceNumber_, uint startSlot_, uint endSlot_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startSlot_ < 1 | startSlot_ > 4096)
+            if (startSlot_ < 1 | startSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endSlot_ < 1 | endSlot_ > 4096)
+            if (endSlot_ < 1 | endSlot_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1284,17 +1284,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="locked_">True to lock, false to unlock</param>
         public void InfoLock(uint deviceNumber_, uint startIndex_, uint endIndex_, bool locked_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startIndex_ < 1 | startIndex_ > 4096)
+            if (startIndex_ < 1 | startIndex_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting slot number is out of range");
             }
 
-            if (endIndex_ < 1 | endIndex_ > 4096)
+            if (endIndex_ < 1 | endIndex_ > NativeMethods.MAX_SLOTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending slot number is out of range");
             }
@@ -1329,7 +1329,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="routerMask_">Router mask that this specific driver supports</param>
         public void RouterCrosspoint(uint deviceNumber_, uint sourceNumber_, uint destinationNumber_, string routerMask_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1342,7 +1342,7 @@ namespace GarlaTix.BRAVEREL
                 throw new ArgumentOutOfRangeException("source", "Source is out of range");
             }
 
-            if (destinationNumber_ < 1 | destinationNumber_ > 4096)
+            if (destinationNumber_ < 1 | destinationNumber_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("destination", "Destination is out of range");
             }
@@ -1387,17 +1387,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endDestination_">End poll at this destination</param>
         public void RouterPoll(uint deviceNumber_, uint startDestination_, uint endDestination_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1428,17 +1428,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endDestination_">End query here</param>
         public void RouterQuery(uint deviceNumber_, uint startDestination_, uint endDestination_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1468,17 +1468,17 @@ namespace GarlaTix.BRAVEREL
         /// <param name="lock_">True to lock, false to unlock</param>
         public void RouterLock(uint deviceNumber_, uint startDestination_, uint endDestination_, bool lock_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
 
-            if (startDestination_ < 1 | startDestination_ > 4096)
+            if (startDestination_ < 1 | startDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("start", "Starting destination number is out of range");
             }
 
-            if (endDestination_ < 1 | endDestination_ > 4096)
+            if (endDestination_ < 1 | endDestination_ > NativeMethods.MAX_DESTS)
             {
                 throw new ArgumentOutOfRangeException("end", "Ending destination number is out of range");
             }
@@ -1509,7 +1509,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="enabled_">Requested state to change to</param>
         public void GpiSet(uint deviceNumber_, uint gpi_, bool enabled_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1540,7 +1540,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endGpi_">Ending GPI index to poll</param>
         public void GpiPoll(uint deviceNumber_, uint startGpi_, uint endGpi_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1579,7 +1579,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="endGpi_">Ending GPI index to query</param>
         public void GpiQuery(uint deviceNumber_, uint startGpi_, uint endGpi_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1619,7 +1619,7 @@ namespace GarlaTix.BRAVEREL
         /// <param name="lock_">True to lock, false to unlock</param>
         public void GpiLock(uint deviceNumber_, uint startGpi_, uint endGpi_, bool lock_)
         {
-            if (deviceNumber_ < 1 | deviceNumber_ > 999)
+            if (deviceNumber_ < 1 | deviceNumber_ > NativeMethods.MAX_DEVICES)
             {
                 throw new ArgumentOutOfRangeException("device", "Device number is out of range");
             }
@@ -1693,7 +1693,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 this.LogMessage("Registering for driver ID " + driverId_.ToString("000"), 5);
-                result = NativeMethods.SendMessage(this.WindowHandle, 2193, this._localHandle, driverIdOption);
+                result = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_REGDEVICEID32, this._localHandle, driverIdOption);
                 this._stats.MessagesTx++;
                 this.LogMessage("BBC_REGDEVICEID32 completed with return " + result, 5);
                 // Return codes 1 to 3 map to specific failures. Any other value is treated as
@@ -1732,7 +1732,7 @@ namespace GarlaTix.BRAVEREL
             try
             {
                 this.LogMessage("Unregistering for driver ID " + driverId_.ToString("000"), 5);
-                result = NativeMethods.SendMessage(this.WindowHandle, 2185, this._localHandle, driverIdOption);
+                result = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_UNREGDEVICEID, this._localHandle, driverIdOption);
                 this._stats.MessagesTx++;
                 this.LogMessage("BBC_UNREGDEVICEID completed with return " + result, 5);
                 // The ID leaves the list only after SendMessage returns, whatever the result code
@@ -1756,7 +1756,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
             // The cache setting travels as the integer value of CsiCache in WParam.
-            NativeMethods.SendMessage(this.WindowHandle, 2036, (int)newCacheSetting_, 0);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_CACHESWITCH, (int)newCacheSetting_, 0);
             this._stats.MessagesTx++;
         }
 
@@ -1769,7 +1769,7 @@ namespace GarlaTix.BRAVEREL
             {
                 throw new BraverelNotConnectedException();
             }
-            NativeMethods.SendMessage(this.WindowHandle, 2038, 0, 0);
+            NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_CACHEFLUSH, 0, 0);
             this._stats.MessagesTx++;
         }
 
@@ -1784,7 +1784,7 @@ namespace GarlaTix.BRAVEREL
                 throw new BraverelNotConnectedException();
             }
             // The current setting comes back as the SendMessage result.
-            int cacheStatus = NativeMethods.SendMessage(this.WindowHandle, 2040, 0, 0);
+            int cacheStatus = NativeMethods.SendMessage(this.WindowHandle, NativeMethods.BBC_QUERYCACHEMODE, 0, 0);
             this._stats.MessagesTx++;
             // A cache status outside the values defined in CsiCache is reported as Off.
             if (Enum.IsDefined(typeof(CsiCache), cacheStatus))
